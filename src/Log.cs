@@ -13,6 +13,32 @@ using System.Xml;
 
 namespace Circuit
 {
+    /// <summary>
+    /// The app's log: messages and errors go to the console's error stream.
+    /// </summary>
+    public static class Log
+    {
+        public static void Error(Exception ex)
+        {
+            Console.Error.WriteLine ("ERROR: " + ex);
+        }
+
+        public static void Error(string message)
+        {
+            Console.Error.WriteLine ("ERROR: " + message);
+        }
+
+        public static void WriteLine(string format, params object[] args)
+        {
+            Console.Error.WriteLine (args == null || args.Length == 0 ? format : string.Format (format, args));
+        }
+
+        public static void WriteLine(object value)
+        {
+            Console.Error.WriteLine (value);
+        }
+    }
+
     public class LogServer
     {
         HttpListener _listener;
@@ -494,6 +520,16 @@ namespace Circuit
         {
             if (CanRedo) {
                 _currentRevisionIndex++;
+                SaveMeta ();
+            }
+            return CurrentRevisionDump;
+        }
+
+        public string SetCurrentRevision(RevisionHistoryItem item)
+        {
+            var index = _revisions.IndexOf (item as Revision);
+            if (index >= 0) {
+                _currentRevisionIndex = index;
                 SaveMeta ();
             }
             return CurrentRevisionDump;
