@@ -1,4 +1,3 @@
-using Android.Media;
 
 namespace Circuit
 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 
-using Refractored.Xam.Settings;
-using Refractored.Xam.Settings.Abstractions;
 
 namespace Circuit
 {

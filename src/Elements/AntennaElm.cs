@@ -21,7 +21,7 @@ namespace Circuit.Elements
 
         public AntennaElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f, st)
         {
-            waveform = WaveType.DC;
+            waveform = WF_DC;
             // Read order must match the order written by dump().
             modeIndex = st.NextInt(0);
             signalFrequency = st.NextDouble(10);

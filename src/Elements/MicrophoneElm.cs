@@ -1,5 +1,4 @@
 using System;
-using CircuitDroid;
 using CrossGraphics;
 
 namespace Circuit.Elements

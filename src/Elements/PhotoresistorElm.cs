@@ -1,5 +1,5 @@
 using System;
-using Circuit.CrossGraphics;
+using CrossGraphics;
 using System.Collections;
 using Math = System.Math;
 

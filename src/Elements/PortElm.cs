@@ -1,5 +1,5 @@
 using System.Linq;
-using Circuit.CrossGraphics;
+using CrossGraphics;
 using Math = System.Math;
 
 namespace Circuit.Elements
