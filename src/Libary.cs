@@ -21,7 +21,11 @@ namespace Circuit
 	{
 		Deactivated,
 		AutoAdded,
-		Permanent
+		Permanent,
+		/// <summary>
+		/// A kept copy of an earlier trace, drawn light gray.
+		/// </summary>
+		History
 	}
 
 	public enum ScopeTriggerEvent
