@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 
 namespace Circuit
 {
@@ -31,8 +34,65 @@ namespace Circuit
             lock (_scopes) {
                 scopes = _scopes.ToArray ();
             }
+            // The solution just found is for the time the sources were evaluated at, one step
+            // back, so tracks in t line up with the sources.
+            var t = SimTime - SimTimeStep;
             foreach (var s in scopes) {
-                s.Sample (SimTime);
+                s.Sample (t);
+            }
+        }
+
+        /// <summary>
+        /// The active scope's permanent tracks, two tokens each: the URL-escaped expression (elements
+        /// as E&lt;index&gt;.&lt;info row&gt;) and the track's own dump. Empty with no scope.
+        /// </summary>
+        partial void DumpScopes (ref string line)
+        {
+            var s = ActiveScope;
+            if (s == null) {
+                return;
+            }
+            var tracks = s.Tracks.Where (t => t.RetentionPolicy == ScopeTrackRetentionPolicy.Permanent).ToList ();
+            var elms = GetAllElements ();
+            line = string.Join (" ", tracks.Select (t =>
+                Uri.EscapeDataString (t.Expression.Dump (CultureInfo.InvariantCulture, tracks, elms)) + " " +
+                t.Dump (CultureInfo.InvariantCulture)));
+        }
+
+        /// <summary>
+        /// Replaces the active scope's tracks with the line's (making a scope when the line has
+        /// tracks and there is none). Formulas are parsed in the current culture, as typed; a
+        /// track that does not parse is left out.
+        /// </summary>
+        partial void ReadScopes (string line)
+        {
+            var tokens = line.Split (new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            var s = ActiveScope;
+            if (s == null) {
+                if (tokens.Length == 0) {
+                    return;
+                }
+                s = new Scope ();
+                AddScope (s);
+            }
+            s.ClearTracks ();
+            var elms = GetAllElements ();
+            for (int i = 0; i + 1 < tokens.Length; i += 2) {
+                try {
+                    var e = Expression.Parse (Uri.UnescapeDataString (tokens[i]), elms, CultureInfo.CurrentCulture);
+                    // A lone element value is rebuilt without its text, so it dumps by the
+                    // element's index at the time and follows later deletions.
+                    var ev = e as ElementValueExpression;
+                    if (ev != null) {
+                        e = new ElementValueExpression (ev.Element, ev.ValueIndex);
+                    }
+                    var t = s.AddTrack (e, ScopeTrackRetentionPolicy.Permanent);
+                    if (t != null) {
+                        t.ReadDump (tokens[i + 1], CultureInfo.InvariantCulture);
+                    }
+                } catch (Exception ex) {
+                    Log.Error (ex);
+                }
             }
         }
     }

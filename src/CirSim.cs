@@ -914,8 +914,8 @@ namespace Circuit
                         ReportBadLine ("Bad element line: " + line + ": " + ex.Message, quiet);
                     }
                 }
-                if (!string.IsNullOrWhiteSpace (scopeLine)) {
-                    ReadScopes (scopeLine);
+                if (!retain) {
+                    ReadScopes (scopeLine ?? "");
                 }
                 _needsAnalysis = true;
             }

@@ -76,9 +76,8 @@ namespace Circuit
 
         public static void Fft(ComplexData data, object setup, bool forward)
         {
-            // The setup must be the element array for exactly data.Length points; the caller's
-            // IDisposable from SetupFft is a separate object.
-            var window = (FftElement[])setup;
+            // The setup is what SetupFft returned for exactly data.Length points.
+            var window = ((FftSetup)setup).Elements;
             
             var n = data.Length;
             var nlog2 = GetNLog2(n);

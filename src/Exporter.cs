@@ -53,8 +53,11 @@ namespace Circuit
 			// on-screen theme.
 			g.Clear (circuit.Theme.BackgroundColor);
 
-			foreach (var elm in elms)
+			foreach (var elm in elms) {
+				// Each element is an entity of its own: a group of its own in SVG.
+				g.BeginEntity (elm);
 				elm.Draw(g, 0, false, false, false);
+			}
 		}
 
 		/// <summary>

@@ -14,8 +14,8 @@ namespace Circuit
 		string path;
 		public HelpGenerator(string path, bool supportsAccelerometer)
 		{
-			_viewModel = new AddElementViewModel (new WhiteTheme (), supportsAccelerometer,
-				true, false, true, true);
+			_viewModel = new AddElementViewModel (new WhiteTheme (), true,
+				supportsAccelerometer, false, true, true);
 			this.path = path;
 		}
 		

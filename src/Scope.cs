@@ -52,6 +52,12 @@ namespace Circuit
 		public int NumOffsetSamples;
 		public int NumDisplaySamples = 256;
 
+		/// <summary>
+		/// Vertical grid divisions across the frame.
+		/// </summary>
+		public int Divisions = 8;
+		int _count;
+
 		public int NowIndex { get { return _now; } }
 
 		/// <summary>
@@ -61,7 +67,17 @@ namespace Circuit
 		{
 			_now = (_now + 1) % TrackValues.Capacity;
 			_times[_now] = t;
+			_count++;
 			return _now;
+		}
+
+		/// <summary>
+		/// The time one grid division spans, from the last two sample times; 0 before two samples.
+		/// </summary>
+		public double TimePerDivision {
+			get {
+				return _count < 2 ? 0 : (Time (0) - Time (1)) * NumDisplaySamples / Divisions;
+			}
 		}
 
 		/// <summary>
@@ -95,6 +111,11 @@ namespace Circuit
 		public RectangleF Frame;
 		public double MinValue = -1;
 		public double MaxValue = 1;
+		public double ValuePerDivision = 0.5;
+		public int Divisions = 4;
+		public string Units = "";
+
+		static readonly Font LabelFont = Font.SystemFontOfSize (10);
 
 		public double Y (double value)
 		{
@@ -105,14 +126,54 @@ namespace Circuit
 			return Frame.Bottom - (value - MinValue) / range * Frame.Height;
 		}
 
+		/// <summary>
+		/// Picks a round value per division (1, 2, 2.5 or 5 times a power of ten) so that the
+		/// divisions cover min to max.
+		/// </summary>
+		public void SetRange (double min, double max)
+		{
+			if (max - min < 1e-12) {
+				max = min + 1;
+			}
+			var step = Math.Pow (10, Math.Floor (Math.Log10 ((max - min) / Divisions)));
+			foreach (var m in new[] { 1, 2, 2.5, 5, 10, 20 }) {
+				ValuePerDivision = step * m;
+				MinValue = Math.Floor (min / ValuePerDivision) * ValuePerDivision;
+				if (MinValue + Divisions * ValuePerDivision >= max) {
+					break;
+				}
+			}
+			MaxValue = MinValue + Divisions * ValuePerDivision;
+		}
+
+		/// <summary>
+		/// The grid (value and time divisions, the zero line brighter) and the value scale.
+		/// </summary>
 		public void Draw (IGraphics g, TimeGraph tg)
 		{
+			var f = Frame;
 			g.SetColor (Colors.DarkGray);
-			var zero = (float)Y (0);
-			if (zero >= Frame.Top && zero <= Frame.Bottom) {
-				g.DrawLine (Frame.Left, zero, Frame.Right, zero, 1);
+			for (int i = 0; i <= Divisions; i++) {
+				var y = f.Top + i * f.Height / Divisions;
+				g.DrawLine (f.Left, y, f.Right, y, 1);
 			}
-			g.DrawLine (Frame.Left, Frame.Top, Frame.Left, Frame.Bottom, 1);
+			var nt = tg != null ? Math.Max (1, tg.Divisions) : 1;
+			for (int i = 0; i <= nt; i++) {
+				var x = f.Left + i * f.Width / nt;
+				g.DrawLine (x, f.Top, x, f.Bottom, 1);
+			}
+			var zero = (float)Y (0);
+			if (zero >= f.Top && zero <= f.Bottom) {
+				g.SetColor (Colors.LightGray);
+				g.DrawLine (f.Left, zero, f.Right, zero, 1);
+			}
+			g.SetFont (LabelFont);
+			g.SetColor (Colors.LightGray);
+			var fm = g.GetFontMetrics ();
+			g.DrawString (CircuitElm.getShortUnitText (MaxValue, Units), f.Left + 2, f.Top + 2);
+			g.DrawString (CircuitElm.getShortUnitText (MinValue, Units), f.Left + 2, f.Bottom - fm.Height - 2);
+			var div = CircuitElm.getShortUnitText (ValuePerDivision, Units) + "/div";
+			g.DrawString (div, f.Right - fm.StringWidth (div) - 2, f.Top + 2);
 		}
 	}
 
@@ -152,10 +213,10 @@ namespace Circuit
 			AddTrack (new ElementValueExpression (e, index), policy);
 		}
 
-		public void AddTrack (Expression e, ScopeTrackRetentionPolicy policy)
+		public ScopeTrack AddTrack (Expression e, ScopeTrackRetentionPolicy policy)
 		{
 			if (e == null) {
-				return;
+				return null;
 			}
 			if (Circuit == null) {
 				Circuit = e.Circuit;
@@ -163,6 +224,19 @@ namespace Circuit
 			var t = new ScopeTrack (this, e, policy) { TimeGraph = _timeGraph };
 			lock (_tracks) {
 				_tracks.Add (t);
+			}
+			OnPropertyChanged ("Tracks");
+			SetNeedsDisplay ();
+			return t;
+		}
+
+		/// <summary>
+		/// Drops every track, as when the circuit's elements are replaced.
+		/// </summary>
+		internal void ClearTracks ()
+		{
+			lock (_tracks) {
+				_tracks.Clear ();
 			}
 			OnPropertyChanged ("Tracks");
 			SetNeedsDisplay ();
@@ -226,6 +300,10 @@ namespace Circuit
 			}
 		}
 
+		/// <summary>
+		/// Stacks the shown tracks, each in its own band with its grid, scale, trace, and name
+		/// with the latest value; the time per division goes at the bottom right.
+		/// </summary>
 		public override void Draw (IGraphics g)
 		{
 			var f = Frame;
@@ -235,21 +313,31 @@ namespace Circuit
 			}
 			var tracks = Tracks.Where (t => !t.Hidden).ToList ();
 			_timeGraph.Frame = f;
+			g.SetFont (LabelFont);
+			var fm = g.GetFontMetrics ();
 			for (int i = 0; i < tracks.Count; i++) {
 				var t = tracks[i];
 				var h = f.Height / tracks.Count;
 				var vg = t.ValueGraph;
 				vg.Frame = new RectangleF (f.X, f.Y + i * h, f.Width, h);
-				var min = Math.Min (t.MinValue, 0);
-				var max = Math.Max (t.MaxValue, 0);
-				if (max - min < 1e-9) {
-					max = min + 1;
-				}
-				vg.MinValue = min;
-				vg.MaxValue = max;
+				var ev = t.Expression as ElementValueExpression;
+				vg.Units = ev != null ? ev.Element.getScopeUnits (ev.ValueIndex) : "";
+				vg.SetRange (Math.Min (t.MinValue, 0), Math.Max (t.MaxValue, 0));
 				t.DrawTrack (g, 2, true);
+				g.SetFont (LabelFont);
+				g.SetColor (t.Color);
+				var label = t.Expression.Title + " = " + CircuitElm.getUnitText (t.Value, vg.Units);
+				g.DrawString (label, vg.Frame.Left + 2, vg.Frame.Top + 4 + fm.Height);
+			}
+			var tpd = _timeGraph.TimePerDivision;
+			if (tpd > 0) {
+				var s = CircuitElm.getUnitText (tpd, "s") + "/div";
+				g.SetColor (Colors.LightGray);
+				g.DrawString (s, f.Right - fm.StringWidth (s) - 2, f.Bottom - fm.Height - 2);
 			}
 		}
+
+		static readonly Font LabelFont = Font.SystemFontOfSize (10);
 
 		#region IEditable
 
@@ -273,12 +361,12 @@ namespace Circuit
 		}
 
 		/// <summary>
-		/// One "shown" check box per track.
+		/// The number of samples shown across the screen, then one "shown" check box per track.
 		/// </summary>
 		public IEnumerable<EditInfo> EditValues {
 			get {
-				var tracks = Tracks;
-				for (int i = 0; i < tracks.Count; i++) {
+				var n = Tracks.Count;
+				for (int i = 0; i <= n; i++) {
 					yield return GetEditValue (this, i);
 				}
 			}
@@ -287,23 +375,34 @@ namespace Circuit
 		public EditInfo GetEditValue (object element, int index)
 		{
 			var tracks = Tracks;
-			if (element != this || index < 0 || index >= tracks.Count) {
+			if (element != this || index < 0 || index > tracks.Count) {
 				return null;
 			}
-			var name = tracks[index].Expression.Title;
-			var ei = new EditInfo (string.IsNullOrEmpty (name) ? "Track " + (index + 1) : name, !tracks[index].Hidden);
+			EditInfo ei;
+			if (index == 0) {
+				ei = new EditInfo ("Samples Shown", _timeGraph.NumDisplaySamples, MinDisplaySamples, MaxDisplaySamples, 1);
+				ei.IsIntegral = true;
+			} else {
+				var name = tracks[index - 1].Expression.Title;
+				ei = new EditInfo (string.IsNullOrEmpty (name) ? "Track " + index : name, !tracks[index - 1].Hidden);
+			}
 			ei.ValueIndex = index;
 			ei.Circuit = this;
 			return ei;
 		}
 
+		public const int MinDisplaySamples = 8;
+		public const int MaxDisplaySamples = TrackValues.Capacity - 2;
+
 		public void SetEditValue (EditInfo ei)
 		{
 			var tracks = Tracks;
-			if (ei.ValueIndex >= 0 && ei.ValueIndex < tracks.Count && ei.checkbox != null) {
-				tracks[ei.ValueIndex].Hidden = !ei.checkbox.Checked;
-				SetNeedsDisplay ();
+			if (ei.ValueIndex == 0) {
+				_timeGraph.NumDisplaySamples = Math.Max (MinDisplaySamples, Math.Min (MaxDisplaySamples, ei.IntegralValue));
+			} else if (ei.ValueIndex > 0 && ei.ValueIndex <= tracks.Count && ei.checkbox != null) {
+				tracks[ei.ValueIndex - 1].Hidden = !ei.checkbox.Checked;
 			}
+			SetNeedsDisplay ();
 		}
 
 		#endregion

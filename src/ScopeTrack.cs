@@ -463,7 +463,8 @@ namespace Circuit
 				fftData = new ComplexData (nSamples);
 				fftSetup = Dsp.SetupFft (n);
 			}
-			for (int i = 0, j = end; i < fe; i++, j++) {
+			// Oldest first: history index end down to hbegin + 1.
+			for (int i = 0, j = end; i < fe; i++, j--) {
 				var v = Values[tg.Index (j)];
 				fftData.Reals[i] = (float)v;
 				fftData.Imags[i] = 0;
