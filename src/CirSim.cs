@@ -63,7 +63,16 @@ namespace Circuit
         /// <summary>
         /// The time step the user chose, in seconds; SimTimeStep may be shorter.
         /// </summary>
-        public double TimeStepSetting { get; set; }
+        public double TimeStepSetting {
+            get { return _timeStepSetting; }
+            set {
+                _timeStepSetting = value;
+                _simTimeStep = 0;
+                SetNeedsAnalysis ();
+            }
+        }
+
+        double _timeStepSetting;
 
         /// <summary>
         /// Voltages at this level or beyond get the fullest colours.
@@ -278,6 +287,7 @@ namespace Circuit
                 e.allocNodes ();
             }
             _nodeCount = list.Count;
+            UpdateTimeStep ();
 
             // Wires and grounds joining nodes that are already joined add nothing; a loop of
             // them would leave the matrix singular.
@@ -742,16 +752,21 @@ namespace Circuit
         /// sample rate.
         /// </summary>
         public double SimTimeStep {
-            get {
-                double step = TimeStepSetting;
-                foreach (var e in _simElements) {
-                    double bw = e.MinSimBandwidth;
-                    if (bw > 0 && 1 / bw < step) {
-                        step = 1 / bw;
-                    }
+            get { return _simTimeStep > 0 ? _simTimeStep : TimeStepSetting; }
+        }
+
+        double _simTimeStep;
+
+        void UpdateTimeStep ()
+        {
+            double step = TimeStepSetting;
+            foreach (var e in _simElements) {
+                double bw = e.MinSimBandwidth;
+                if (bw > 0 && 1 / bw < step) {
+                    step = 1 / bw;
                 }
-                return step;
             }
+            _simTimeStep = step;
         }
 
         /// <summary>
