@@ -162,10 +162,12 @@ namespace Circuit
         void AddSubcircuitNodes(SubcircuitElm sub)
         {
             // The subcircuit's own posts are placed first, so its outer nodes exist before the
-            // inner nodes are appended.
+            // inner nodes are appended. Elements is read first: a changed saved circuit reloads
+            // there and may change the posts.
+            var inner = sub.Elements;
             AddElementNodes (sub);
             CircuitNodeList list = new CircuitNodeList ();
-            list.AddElements (sub.Elements, sub.SubcircuitRepositoryAppId);
+            list.AddElements (inner, sub.SubcircuitRepositoryAppId);
 
             // Inner node indices are shifted by the current count. For example, with 5 outer
             // nodes, inner node 2 becomes 7.

@@ -26,6 +26,8 @@ namespace Circuit
             { 269, (s, xa, ya, xb, yb, f, st) => new MicrophoneElm (s, xa, ya, xb, yb, f, st) },
             { 280, (s, xa, ya, xb, yb, f, st) => new ThermistorElm (s, xa, ya, xb, yb, f, st) },
             { 299, (s, xa, ya, xb, yb, f, st) => new GaugeElm (s, xa, ya, xb, yb, f, st) },
+            { (int)Constants.SerializationIdentifier.PortElm, (s, xa, ya, xb, yb, f, st) => new PortElm (s, xa, ya, xb, yb, f, st) },
+            { 290, (s, xa, ya, xb, yb, f, st) => new SubcircuitElm (s, xa, ya, xb, yb, f, st) },
             { (int)Constants.SerializationIdentifier.PhotoresistorElm, (s, xa, ya, xb, yb, f, st) => new PhotoresistorElm (s, xa, ya, xb, yb, f, st) },
         };
 

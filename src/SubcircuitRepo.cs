@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
 
 namespace Circuit
 {
@@ -18,6 +20,12 @@ namespace Circuit
 		{
 		}
 
+		/// <summary>
+		/// The folder circuit files are saved below, set by the app; null reads no files. A name
+		/// that is a file's path relative to it is read from that file, so edits show up.
+		/// </summary>
+		public static string RootFolder { get; set; }
+
 		public IEnumerable<CircuitDump> Subcircuits {
 			get {
 				lock (subsLock) {
@@ -31,6 +39,10 @@ namespace Circuit
 		public CircuitDump Find (string name)
 		{
 			if (string.IsNullOrEmpty (name)) return null;
+			var file = ReadFile (name);
+			if (file != null) {
+				Save (name, file);
+			}
 			lock (subsLock) {
 				EnsureLoaded ();
 				CircuitDump d;
@@ -75,6 +87,20 @@ namespace Circuit
 					subcircuits.Remove (name);
 					OnRemove (name);
 				}
+			}
+		}
+
+		static string ReadFile (string name)
+		{
+			var root = RootFolder;
+			if (string.IsNullOrEmpty (root)) return null;
+			var path = Path.Combine (root, name);
+			if (!File.Exists (path)) return null;
+			try {
+				return File.ReadAllText (path, Encoding.UTF8);
+			} catch (System.Exception ex) {
+				Log.Error (ex);
+				return null;
 			}
 		}
 

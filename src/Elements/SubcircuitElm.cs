@@ -16,6 +16,11 @@ namespace Circuit.Elements
         List<CircuitElm> _elements = new List<CircuitElm>();
         List<PortElm> _ports = new List<PortElm>();
         CircuitPoint[] _posts = new CircuitPoint[0];
+        bool _cyclic;
+
+        // Paths whose Load is running on this thread. A circuit that holds itself, directly or
+        // through others, gets an empty copy there instead of endless nesting.
+        [ThreadStatic] static HashSet<string> _loading;
 
         public SubcircuitElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st)
             : base(sim, xa, ya, xb, yb, f)
@@ -61,14 +66,24 @@ namespace Circuit.Elements
         /// </summary>
         void Load()
         {
-            var d = string.IsNullOrEmpty(_path) ? null : new SubcircuitRepo().Find(_path);
+            if (_loading == null) {
+                _loading = new HashSet<string>();
+            }
+            if (!string.IsNullOrEmpty(_path) && _loading.Contains(_path)) {
+                _cyclic = true;
+            }
+            var d = _cyclic || string.IsNullOrEmpty(_path) ? null : new SubcircuitRepo().Find(_path);
             var dump = d != null ? d.Dump : null;
             if (dump == _loadedDump) {
                 return;
             }
             _loadedDump = dump;
+            foreach (var e in _elements) {
+                e.delete();
+            }
             _elements = new List<CircuitElm>();
             if (dump != null) {
+                _loading.Add(_path);
                 var lines = dump.Replace("\r", "").Split('\n');
                 for (int i = 0; i < lines.Length; i++) {
                     var line = lines[i];
@@ -91,10 +106,31 @@ namespace Circuit.Elements
                         Log.Error(ex);
                     }
                 }
+                _loading.Remove(_path);
             }
             _ports = _elements.OfType<PortElm>().OrderBy(p => p.PinNumber).ToList();
             allocNodes();
             UpdatePoints();
+        }
+
+        /// <summary>
+        /// The inner elements are not in the circuit's own list, so they are reset and deleted
+        /// here.
+        /// </summary>
+        public override void reset()
+        {
+            base.reset();
+            foreach (var e in _elements) {
+                e.reset();
+            }
+        }
+
+        public override void delete()
+        {
+            foreach (var e in _elements) {
+                e.delete();
+            }
+            base.delete();
         }
 
         public override int getPostCount()
@@ -171,6 +207,7 @@ namespace Circuit.Elements
             if (n == 0 && ei.FilePicker != null) {
                 _path = ei.FilePicker.FilePath ?? "";
                 _loadedDump = null;
+                _cyclic = false;
                 Load();
                 ei.NeedsNewDialog = true;
             }
