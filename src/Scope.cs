@@ -279,6 +279,8 @@ namespace Circuit
 					}
 				}
 			}
+			OnPropertyChanged ("Tracks");
+			SetNeedsDisplay ();
 			if (e == null) {
 				return;
 			}
