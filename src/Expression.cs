@@ -515,10 +515,10 @@ namespace Circuit
 
 							// Specially handle the '-' sign since it can be used within numbers in IEEE floating-point format
 							var builtText = sb.ToString();
-							// A '-' stays inside the token when the text so far has both a digit
-							// and an 'e' or 'E', so "1e-3" stays one token. In "x-1" the text "x"
-							// has no digit, so the '-' starts a new token.
-							if (input[pos] == '-' && builtText.IndexOfAny(DigitChars) >= 0 && builtText.IndexOfAny(FloatChars) >= 0)
+							// A '-' stays inside the token when the text so far is a number ending in
+							// 'e' or 'E', so "1e-3" stays one token. In "x-1" or "R1.voltage-1" the
+							// text is no number, so the '-' starts a new token.
+							if (input[pos] == '-' && builtText.Length > 0 && (char.IsDigit(builtText[0]) || builtText[0] == '.') && builtText.IndexOfAny(FloatChars) == builtText.Length - 1)
 							{
 								sb.Append(input[pos]);
 								pos++;

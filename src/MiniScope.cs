@@ -50,6 +50,10 @@ namespace Circuit
 
 		void HandleScopeChanged (object sender, PropertyChangedEventArgs e)
 		{
+			if (e.PropertyName == "Frame") {
+				// Draw moves the scope's frame itself.
+				return;
+			}
 			UpdateVisibility ();
 			SetNeedsDisplay ();
 		}

@@ -81,6 +81,15 @@ namespace Circuit.Tests
                 "w 64 64 0 64 0\n" +
                 "g 0 64 0 128 0\n", 11);
             Assert.Equal(2 * 0.1 + 1, Elm<ResistorElm>(sim).getVoltageDiff(), 6);
+            // A minus after an element reference is subtraction; after a number's exponent it is
+            // the exponent's sign.
+            var r = Elm<ResistorElm>(sim);
+            r.Name = "R1";
+            var elms = new System.Collections.Generic.List<CircuitElm> { r };
+            var inv = System.Globalization.CultureInfo.InvariantCulture;
+            Assert.Equal(r.getVoltageDiff() - 1, Expression.Parse("R1.vd-1", elms, inv).Eval(0), 9);
+            Assert.Equal(r.getVoltageDiff() - 1, Expression.Parse("E0.2-1", elms, inv).Eval(0), 9);
+            Assert.Equal(1.5e-3, Expression.Parse("1.5e-3", elms, inv).Eval(0), 12);
         }
 
         [Fact]
