@@ -42,6 +42,8 @@ namespace Circuit
             { 159, (s, xa, ya, xb, yb, f, st) => new AnalogSwitchElm (s, xa, ya, xb, yb, f, st) },
             { 160, (s, xa, ya, xb, yb, f, st) => new AnalogSwitch2Elm (s, xa, ya, xb, yb, f, st) },
             { 178, (s, xa, ya, xb, yb, f, st) => new RelayElm (s, xa, ya, xb, yb, f, st) },
+            { (int)Constants.SerializationIdentifier.PortElm, (s, xa, ya, xb, yb, f, st) => new PortElm (s, xa, ya, xb, yb, f, st) },
+            { 290, (s, xa, ya, xb, yb, f, st) => new SubcircuitElm (s, xa, ya, xb, yb, f, st) },
             { (int)Constants.SerializationIdentifier.PhotoresistorElm, (s, xa, ya, xb, yb, f, st) => new PhotoresistorElm (s, xa, ya, xb, yb, f, st) },
         };
 
