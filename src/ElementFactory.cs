@@ -26,6 +26,14 @@ namespace Circuit
             { 269, (s, xa, ya, xb, yb, f, st) => new MicrophoneElm (s, xa, ya, xb, yb, f, st) },
             { 280, (s, xa, ya, xb, yb, f, st) => new ThermistorElm (s, xa, ya, xb, yb, f, st) },
             { 299, (s, xa, ya, xb, yb, f, st) => new GaugeElm (s, xa, ya, xb, yb, f, st) },
+            { 'I', (s, xa, ya, xb, yb, f, st) => new InverterElm (s, xa, ya, xb, yb, f, st) },
+            { 154, (s, xa, ya, xb, yb, f, st) => new XorGateElm (s, xa, ya, xb, yb, f, st) },
+            { 155, (s, xa, ya, xb, yb, f, st) => new DFlipFlopElm (s, xa, ya, xb, yb, f, st) },
+            { 157, (s, xa, ya, xb, yb, f, st) => new SevenSegElm (s, xa, ya, xb, yb, f, st) },
+            { 164, (s, xa, ya, xb, yb, f, st) => new CounterElm (s, xa, ya, xb, yb, f, st) },
+            { 165, (s, xa, ya, xb, yb, f, st) => new TimerElm (s, xa, ya, xb, yb, f, st) },
+            { 166, (s, xa, ya, xb, yb, f, st) => new DacElm (s, xa, ya, xb, yb, f, st) },
+            { 167, (s, xa, ya, xb, yb, f, st) => new AdcElm (s, xa, ya, xb, yb, f, st) },
             { (int)Constants.SerializationIdentifier.PhotoresistorElm, (s, xa, ya, xb, yb, f, st) => new PhotoresistorElm (s, xa, ya, xb, yb, f, st) },
         };
 
