@@ -26,6 +26,15 @@ namespace Circuit
             { 269, (s, xa, ya, xb, yb, f, st) => new MicrophoneElm (s, xa, ya, xb, yb, f, st) },
             { 280, (s, xa, ya, xb, yb, f, st) => new ThermistorElm (s, xa, ya, xb, yb, f, st) },
             { 299, (s, xa, ya, xb, yb, f, st) => new GaugeElm (s, xa, ya, xb, yb, f, st) },
+            { 150, (s, xa, ya, xb, yb, f, st) => new AndGateElm (s, xa, ya, xb, yb, f, st) },
+            { 151, (s, xa, ya, xb, yb, f, st) => new NandGateElm (s, xa, ya, xb, yb, f, st) },
+            { 156, (s, xa, ya, xb, yb, f, st) => new JKFlipFlopElm (s, xa, ya, xb, yb, f, st) },
+            { 201, (s, xa, ya, xb, yb, f, st) => new AccelerometerElm (s, xa, ya, xb, yb, f, st) },
+            { 202, (s, xa, ya, xb, yb, f, st) => new BcdToSevenSegElm (s, xa, ya, xb, yb, f, st) },
+            { 242, (s, xa, ya, xb, yb, f, st) => new ArduinoElm (s, xa, ya, xb, yb, f, st) },
+            { 274, (s, xa, ya, xb, yb, f, st) => new IC7400Elm (s, xa, ya, xb, yb, f, st) },
+            { 275, (s, xa, ya, xb, yb, f, st) => new IC4000Elm (s, xa, ya, xb, yb, f, st) },
+            { 278, (s, xa, ya, xb, yb, f, st) => new IC78xxElm (s, xa, ya, xb, yb, f, st) },
             { (int)Constants.SerializationIdentifier.PhotoresistorElm, (s, xa, ya, xb, yb, f, st) => new PhotoresistorElm (s, xa, ya, xb, yb, f, st) },
         };
 

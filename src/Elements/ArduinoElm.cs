@@ -95,6 +95,14 @@ namespace Circuit.Elements
         {
         }
 
+        /// <summary>
+        /// Nothing runs the sketch in this version: only the 3V3 pin is driven, at its voltage.
+        /// </summary>
+        public override void doStep()
+        {
+            Circuit.updateVoltageSource(0, nodes[1], pins[1].voltSource, pins[1].Voltage);
+        }
+
         public override int getVoltageSourceCount()
         {
             return 1;

@@ -1,5 +1,3 @@
-using CircuitDroid;
-
 namespace Circuit.Elements
 {
 	/// <summary>

@@ -1,5 +1,3 @@
-using Circuit.CrossGraphics;
-
 namespace Circuit.Elements
 {
     /// <summary>
