@@ -153,6 +153,10 @@ namespace Circuit.Elements
                 }
             }
             execute();
+            // After a pin changes role the sources are renumbered by the next analysis; until
+            // then a new output's voltSource is stale, so nothing is driven this step.
+            if (_ic != null && _ic.NeedsAnalysis)
+                return;
             double ov = _ic == null ? 5 : _ic.HighOutputDifferentialVoltage;
             // The output voltage is the chip's ground plus either 0 or the high level. For
             // example, with VSS at 0 V and VDD at 10 V, a CMOS output drives 10 V.

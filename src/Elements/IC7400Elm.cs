@@ -417,9 +417,10 @@ namespace Circuit.Elements
             }
 
             /// <summary>
-            /// pr and clr are the preset and clear pin indices. lclk is the clock level from the
-            /// previous step and clk the current one. Q only follows D when neither preset nor
-            /// clear branch matched and the clock went from low to high.
+            /// pr and clr are the preset and clear pin indices, both active low: preset sets Q,
+            /// clear resets it, and both low drive Q and Q-bar high. lclk is the clock level from
+            /// the previous step and clk the current one. Q only follows D when neither preset nor
+            /// clear is low and the clock went from low to high.
             /// </summary>
             static void ExecuteDFlipFlop(int pr, int clr, int d, int q, int qn, bool lclk, bool clk, Pin[] pins)
             {
@@ -433,13 +434,13 @@ namespace Circuit.Elements
                 }
                 else if (sPr && !sClr)
                 {
-                    pins[q].value = true;
-                    pins[qn].value = false;
+                    pins[q].value = false;
+                    pins[qn].value = true;
                 }
                 else if (!sPr && !sClr)
                 {
                     pins[q].value = true;
-                    pins[qn].value = false;
+                    pins[qn].value = true;
                 }
                 else if (!lclk && clk != false) //Raising Edge.
                 {
@@ -792,7 +793,7 @@ namespace Circuit.Elements
         }
 
         /// <summary>
-        /// Edge-triggered JK flip-flop holding its own state. It acts on low-to-high clock
+        /// Edge-triggered JK flip-flop holding its own state. It acts on high-to-low clock
         /// transitions.
         /// </summary>
         class JK //Used for IC7493 (Counter)
@@ -809,7 +810,7 @@ namespace Circuit.Elements
                 }
                 else
                 {
-                    if (clock && !_lastClock) //Raising Edge.
+                    if (!clock && _lastClock) //Falling Edge.
                     {
                         if (!j && !k)
                         {
@@ -838,7 +839,7 @@ namespace Circuit.Elements
         }
 
         /// <summary>
-        /// Four JK stages with J = K = true, so every stage toggles on each rising edge of its
+        /// Four JK stages with J = K = true, so every stage toggles on each falling edge of its
         /// clock.
         /// </summary>
         class IC7493 : IC
@@ -892,11 +893,9 @@ namespace Circuit.Elements
 
                 _a.Execute(true, true, pins[13].value, reset);
                 _b.Execute(true, true, pins[0].value, reset);
-                // Stages C and D are clocked by the QB and QC pin values left from the previous
-                // step, because those pins are only rewritten below. A toggle therefore ripples to
-                // the next stage one step later.
-                _c.Execute(true, true, pins[8].value, reset);
-                _d.Execute(true, true, pins[7].value, reset);
+                // Stages C and D are clocked by the new QB and QC, so B, C and D count up together.
+                _c.Execute(true, true, _b.Q, reset);
+                _d.Execute(true, true, _c.Q, reset);
 
                 pins[11].value = _a.Q;
                 pins[8].value = _b.Q;
@@ -1120,8 +1119,8 @@ namespace Circuit.Elements
                 var mrL = pins[9].value;
                 var ds = pins[13].value;
 
-                // Enabled outputs with master reset asserted clears the shift stage and Q7S.
-                if (!oeL && !mrL) //Q7S = 0..
+                // Master reset asserted clears the shift stage and Q7S.
+                if (!mrL) //Q7S = 0..
                 {
                     pins[8].value = false; //Q7S is separate from SR2..
 
@@ -1131,7 +1130,7 @@ namespace Circuit.Elements
                     }
                 }
 
-                if (st_cp && !oeL && !mrL) //Latch the SR1 Output.. - Q7S is low if all _qs[i]=0..
+                if (st_cp && !mrL) //Latch the SR1 Output.. - Q7S is low if all _qs[i]=0..
                 {
                     pins[8].value = false; //Q7S is separate from SR2..
 
@@ -1146,33 +1145,26 @@ namespace Circuit.Elements
                     pins[14].value = false;
                 }
 
-                // With OE high the parallel outputs are taken out of the output role.
-                // NeedsAnalysis is raised only if a pin was an output before, so the circuit is
-                // re-analysed once per change.
-                if (oeL && !mrL)
+                // OE high takes the parallel outputs out of the output role (3-state) and OE low
+                // gives them back with the latched values. NeedsAnalysis is raised only when the
+                // role changes, so the circuit is re-analysed once per change.
+                if (pins[14].output == oeL)
                 {
-                    for (int i = 0; i < 8; i++)
-                    {
-                        _qs[i] = false;
-                    }
-
-                    pins[8].value = false;
+                    NeedsAnalysis = true;
 
                     for (int i = 0; i <= 6; i++)
                     {
-                        NeedsAnalysis = NeedsAnalysis || pins[i].output; //3-State..
-                        pins[i].output = false; //3-State..
-                        pins[i].value = false;
+                        pins[i].output = !oeL; //3-State..
+                        pins[i].value = _q[i + 1];
                     }
 
-                    NeedsAnalysis = NeedsAnalysis || pins[14].output; //3-State..
-                    pins[14].output = false;
-                    pins[14].value = false;
+                    pins[14].output = !oeL;
+                    pins[14].value = _q[0];
                 }
 
                 // On a shift clock edge the storage latch is loaded first, from the shift stage as
                 // it was before this shift.
-                if (sh_cp && !oeL) //Normal Condition..
+                if (sh_cp) //Normal Condition..
                 {
                     if (mrL) //_qs[i]=0, No Shifting..
                     {
@@ -1210,7 +1202,7 @@ namespace Circuit.Elements
                 // storage latch.
                 if (!sh_cp) //Shifted..
                 {
-                    if (st_cp && !oeL)
+                    if (st_cp)
                     {
                         if (mrL) //_qs[i]=0, No Shifting..
                         {
@@ -1827,7 +1819,7 @@ namespace Circuit.Elements
 
                             if (countT && countP)
                             {
-                                _count = (_count + 1) & 31;
+                                _count = (_count + 1) & 15;
                             }
                         }
                     }

@@ -1,0 +1,210 @@
+using System.Linq;
+using Circuit;
+using Circuit.Elements;
+using Xunit;
+using static Circuit.Tests.SimulatorTests;
+
+namespace Circuit.Tests
+{
+    /// <summary>
+    /// Gates and chips driven by rails. Pins sit 32 apart: a chip's west pins go down from its
+    /// point1, east pins are (sizeX + 1) * 32 to the right (a 14- or 16-pin DIP: x = 128, pin
+    /// n - 1 at the top). Outputs are read through 100 kΩ probes to ground.
+    /// </summary>
+    public class ChipTests
+    {
+        const string H = "$ 1 32 0.001 0 5 50 White 1024 1024 false\n\n";
+
+        static string Rail(int x, int y, double v)
+        {
+            return "R " + x + " " + y + " " + (x - 32) + " " + y + " 0 0 40 " + CircuitElm.DV(v) + " 0 0 0.5 \n";
+        }
+
+        static string Probe(int x, int y)
+        {
+            return "r " + x + " " + y + " " + x + " " + (y + 16) + " 0 100000\ng " + x + " " + (y + 16) + " " + x + " " + (y + 48) + " 0\n";
+        }
+
+        static double Out(CirSim sim, int probe)
+        {
+            return Elm<ResistorElm>(sim, probe).getVoltageDiff();
+        }
+
+        static void Set(CirSim sim, int rail, double v, int steps = 3)
+        {
+            var ei = Elm<RailElm>(sim, rail).GetEditValues().First();
+            ei.Value = v;
+            sim.SetEditValue(ei);
+            for (int i = 0; i < steps; i++) {
+                sim.Update(true);
+            }
+            Assert.False(sim.HasError, sim.ErrorMessage);
+        }
+
+        [Theory]
+        [InlineData(150, "0001")]
+        [InlineData(151, "1110")]
+        public void GatesFollowTheirTruthTables(int type, string table)
+        {
+            for (int i = 0; i < 4; i++) {
+                var sim = Run(H + type + " 0 0 96 0 0 2\n" + Rail(0, -32, 5 * (i >> 1)) + Rail(0, 32, 5 * (i & 1)) + Probe(96, 0), 2);
+                Assert.Equal(table[i] == '1' ? 5 : 0, Out(sim, 0), 6);
+            }
+        }
+
+        [Fact]
+        public void JKFlipFlopTogglesOnFallingClockEdges()
+        {
+            var sim = Run(H + "156 0 0 0 64 0\n" + Rail(0, 0, 5) + Rail(0, 32, 0) + Rail(0, 64, 5) + Probe(96, 0) + Probe(96, 64), 2);
+            Assert.Equal(0, Out(sim, 0), 6);
+            Assert.Equal(5, Out(sim, 1), 6);
+            Set(sim, 1, 5);
+            Assert.Equal(0, Out(sim, 0), 6);
+            Set(sim, 1, 0);
+            Assert.Equal(5, Out(sim, 0), 6);
+            Assert.Equal(0, Out(sim, 1), 6);
+            Set(sim, 1, 5);
+            Set(sim, 1, 0);
+            Assert.Equal(0, Out(sim, 0), 6);
+        }
+
+        [Fact]
+        public void BcdDecoderLightsTheSegmentsOfFive()
+        {
+            // Inputs D, C, B, A go down the west side; segments a to g down the east side.
+            var probes = string.Concat(Enumerable.Range(0, 7).Select(k => Probe(96, 32 * k)));
+            var sim = Run(H + "202 0 0 0 64 0\n" + Rail(0, 32, 5) + Rail(0, 96, 5) + probes, 2);
+            var lit = string.Concat(Enumerable.Range(0, 7).Select(k => Out(sim, k) > 2.5 ? "1" : "0"));
+            Assert.Equal("1011011", lit);
+        }
+
+        [Fact]
+        public void Ttl7400NandsItsInputsOnlyWhenPowered()
+        {
+            foreach (var vcc in new[] { 5.0, 3.0 }) {
+                var sim = Run(H + "274 0 0 0 64 0 7400\n" + Rail(128, 0, vcc) + "g 0 192 0 224 0\n" +
+                    Rail(0, 0, 5) + Rail(0, 32, 5) + Rail(0, 96, 5) + Probe(0, 64) + Probe(0, 160), 3);
+                Assert.Equal(0, Out(sim, 0), 6);
+                Assert.Equal(vcc == 5 ? 5 : 0, Out(sim, 1), 6);
+            }
+        }
+
+        [Fact]
+        public void Cmos4001ThresholdAndHighFollowTheSupply()
+        {
+            // VDD 10 V: true above 7 V, high outputs at 10 V.
+            var sim = Run(H + "275 0 0 0 64 0 4001\n" + Rail(128, 0, 10) + "g 0 192 0 224 0\n" +
+                Rail(0, 0, 6) + Probe(0, 64), 3);
+            Assert.Equal(10, Out(sim, 0), 6);
+            Set(sim, 1, 8);
+            Assert.Equal(0, Out(sim, 0), 6);
+        }
+
+        [Fact]
+        public void D7474PresetSetsAndClearResets()
+        {
+            // CLR1 (0,0), PR1 (0,96), Q1 (0,128), Q1-bar (0,160); GND (0,192), VCC (128,0).
+            var sim = Run(H + "274 0 0 0 64 0 7474\n" + Rail(128, 0, 5) + "g 0 192 0 224 0\n" +
+                Rail(0, 0, 5) + Rail(0, 96, 0) + Probe(0, 128) + Probe(0, 160), 3);
+            Assert.Equal(5, Out(sim, 0), 6);
+            Assert.Equal(0, Out(sim, 1), 6);
+            Set(sim, 2, 5, 1);
+            Set(sim, 1, 0);
+            Assert.Equal(0, Out(sim, 0), 6);
+            Assert.Equal(5, Out(sim, 1), 6);
+        }
+
+        [Fact]
+        public void Shift74595OutputEnableDisablesAndRestoresTheOutputs()
+        {
+            // East side from the top: VCC, Q0, DS, OE, STCP, SHCP, MR; GND at (0,224).
+            var sim = Run(H + "274 0 0 0 64 0 74595\n" + Rail(128, 0, 5) + "g 0 224 0 256 0\n" +
+                Rail(128, 64, 5) + Rail(128, 96, 0) + Rail(128, 128, 0) + Rail(128, 160, 0) + Rail(128, 192, 5) +
+                Probe(128, 32), 3);
+            Set(sim, 4, 5);
+            Set(sim, 4, 0);
+            Assert.Equal(0, Out(sim, 0), 6);
+            Set(sim, 3, 5);
+            Assert.Equal(5, Out(sim, 0), 6);
+            Set(sim, 2, 5);
+            Assert.Equal(0, Out(sim, 0), 3);
+            Set(sim, 2, 0);
+            Assert.Equal(5, Out(sim, 0), 6);
+        }
+
+        [Fact]
+        public void Counter7493CountsUpOnFallingEdges()
+        {
+            // INB (0,0), VCC (0,128); GND (128,128), QD (128,96), QB (128,160), QC (128,192).
+            var sim = Run(H + "274 0 0 0 64 0 7493\n" + Rail(0, 128, 5) + "g 128 128 128 160 0\n" + Rail(0, 0, 0) +
+                Probe(128, 160) + Probe(128, 192) + Probe(128, 96), 3);
+            for (int n = 1; n <= 5; n++) {
+                Set(sim, 1, 5);
+                Set(sim, 1, 0);
+                int count = Enumerable.Range(0, 3).Sum(k => Out(sim, k) > 2.5 ? 1 << k : 0);
+                Assert.Equal(n, count);
+            }
+        }
+
+        [Fact]
+        public void Regulator7805HoldsFiveVoltsAboveItsDropout()
+        {
+            // IN (0,0), OUT (128,0), GND (64,64).
+            var sim = Run(H + "278 0 0 0 64 0\n" + Rail(0, 0, 12) + "g 64 64 64 96 0\n" + Probe(128, 0), 2);
+            Assert.Equal(5, Out(sim, 0), 6);
+            Set(sim, 0, 7);
+            Assert.Equal(0, Out(sim, 0), 6);
+        }
+
+        [Fact]
+        public void AccelerometerAndArduinoDriveTheirOutputs()
+        {
+            // Accelerometer X at (96,0); the Arduino's 3V3 pin is the fifth west pin.
+            var sim = new CirSim(new NoCircuitRepo());
+            sim.GetCurrentAccel = a => a[0] = 0.5;
+            sim.ReadDump(H + "201 0 0 0 64 0 4\n" + Probe(96, 0) + "242 0 256 0 320 0 \n" + Probe(0, 384));
+            sim.Update(true);
+            Assert.False(sim.HasError, sim.ErrorMessage);
+            Assert.Equal(2, Out(sim, 0), 6);
+            Assert.Equal(3.3, Out(sim, 1), 6);
+        }
+
+        [Fact]
+        public void ChipsAndGatesRoundTripThroughTheirDumps()
+        {
+            var lines = new[] {
+                "150 0 0 96 0 0 3",
+                "156 0 0 0 64 1024",
+                "202 0 0 0 64 0",
+                "274 0 0 0 64 0 7493",
+                "275 0 0 0 64 2048 4017",
+                "278 0 0 0 64 0 7812",
+                "201 0 0 0 64 0 2.5",
+                "242 0 0 0 64 0 " + System.Uri.EscapeDataString("void setup()\n{\n}"),
+            };
+            foreach (var line in lines) {
+                var sim = new CirSim(new NoCircuitRepo());
+                sim.ReadDump(H + line + "\n");
+                Assert.Equal(line, sim.GetAllElements().Single().dump());
+            }
+            // An unknown chip name falls back to the default chip.
+            var d = new CirSim(new NoCircuitRepo());
+            d.ReadDump(H + "274 0 0 0 64 0 ?\n");
+            Assert.Equal("274 0 0 0 64 0 7400", d.GetAllElements().Single().dump());
+        }
+
+        [Fact]
+        public void FlipXMovesTheWestPinsEast()
+        {
+            var sim = new CirSim(new NoCircuitRepo());
+            sim.ReadDump(H + "156 0 0 0 64 0\n");
+            var jk = sim.GetAllElements().Single();
+            var ei = jk.GetEditValues().First();
+            ei.checkbox.Checked = true;
+            sim.SetEditValue(ei);
+            Assert.Equal(new CircuitPoint(96, 0), jk.getPost(0));
+            Assert.Equal(new CircuitPoint(0, 0), jk.getPost(3));
+            Assert.StartsWith("156 0 0 0 64 1024", jk.dump());
+        }
+    }
+}
