@@ -89,9 +89,9 @@ namespace Circuit.Tests
             var c = Posts(counter);
             string dac = $"166 {c[0].X} 0 {c[0].X} 96 0";
             var d = Posts(dac);
-            // A 1 kHz clock rising at 0.5, 1.5 and 2.5 ms; the DAC shows the count.
+            // A 1 kHz clock rising at 0.5, 1.5 and 2.5 ms (falling at 1 and 2); the DAC shows the count.
             var sim = SimulatorTests.Run(Header(1e-4) + counter + "\n" + dac + "\n" +
-                Rail(c[4], "2 1000 -2.5 2.5 0 0.5") + Dc(d[5], 5) + Probe(d[4]), 32);
+                Rail(c[4], "2 1000 -2.5 2.5 0 0.5") + Dc(d[5], 5) + Probe(d[4]), 30);
             Assert.Equal(3 * 5 / 16.0, Volts(sim), 6);
             Assert.Contains("Count = 3", SimulatorTests.Elm<CounterElm>(sim).Infos);
         }
