@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using CrossGraphics;
 using System.Drawing;
+using Color = CrossGraphics.Color;
 
 namespace Circuit
 {

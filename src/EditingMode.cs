@@ -590,6 +590,12 @@ namespace Circuit
                 _selElm.TouchesCancelled(touches);
             }
             CloseMoveContainer();
+            // The undo step a drag opened is closed with what has moved so far.
+            if (_performedMove)
+            {
+                circuit.EndEdit();
+                _performedMove = false;
+            }
 
             Reset();
             View.RedrawInter();

@@ -189,6 +189,9 @@ namespace Circuit
         public override void TouchesCancelled (CirSim circuit, CanvasTouch[] touches)
         {
             base.TouchesCancelled (circuit, touches);
+            if (_wiring) {
+                circuit.CancelEdit ();
+            }
             _wiring = false;
             _strokes.Clear ();
             _wiringTouch = IntPtr.Zero;
