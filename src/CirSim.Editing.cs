@@ -257,8 +257,9 @@ namespace Circuit
 
         /// <summary>
         /// The nearest post or resize handle within radius; failing that, the element whose body
-        /// is within half the radius (a wire by its line, others by their box). Ties go to a
-        /// selected element, then to the topmost. Never null.
+        /// is within half the radius (a wire by its line, others by their box). Equal post hits go
+        /// to a selected element, then to the topmost; equal body hits to the smallest box. Never
+        /// null.
         /// </summary>
         public Hit HitTest (PointF p, float radius)
         {
