@@ -563,8 +563,8 @@ namespace Circuit
         public void stampVCVS (int n1, int n2, double coef, int vs)
         {
             int vn = VoltageSourceRow (vs);
-            stampMatrix (vn, n1, coef);
-            stampMatrix (vn, n2, -coef);
+            stampMatrix (vn, n1, -coef);
+            stampMatrix (vn, n2, coef);
         }
 
         /// <summary>
