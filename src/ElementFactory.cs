@@ -26,6 +26,15 @@ namespace Circuit
             { 269, (s, xa, ya, xb, yb, f, st) => new MicrophoneElm (s, xa, ya, xb, yb, f, st) },
             { 280, (s, xa, ya, xb, yb, f, st) => new ThermistorElm (s, xa, ya, xb, yb, f, st) },
             { 299, (s, xa, ya, xb, yb, f, st) => new GaugeElm (s, xa, ya, xb, yb, f, st) },
+            { 'd', (s, xa, ya, xb, yb, f, st) => new DiodeElm (s, xa, ya, xb, yb, f, st) },
+            { 162, (s, xa, ya, xb, yb, f, st) => new LedElm (s, xa, ya, xb, yb, f, st) },
+            { 'z', (s, xa, ya, xb, yb, f, st) => new ZenerElm (s, xa, ya, xb, yb, f, st) },
+            { 177, (s, xa, ya, xb, yb, f, st) => new ScrElm (s, xa, ya, xb, yb, f, st) },
+            { 't', (s, xa, ya, xb, yb, f, st) => new TransistorElm (s, xa, ya, xb, yb, f, st) },
+            { 'f', (s, xa, ya, xb, yb, f, st) => new MosfetElm (s, xa, ya, xb, yb, f, st) },
+            { 'j', (s, xa, ya, xb, yb, f, st) => new JfetElm (s, xa, ya, xb, yb, f, st) },
+            { 'a', (s, xa, ya, xb, yb, f, st) => new OpAmpElm (s, xa, ya, xb, yb, f, st) },
+            { 228, (s, xa, ya, xb, yb, f, st) => new VoltageComparatorElm (s, xa, ya, xb, yb, f, st) },
             { (int)Constants.SerializationIdentifier.PhotoresistorElm, (s, xa, ya, xb, yb, f, st) => new PhotoresistorElm (s, xa, ya, xb, yb, f, st) },
         };
 
