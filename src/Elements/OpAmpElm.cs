@@ -14,8 +14,10 @@ namespace Circuit.Elements
 
         protected double minOut, maxOut;
         double gain;
-        // -1 held at minOut, 0 linear, 1 held at maxOut.
-        int mode;
+        // -1 held at minOut, 0 linear, 1 held at maxOut; leftRail is the rail just left for the
+        // linear region.
+        int mode = 1, leftRail;
+        bool started;
         CircuitPoint in1, in2, in1Lead, in2Lead, outLead;
         CircuitPoint[] triangle;
 
@@ -110,7 +112,9 @@ namespace Circuit.Elements
         public override void reset()
         {
             base.reset();
-            mode = 0;
+            mode = 1;
+            leftRail = 0;
+            started = false;
         }
 
         public override void stamp()
@@ -120,13 +124,27 @@ namespace Circuit.Elements
         }
 
         /// <summary>
-        /// Linear while gain (V+ - V-) lies within the rails, else held at the rail it passed;
-        /// a change of region needs another iteration.
+        /// Linear while gain (V+ - V-) lies within the rails, else held at the rail it passed; a
+        /// change of region needs another iteration. Held at a rail, the output goes linear once
+        /// the rail is no longer passed; if the linear solution then lies past that same rail, the
+        /// feedback is positive and the output runs to the other rail. After a reset the output
+        /// starts at maxOut, so a circuit balanced at zero still starts.
         /// </summary>
         public override void doStep()
         {
             double x = gain * (volts[1] - volts[0]);
-            int m = x > maxOut ? 1 : x < minOut ? -1 : 0;
+            int m = mode;
+            if (started && mode == 0) {
+                m = x > maxOut ? 1 : x < minOut ? -1 : 0;
+                if (m != 0 && m == leftRail) {
+                    m = -m;
+                }
+                leftRail = 0;
+            } else if (started && (mode == 1 ? x < maxOut : x > minOut)) {
+                m = 0;
+                leftRail = mode;
+            }
+            started = true;
             if (m != mode) {
                 Circuit.Converged = false;
                 mode = m;

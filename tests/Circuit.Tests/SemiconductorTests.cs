@@ -123,6 +123,24 @@ namespace Circuit.Tests
         }
 
         [Fact]
+        public void SchmittTriggerHoldsItsRailUntilThePassedThreshold()
+        {
+            // in+ = out / 2; in- switched between 0 and 10 V. The output starts at the top rail.
+            var sim = SimulatorTests.Run(Head + "a 0 0 128 0 0\nr 128 0 128 64 0 10000\nw 128 64 0 64 0\nw 0 64 0 32 0\n" +
+                "r 0 32 -64 32 0 10000\ng -64 32 -64 96 0\n" + Rail(-128, -32, 10) + "s -128 -32 0 -32 0 1 false\n" +
+                "r 0 -32 0 -96 0 10000\ng 0 -96 0 -160 0\n", 2);
+            var amp = SimulatorTests.Elm<OpAmpElm>(sim);
+            var sw = SimulatorTests.Elm<SwitchElm>(sim);
+            foreach (var expected in new[] { 15.0, -15.0, -15.0 }) {
+                Assert.Equal(expected, amp.getScopeValue(3), 6);
+                sw.toggle(new CircuitElm[] { sw });
+                sim.SetNeedsAnalysis();
+                sim.Update(true);
+                Assert.False(sim.HasError, sim.ErrorMessage);
+            }
+        }
+
+        [Fact]
         public void TemplatesDrawAndDumpBackTheirTokens()
         {
             var sim = new CirSim(new NoCircuitRepo());
