@@ -1,12 +1,4 @@
 using System;
-using Android.Content;
-using Android.Views;
-using Android.Widget;
-using Android.App;
-using Android.Support.V7.Widget;
-using Circuit.Converters;
-using Java.Lang;
-using Android.Graphics;
 
 namespace Circuit
 {
