@@ -44,6 +44,8 @@ namespace Circuit.Tests
         [Theory]
         [InlineData(150, "0001")]
         [InlineData(151, "1110")]
+        [InlineData(152, "0111")]
+        [InlineData(153, "1000")]
         public void GatesFollowTheirTruthTables(int type, string table)
         {
             for (int i = 0; i < 4; i++) {
