@@ -857,7 +857,8 @@ namespace Circuit
         #region Dump
 
         /// <summary>
-        /// Writes the settings line, the scope line and one line per element:
+        /// Writes the settings line, the scope line and one line per element, each named element
+        /// followed by "% name":
         /// "$ flags gridSize timeStep currentSpeed voltageRange speed theme width height keepConnected".
         /// </summary>
         public string DumpCircuit ()
@@ -876,6 +877,10 @@ namespace Circuit
                 sb.Append (scopes).Append ('\n');
                 foreach (var e in _elements) {
                     sb.Append (e.dump ()).Append ('\n');
+                    if (!string.IsNullOrEmpty (e.Name)) {
+                        // A named element is followed by its name line.
+                        sb.Append ("% ").Append (Uri.EscapeDataString (e.Name)).Append ('\n');
+                    }
                 }
                 return sb.ToString ();
             }
@@ -899,6 +904,7 @@ namespace Circuit
                     SimTime = 0;
                 }
                 string scopeLine = null;
+                CircuitElm last = null;
                 var lines = (dump ?? "").Replace ("\r", "").Split ('\n');
                 for (int li = 0; li < lines.Length; li++) {
                     var line = lines[li];
@@ -915,8 +921,15 @@ namespace Circuit
                     if (string.IsNullOrWhiteSpace (line)) {
                         continue;
                     }
+                    if (line.StartsWith ("% ", StringComparison.Ordinal)) {
+                        if (last != null) {
+                            last.Name = Uri.UnescapeDataString (line.Substring (2).Trim ());
+                        }
+                        continue;
+                    }
                     try {
                         var e = ElementFactory.Create (this, line);
+                        last = e;
                         if (e != null) {
                             e.Circuit = this;
                             e.UpdatePoints ();
@@ -926,6 +939,7 @@ namespace Circuit
                             ReportBadLine ("Unknown element type: " + line, quiet);
                         }
                     } catch (Exception ex) {
+                        last = null;
                         ReportBadLine ("Bad element line: " + line + ": " + ex.Message, quiet);
                     }
                 }

@@ -40,6 +40,7 @@ namespace Circuit.Elements
             }
             catch { }
             SetupPins();
+            SetLabels();
         }
 
         protected DigitalIC MakeIC(string name)

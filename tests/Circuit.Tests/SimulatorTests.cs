@@ -155,6 +155,14 @@ namespace Circuit.Tests
                 var again = ElementFactory.Create(sim, e.dump());
                 Assert.Equal(e.dump(), again.dump());
             }
+            // Names survive a dump and read, as expressions refer to them.
+            var named = new CirSim(new NoCircuitRepo());
+            named.ReadDump(Template);
+            named.GetAllElements()[1].Name = "R 1";
+            var text = named.DumpCircuit();
+            named.ReadDump(text);
+            Assert.Equal("R 1", named.GetAllElements()[1].Name);
+            Assert.Equal(text, named.DumpCircuit());
         }
     }
 }
