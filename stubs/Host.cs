@@ -310,11 +310,13 @@ namespace Android.App
 			a.OnOptionsItemSelected(item);
 		});
 
-		/// <summary>Types the text key by key, then Enter.</summary>
-		public static void Text(int id, string text) => Do(() => {
-			var t = Need(Find(id) as TextView, "text field " + NameOf(id));
-			foreach (var ch in text) t.HostKey(Keycode.Unknown, ch);
-			t.HostKey(Keycode.Enter, null);
+		/// <summary>Types the text key by key (replacing what was there), then Enter, into the view or (position >= 0) the first text field of a row.</summary>
+		public static void Text(int id, string text, int position = -1) => Do(() => {
+			var v = Find(id);
+			if (position >= 0) v = Shown(Need(v as AdapterView, "list " + NameOf(id)).Row(position)).FirstOrDefault(x => x is EditText);
+			var t = Need(v as TextView, "text field " + NameOf(id));
+			for (var i = 0; i < text.Length; i++) t.HostKey(Keycode.Unknown, text[i], i == 0);
+			t.HostKey(Keycode.Enter, null, false);
 		});
 
 		public static void Ok() => Do(() => Need(Dialog as AlertDialog, "dialog").Press(-1));
@@ -399,7 +401,7 @@ namespace Android.App
 			}
 			foreach (var d in dialogs) {
 				var ad = d as AlertDialog;
-				sb.AppendLine($"  dialog {Q(ad?.title)}" + (ad?.message != null ? " " + Q(ad.message) : ""));
+				sb.AppendLine("  dialog" + (ad?.title != null ? " " + Q(ad.title) : "") + (ad?.message != null ? " " + Q(ad.message) : ""));
 				Dump(sb, d.view, "    ");
 				if (ad?.items != null) sb.AppendLine("    choose: " + string.Join("  ", ad.items.Select((s, i) => (i == ad.checkedItem ? "*" : "") + i + " " + Q(s))));
 				if (ad?.positive.text != null) sb.AppendLine("    ok " + Q(ad.positive.text));

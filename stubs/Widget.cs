@@ -84,7 +84,7 @@ namespace Android.Widget
 			}
 		}
 
-		View Row(int position)
+		internal View Row(int position)
 		{
 			if (position < 0 || position >= Rows.Count) throw new InvalidOperationException("no row " + position);
 			if (!adapter.IsEnabled(position)) throw new InvalidOperationException("row " + position + " is disabled");
@@ -171,10 +171,10 @@ namespace Android.Widget
 		public void SetMaxLines(int maxlines) => MaxLines = maxlines;
 		public void SetMinEms(int minems) { }
 
-		/// <summary>A typed key: the text takes the character unless a KeyPress handler took the key.</summary>
-		internal void HostKey(Keycode code, char? ch)
+		/// <summary>A typed key: the text takes the character (replacing all, as after select-all) unless a KeyPress handler took the key.</summary>
+		internal void HostKey(Keycode code, char? ch, bool replace)
 		{
-			if (!HostKey(code) && ch != null) Text += ch;
+			if (!HostKey(code) && ch != null) Text = (replace ? "" : Text) + ch;
 		}
 	}
 

@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.Widget;
+using Circuit.Droid;
+using Xunit;
+
+namespace Circuit.Tests
+{
+    public class AndroidScreenTests
+    {
+        [Fact]
+        public void HomeListsItsFourItemsBelowADisabledHeader()
+        {
+            Host.StorageRoot = Path.Combine(Path.GetTempPath(), "circuit-tests-device");
+            var home = Host.Launch(typeof(HomeActivity));
+            var list = home.FindViewById<ListView>(Resource.Id.listView);
+
+            var titles = Enumerable.Range(1, 4).Select(i => list.Adapter.GetView(i, null, list).FindViewById<TextView>(Resource.Id.label).Text);
+            Assert.Equal(new[] { "Open Circuit", "Restore Examples", "User Manual", "Support" }, titles);
+            Assert.Throws<InvalidOperationException>(() => Host.Item(Resource.Id.listView, 0));
+
+            // Clicks count the header row, so the last row (Support) sends the e-mail chooser.
+            Host.Item(Resource.Id.listView, 4);
+            Assert.Equal(Intent.ActionChooser, Host.Sent.Last().Action);
+        }
+    }
+}
