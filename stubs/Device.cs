@@ -4,7 +4,6 @@
 // frame while running), the settings plug-in replaced by a file of values, and one placeholder type for each
 // namespace the app only names in `using` lines.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -94,11 +93,9 @@ namespace Android.Media
 		}
 	}
 
-	/// <summary>Reads the samples queued in Microphone, silence when it runs dry.</summary>
+	/// <summary>Reads the samples queued in Host.Microphone, silence when it runs dry.</summary>
 	public class AudioRecord
 	{
-		public static readonly ConcurrentQueue<short> Microphone = new ConcurrentQueue<short>();
-
 		public AudioRecord(AudioSource audioSource, int sampleRateInHz, ChannelIn channelConfig, Encoding audioFormat, int bufferSizeInBytes) { }
 
 		public bool Recording { get; private set; }
@@ -109,7 +106,7 @@ namespace Android.Media
 
 		public int Read(short[] audioData, int offsetInShorts, int sizeInShorts)
 		{
-			for (var i = 0; i < sizeInShorts; i++) audioData[offsetInShorts + i] = Microphone.TryDequeue(out var s) ? s : (short)0;
+			for (var i = 0; i < sizeInShorts; i++) audioData[offsetInShorts + i] = Host.Microphone.TryDequeue(out var s) ? s : (short)0;
 			return sizeInShorts;
 		}
 	}

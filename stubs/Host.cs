@@ -41,6 +41,8 @@ namespace Android.App
 		public static readonly List<Intent> Sent = new List<Intent>();
 		public static readonly SensorManager Sensors = new SensorManager();
 		public static readonly List<Android.Media.AudioTrack> AudioTracks = new List<Android.Media.AudioTrack>();
+		/// <summary>Samples the microphone will hear (16-bit), read by AudioRecord.</summary>
+		public static readonly System.Collections.Concurrent.ConcurrentQueue<short> Microphone = new System.Collections.Concurrent.ConcurrentQueue<short>();
 		/// <summary>Host clock in milliseconds; only Wait moves it.</summary>
 		public static long Time { get; private set; }
 
