@@ -168,7 +168,7 @@ namespace Circuit.Droid
 		bool ExamplesFolderExists () {
 			try {
 				var examplesPath = System.IO.Path.Combine ("Circuits", "Examples");
-				return System.IO.Directory.Exists (examplesPath);
+				return System.IO.Directory.Exists (FileManager.GetAbsolutePath (examplesPath, this));
 			}
 			catch (System.Exception ex) {
 				Log.Error (ex);

@@ -62,6 +62,7 @@ namespace Circuit.Droid
 		protected override void OnCreate(Bundle bundle)
 		{
 			base.OnCreate(bundle);
+			SubcircuitRepo.RootFolder = CircuitFolderReference.RootFolderPath;
 
 			// Only the first activity creates and opens the store. A failed Open is logged, and
 			// the store is still passed to the view.
@@ -296,7 +297,7 @@ namespace Circuit.Droid
 				var folder = FileManager.GetAbsolutePath(folderName, this);
 				var files = FileManager.ListFiles(folder);
 				var circuits = files.Where(x => x is CircuitFileReference).Cast<CircuitFileReference>().OrderByDescending(x=>x.ModifiedTime);
-				var file = circuits.Where (x => x.Name != "Template.icircuit").FirstOrDefault(x => IsGoodCircuitFile(x.AbsolutePath));
+				var file = circuits.Where (x => x.Name != System.IO.Path.GetFileNameWithoutExtension (FileManager.NewCircuitTemplateFileName)).FirstOrDefault(x => IsGoodCircuitFile(x.AbsolutePath));
 				if (file != null)
 				{
 					path = file.AbsolutePath;

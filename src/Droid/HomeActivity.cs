@@ -54,24 +54,24 @@ namespace Circuit.Droid
 			};
 			lv.Adapter = new HomeAdapter (c, items);
 			lv.ItemClick += (sender, e) => {				
-				// Positions are 0-based, and only four items (0 to 3) are listed. So position 0
-				// (open circuit) has no handler here, and the branch for position 4 is never
-				// reached.
-				if (e.Position == 1) // restore examples
+				// The adapter's row 0 is its header, so item i is at row i + 1. Item 0 (open
+				// circuit) has no handler here, and the branch for item 4 is never reached.
+				var position = e.Position - 1;
+				if (position == 1) // restore examples
 				{
 					restoreExamples();
 				}
-				else if (e.Position == 2)
+				else if (position == 2)
 				{
 					var i = new Intent (Intent.ActionView, Android.Net.Uri.Parse("http://manual.example/usermanual"));
 					c.StartActivity (i);
 				}
-				else if (e.Position == 3)
+				else if (position == 3)
 				{
 					var i = new Intent (Intent.ActionView, Android.Net.Uri.Parse("http://support.example"));
 					c.StartActivity (i);
 				}
-				else if (e.Position == 4)
+				else if (position == 4)
 				{
 					// The version name and code go into the subject and body, along with the OS
 					// and device details, so the support e-mail identifies the build.

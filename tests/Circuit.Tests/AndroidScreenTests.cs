@@ -22,9 +22,12 @@ namespace Circuit.Tests
             Assert.Equal(new[] { "Open Circuit", "Restore Examples", "User Manual", "Support" }, titles);
             Assert.Throws<InvalidOperationException>(() => Host.Item(Resource.Id.listView, 0));
 
-            // Clicks count the header row, so the last row (Support) sends the e-mail chooser.
+            // Each row runs its own action, though the header row shifts the positions.
+            Host.Item(Resource.Id.listView, 3);
+            Assert.Equal(Intent.ActionView, Host.Sent.Last().Action);
+            Assert.Contains("manual", Host.Sent.Last().Data.ToString());
             Host.Item(Resource.Id.listView, 4);
-            Assert.Equal(Intent.ActionChooser, Host.Sent.Last().Action);
+            Assert.Contains("support", Host.Sent.Last().Data.ToString());
         }
     }
 }
