@@ -164,7 +164,12 @@ namespace OpenTK
 
 namespace OpenTK.Graphics.ES11
 {
-	public enum All { Modelview = 5888, Projection = 5889 }
+	public enum All
+	{
+		Triangles = 4, SrcAlpha = 770, OneMinusSrcAlpha = 771, Blend = 3042, Texture2D = 3553, UnsignedByte = 5121, Float = 5126,
+		Modelview = 5888, Projection = 5889, Linear = 9729, TextureMagFilter = 10240, TextureMinFilter = 10241,
+		VertexArray = 32884, ColorArray = 32886, TextureCoordArray = 32888
+	}
 	public enum ClearBufferMask { ColorBufferBit = 16384 }
 
 	public static class GL
@@ -174,6 +179,19 @@ namespace OpenTK.Graphics.ES11
 		public static void MatrixMode(All mode) { }
 		public static void LoadIdentity() { }
 		public static void Ortho(float left, float right, float bottom, float top, float zNear, float zFar) { }
+		public static void Enable(All cap) { }
+		public static void Disable(All cap) { }
+		public static void BlendFunc(All sfactor, All dfactor) { }
+		public static void EnableClientState(All array) { }
+		public static void DisableClientState(All array) { }
+		public static void VertexPointer<T>(int size, All type, int stride, T[] pointer) where T : struct { }
+		public static void ColorPointer<T>(int size, All type, int stride, T[] pointer) where T : struct { }
+		public static void TexCoordPointer<T>(int size, All type, int stride, T[] pointer) where T : struct { }
+		public static void DrawArrays(All mode, int first, int count) { }
+		public static void GenTextures(int n, int[] textures) { }
+		public static void DeleteTextures(int n, int[] textures) { }
+		public static void BindTexture(All target, int texture) { }
+		public static void TexParameter(All target, All pname, int param) { }
 	}
 }
 

@@ -1,6 +1,7 @@
-// Stand-in for the Android host (Mono.Android's Android.Graphics): no rendering. A bitmap keeps its size and
-// writes and reads a real PNG of blank (transparent) pixels; a canvas keeps the strings drawn on it, which
-// the Host prints with the screen; paints give fixed text metrics from their text size.
+// Stand-in for the Android host (Mono.Android's Android.Graphics, and Android.Opengl's GLUtils): no rendering.
+// A bitmap keeps its size and writes and reads a real PNG of blank (transparent) pixels; a canvas keeps the
+// strings drawn on it, which the Host prints with the screen, and takes shapes, paths and clips without
+// drawing them; paints give fixed text metrics from their text size.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -155,7 +156,18 @@ namespace Android.Graphics
 		public Bitmap Bitmap { get; }
 		public void Translate(float dx, float dy) { }
 		public void Scale(float sx, float sy) { }
+		public int Save() => ++saves;
+		public void Restore() { if (saves == 0) throw new InvalidOperationException("Restore without Save"); saves--; }
+		public bool ClipRect(float left, float top, float right, float bottom) => right > left && bottom > top;
 		public void DrawText(string text, float x, float y, Paint paint) => Strings.Add(text);
+		public void DrawColor(Color color) { }
+		public void DrawRect(float left, float top, float right, float bottom, Paint paint) { }
+		public void DrawRoundRect(RectF rect, float rx, float ry, Paint paint) { }
+		public void DrawOval(RectF oval, Paint paint) { }
+		public void DrawArc(RectF oval, float startAngle, float sweepAngle, bool useCenter, Paint paint) { }
+		public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint) { }
+		public void DrawPath(Path path, Paint paint) { }
+		int saves;
 		public void Dispose() { }
 	}
 
@@ -170,9 +182,12 @@ namespace Android.Graphics
 		public static Color White => new Color(0xFF, 0xFF, 0xFF, 0xFF);
 	}
 
+	public enum TypefaceStyle { Normal = 0, Bold = 1 }
+
 	public class Typeface
 	{
-		public static readonly Typeface Default = new Typeface();
+		public static readonly Typeface Default = new Typeface(), Monospace = new Typeface();
+		public static Typeface Create(Typeface family, TypefaceStyle style) => new Typeface();
 	}
 
 	/// <summary>Text metrics from the text size alone: every character 0.55 em wide.</summary>
@@ -181,6 +196,12 @@ namespace Android.Graphics
 		public float TextSize { get; set; } = 12;
 		public Color Color { get; set; }
 		public Typeface Typeface { get; set; } = Typeface.Default;
+		public bool AntiAlias { get; set; }
+		public float StrokeWidth { get; set; }
+		public Cap StrokeCap { get; set; } = Cap.Butt;
+		public Join StrokeJoin { get; set; } = Join.Miter;
+		public void SetStyle(Style style) { }
+		public Typeface SetTypeface(Typeface typeface) => Typeface = typeface;
 
 		public int GetTextWidths(char[] text, int index, int count, float[] widths)
 		{
@@ -190,6 +211,34 @@ namespace Android.Graphics
 
 		public float Ascent() => -0.93f * TextSize;
 		public float Descent() => 0.24f * TextSize;
+
+		public sealed class Style
+		{
+			public static readonly Style Fill = new Style(), Stroke = new Style();
+		}
+
+		public sealed class Cap
+		{
+			public static readonly Cap Butt = new Cap(), Round = new Cap();
+		}
+
+		public sealed class Join
+		{
+			public static readonly Join Miter = new Join(), Round = new Join();
+		}
+	}
+
+	public class RectF
+	{
+		public float Left, Top, Right, Bottom;
+		public RectF(float left, float top, float right, float bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+	}
+
+	public class Path
+	{
+		public void MoveTo(float x, float y) { }
+		public void LineTo(float x, float y) { }
+		public void Close() { }
 	}
 
 	public class Rect
@@ -198,5 +247,13 @@ namespace Android.Graphics
 
 		internal void Set(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
 		public bool Contains(int x, int y) => Left < Right && Top < Bottom && x >= Left && x < Right && y >= Top && y < Bottom;
+	}
+}
+
+namespace Android.Opengl
+{
+	public static class GLUtils
+	{
+		public static void TexImage2D(int target, int level, Android.Graphics.Bitmap bitmap, int border) { }
 	}
 }

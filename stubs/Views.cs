@@ -58,7 +58,7 @@ namespace Android.Views
 		public View FindViewById(int id) => Find(id);
 		internal virtual View Find(int id) => Id == id ? this : null;
 
-		public void Invalidate() { }
+		public virtual void Invalidate() { }
 		public void SetWillNotDraw(bool willNotDraw) { }
 		public void ClearFocus() { }
 		public bool PerformHapticFeedback(FeedbackConstants feedbackConstant) => true;

@@ -1,11 +1,9 @@
 using System;
 using Android.Util;
 using OpenTK.Platform.Android;
-using CircuitDroid;
 using OpenTK.Graphics.ES11;
 using Android.Media;
 using System.Linq;
-using CirSim;
 using System.Drawing;
 using System.Diagnostics;
 using Android.Views;
