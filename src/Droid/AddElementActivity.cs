@@ -1,7 +1,6 @@
 using System;
 using Android.App;
 using System.IO;
-using CirSim;
 using Android.Widget;
 using Android.Views;
 using CrossGraphics.Android;

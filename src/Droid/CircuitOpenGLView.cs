@@ -352,8 +352,14 @@ namespace Circuit.Droid
 
 		public event EventHandler NeedsToShowElementEditor;
 
+		/// <summary>
+		/// The element the last ShowElementEditor asked to edit.
+		/// </summary>
+		public CircuitElm ElementToEdit { get; private set; }
+
 		public void ShowElementEditor(CircuitElm circuitElm)
 		{
+			ElementToEdit = circuitElm;
 			var cb = NeedsToShowElementEditor;
 			if (cb != null)
 				cb(this, EventArgs.Empty);

@@ -481,7 +481,7 @@ namespace Circuit.Droid
 
 		void HandleNeedsToShowElementEditor(object sender, EventArgs e)
 		{
-			ShowInspector();
+			ShowInspector(_circuitView.ElementToEdit);
 		}
 
 		#endregion
@@ -629,10 +629,10 @@ namespace Circuit.Droid
 			}
 		}
 
-		void ShowInspector()
+		void ShowInspector(CircuitElm element = null)
 		{
 			var intent = new Intent (this, typeof(InspectActivity));
-			var selection = _circuit.GetSelectedElements().FirstOrDefault();
+			var selection = element ?? _circuit.GetSelectedElements().FirstOrDefault();
 			// The object is passed through a shared store by its key, not through the intent. When
 			// nothing is selected, the whole circuit is inspected.
 			intent.PutExtra("ItemId", InspectActivity.ItemsToInspect.Store(selection != null ? selection : (object)_circuit));

@@ -12,7 +12,6 @@ using Field = Android.Provider.MediaStore.MediaColumns;
 using Uri = Android.Net.Uri;
 using Android.Graphics;
 using Java.Lang;
-using Circuit.Converters;
 using Message = Android.OS.Message;
 
 namespace Circuit.Droid

@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Circuit.Tests
 {
+    [Collection("Host")]
     public class AndroidScreenTests
     {
         [Fact]
