@@ -48,8 +48,8 @@ namespace Circuit.Droid
 			// examples. Subfolder screens lock the drawer closed.
 			var isExamples = relPath == "Circuits";
 
-			// The check uses the relative path "Circuits/Examples" against the process working
-			// directory, not the absolute path that RestoreExamples writes to.
+			// The examples are copied only while their folder is missing, so edits to them survive
+			// a launch; the drawer's "Restore Examples" copies them again.
 			if (isExamples && !ExamplesFolderExists()) {
 				RestoreExamples ();
 			}
@@ -60,6 +60,7 @@ namespace Circuit.Droid
 				try {
 					HomeActivity.BindAdapter(this, drawerList, () => {
 						RestoreExamples();
+						RefreshList();
 						if (drawer != null) {
 							drawer.CloseDrawer(drawerList);
 						}
