@@ -377,19 +377,18 @@ namespace Circuit
         }
 
         /// <summary>
-        /// Every BeginEditing from a drag is balanced here or in TouchesCancelled; EndEditing also
-        /// runs when no drag was active.
+        /// Every BeginEditing from a drag is balanced here or in TouchesCancelled, and only then:
+        /// a tap on the centre has opened the inspector, whose edit must stay open.
         /// </summary>
         public override void TouchesEnded (CanvasTouch[] touches)
         {
+            if (_dragging) EndEditing ();
             _dragging = false;
-            EndEditing ();
         }
 
         public override void TouchesCancelled (CanvasTouch[] touches)
         {
-            _dragging = false;
-            EndEditing ();
+            TouchesEnded (touches);
         }
 
         public Theme Theme

@@ -220,6 +220,8 @@ namespace OpenTK.Platform.Android
 			var s = LaidOut();
 			if (!loaded || s != Size) {
 				Size = s;
+				Width = s.Width;
+				Height = s.Height;
 				if (!loaded) OnLoad(EventArgs.Empty);
 				loaded = true;
 				OnResize(EventArgs.Empty);

@@ -350,9 +350,17 @@ namespace Android.App
 		});
 
 		static readonly List<(int id, float x, float y)> fingers = new List<(int, float, float)>();
+		static View touched;
 
+		/// <summary>A finger's move; once the view the fingers went down on has left the screen, its gesture is cancelled instead (as Android does).</summary>
 		public static void Touch(int id, MotionEventActions action, float x, float y, int finger = 0) => Do(() => {
+			if (fingers.Count > 0 && !Shown(Root).Contains(touched)) {
+				touched.OnTouchEvent(new MotionEvent(MotionEventActions.Cancel, 0, fingers.Select(f => f.id).ToArray(), fingers.Select(f => f.x).ToArray(), fingers.Select(f => f.y).ToArray(), Time) { Target = touched });
+				fingers.Clear();
+				if (action != MotionEventActions.Down) return;
+			}
 			var v = Find(id);
+			if (fingers.Count == 0) touched = v;
 			var i = fingers.FindIndex(f => f.id == finger);
 			MotionEventActions masked;
 			if (action == MotionEventActions.Down) {

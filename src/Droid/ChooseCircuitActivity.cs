@@ -539,10 +539,9 @@ namespace Circuit.Droid
 	public class CircuitFolderReference : IFileReference
 	{
 		/// <summary>
-		/// Depends on RootFolderName, which is a const and so is already set when this static field
-		/// is initialised.
+		/// Worked out on each use, so it follows the external storage folder.
 		/// </summary>
-		public static readonly string RootFolderPath = System.IO.Path.Combine (Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "Android", "data", "com.lorradexsystems.circuitdroid", RootFolderName);
+		public static string RootFolderPath => System.IO.Path.Combine (Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "Android", "data", "com.lorradexsystems.circuitdroid", RootFolderName);
 
 		public const string RootFolderName = "Circuits";
 

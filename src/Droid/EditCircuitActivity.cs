@@ -560,6 +560,8 @@ namespace Circuit.Droid
 				r = base.OnContextItemSelected(item);
 				break;
 			}
+			// The selection may have changed, so the dial and the scope's tracks follow it.
+			HandleSelectionChanged(this, EventArgs.Empty);
 			return r;
 		}
 
