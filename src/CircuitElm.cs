@@ -73,6 +73,7 @@ namespace Circuit
         public string ElementTypeName {
             get {
                 try {
+                    allocNodes();
                     var arr = new string[16];
                     getInfo(arr);
                     if (!string.IsNullOrEmpty(arr[0])) {
