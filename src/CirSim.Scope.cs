@@ -34,9 +34,9 @@ namespace Circuit
             lock (_scopes) {
                 scopes = _scopes.ToArray ();
             }
-            // The solution just found is for the time the sources were evaluated at, one step
-            // back, so tracks in t line up with the sources.
-            var t = SimTime - SimTimeStep;
+            // The solution just found is for SimTime, the time the sources were evaluated at, so
+            // tracks in t line up with the sources.
+            var t = SimTime;
             foreach (var s in scopes) {
                 s.Sample (t);
             }

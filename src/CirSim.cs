@@ -663,6 +663,8 @@ namespace Circuit
         /// </summary>
         void RunStep ()
         {
+            // The step solves for the end of the step, so the sources take their values there.
+            SimTime += SimTimeStep;
             foreach (var e in _simElements) {
                 e.startIteration ();
             }
@@ -719,7 +721,6 @@ namespace Circuit
                 Stop ("Convergence failed!", null);
                 return;
             }
-            SimTime += SimTimeStep;
             OnStepped ();
         }
 

@@ -88,7 +88,8 @@ namespace Circuit.Tests
             var sim = Run(H(1e-4) + "v 0 64 0 0 0 1 50 10 0 0 0.5 \n" + parts + "g 0 64 0 128 0\n", 400);
             var r = Elm<ResistorElm>(sim);
             Assert.InRange(Step(sim, 200, () => r.getVoltageDiff()), 0.97 * amplitude, amplitude);
-            // In phase with the primary.
+            // In phase with the primary, a quarter period on at the peak.
+            Step(sim, 50, () => 0);
             Assert.True(r.getVoltageDiff() * Elm<VoltageElm>(sim).getVoltageDiff() > 0);
         }
 
@@ -152,7 +153,7 @@ namespace Circuit.Tests
             var sw = Elm<SweepElm>(sim);
             double f1 = sw.getScopeValue(3);
             Step(sim, 400, () => 0);
-            Assert.Equal(20 + 3980 * 0.0499 / 0.1, sw.getScopeValue(3), 6);
+            Assert.Equal(20 + 3980 * 0.05 / 0.1, sw.getScopeValue(3), 6);
             Assert.True(sw.getScopeValue(3) > f1);
         }
 

@@ -42,7 +42,7 @@ namespace Circuit.Tests
             Assert.Equal(5, tr.MaxValue, 2);
             Assert.Equal(-5, tr.MinValue, 2);
             Assert.Equal(50, tr.Frequency, 0);
-            Assert.Equal(sim.SimTime - sim.SimTimeStep, s.TimeGraph.Time(0), 12);
+            Assert.Equal(sim.SimTime, s.TimeGraph.Time(0), 12);
         }
 
         [Fact]

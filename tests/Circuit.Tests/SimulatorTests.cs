@@ -67,7 +67,7 @@ namespace Circuit.Tests
                 "w 64 0 64 64 0\n" +
                 "w 64 64 0 64 0\n" +
                 "g 0 64 0 128 0\n", 5);
-            double t = sim.SimTime - sim.SimTimeStep;
+            double t = sim.SimTime;
             Assert.Equal(2 * Math.Sin(2 * Math.PI * 50 * t), Elm<ResistorElm>(sim).getVoltageDiff(), 6);
         }
 
@@ -80,7 +80,7 @@ namespace Circuit.Tests
                 "w 64 0 64 64 0\n" +
                 "w 64 64 0 64 0\n" +
                 "g 0 64 0 128 0\n", 11);
-            Assert.Equal(2 * 0.1 + 1, Elm<ResistorElm>(sim).getVoltageDiff(), 6);
+            Assert.Equal(2 * sim.SimTime + 1, Elm<ResistorElm>(sim).getVoltageDiff(), 6);
             // A minus after an element reference is subtraction; after a number's exponent it is
             // the exponent's sign.
             var r = Elm<ResistorElm>(sim);
