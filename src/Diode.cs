@@ -44,18 +44,18 @@ namespace Circuit
         /// <summary>
         /// The voltage above which the exponential changes fastest for its size.
         /// </summary>
-        public static double CriticalVoltage(double saturationCurrent)
+        public static double CriticalVoltage(double saturationCurrent, double vt = ThermalVoltage)
         {
-            return ThermalVoltage * Math.Log(ThermalVoltage / (Math.Sqrt(2) * saturationCurrent));
+            return vt * Math.Log(vt / (Math.Sqrt(2) * saturationCurrent));
         }
 
         /// <summary>
         /// The forward junction voltage to linearise about, when Newton's method jumps from vold
-        /// to vnew: beyond vcrit a big step becomes a logarithmic one.
+        /// to vnew: beyond vcrit a big step becomes a logarithmic one. vt is the junction's
+        /// thermal voltage times its ideality factor.
         /// </summary>
-        public static double Limit(double vnew, double vold, double vcrit)
+        public static double Limit(double vnew, double vold, double vcrit, double vt = ThermalVoltage)
         {
-            double vt = ThermalVoltage;
             if (vnew > vcrit && Math.Abs(vnew - vold) > 2 * vt) {
                 if (vold > 0) {
                     double arg = 1 + (vnew - vold) / vt;

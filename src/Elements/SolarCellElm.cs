@@ -99,27 +99,10 @@ namespace Circuit.Elements
             Circuit.stampNonLinear(nodes[1]);
         }
 
-        /// <summary>
-        /// Keeps a Newton step from jumping far up the diode's exponential: above the critical
-        /// voltage a rise moves along the logarithm instead.
-        /// </summary>
-        double LimitStep(double vnew, double vold)
-        {
-            double vcrit = NVt * Math.Log(NVt / (Math.Sqrt(2) * _is));
-            if (vnew > vcrit && Math.Abs(vnew - vold) > 2 * NVt) {
-                if (vold > 0) {
-                    double arg = 1 + (vnew - vold) / NVt;
-                    vnew = arg > 0 ? vold + NVt * Math.Log(arg) : vcrit;
-                } else {
-                    vnew = NVt * Math.Log(vnew / NVt);
-                }
-            }
-            return vnew;
-        }
-
         public override void doStep()
         {
-            double vd = LimitStep(volts[1] - volts[0], _lastVd);
+            // A Newton step is kept from jumping far up the diode's exponential.
+            double vd = Diode.Limit(volts[1] - volts[0], _lastVd, Diode.CriticalVoltage(_is, NVt), NVt);
             if (Math.Abs(vd - _lastVd) > 1e-6) {
                 Circuit.Converged = false;
             }
