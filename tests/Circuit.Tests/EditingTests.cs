@@ -14,7 +14,7 @@ namespace Circuit.Tests
         const string Head = "$ 1 32 0.00390625 0 5 50 White 1024 1024 false\n\n";
         const string R = "r 128 128 224 128 0 1000\n";
 
-        class View : ICircuitView
+        internal class View : ICircuitView
         {
             public CirSim Circuit { get; set; }
             public void RedrawCircuit() { }

@@ -8,17 +8,6 @@ namespace Circuit.Tests
 {
     public class PaletteTests
     {
-        class View : ICircuitView
-        {
-            public CirSim Circuit { get; set; }
-            public void RedrawCircuit() { }
-            public void RedrawInter() { }
-            public bool OpenSubcircuit(string path) { return false; }
-            public void ShowElementEditor(CircuitElm e) { }
-            public void ShowSelectionEditMenu(CrossGraphics.CanvasTouch t, bool onElement) { }
-            public void HideSelectionEditMenu() { }
-        }
-
         [Fact]
         public void PaletteFiltersAndEveryPartCanBeAdded()
         {
@@ -37,7 +26,7 @@ namespace Circuit.Tests
             Assert.All(vm.Elements, e => Assert.Contains("RESISTOR", e.UpperName));
 
             var sim = new CirSim(new MemoryUndoRepository(""));
-            var editor = new CircuitEditor(new View { Circuit = sim });
+            var editor = new CircuitEditor(new EditingTests.View { Circuit = sim });
             foreach (var le in all) {
                 editor.AddElement(le.Element);
             }
