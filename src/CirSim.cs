@@ -757,6 +757,8 @@ namespace Circuit
         }
 
         double _simTimeStep;
+        // True when an element plays or records sound, so the circuit runs in real time.
+        bool _realTime;
 
         void UpdateTimeStep ()
         {
@@ -768,6 +770,7 @@ namespace Circuit
                 }
             }
             _simTimeStep = step;
+            _realTime = _simElements.Any (e => e.NeedsAudioSimBandwidth);
         }
 
         /// <summary>
@@ -804,8 +807,7 @@ namespace Circuit
                     RunStep ();
                     return;
                 }
-                bool realTime = _simElements.Any (e => e.NeedsAudioSimBandwidth);
-                double rate = realTime ? 1 : Speed / 50.0;
+                double rate = _realTime ? 1 : Speed / 50.0;
                 double step = SimTimeStep;
                 _stepDebt += real * rate / step;
                 int wanted = (int)_stepDebt;
