@@ -621,7 +621,7 @@ namespace Circuit
 
         public virtual string getScopeUnits(int x)
         {
-            return "V";
+            return x == SCOPE_CURRENT ? "A" : "V";
         }
 
         #endregion

@@ -115,6 +115,11 @@ namespace Circuit.Elements
             return x == 1 ? volts[0] : volts[1];
         }
 
+        public override string getScopeUnits(int x)
+        {
+            return "V";
+        }
+
         public override EditInfo getEditInfo(int n)
         {
             if (n == 0)

@@ -229,11 +229,6 @@ namespace Circuit.Elements
             return x == 1 ? ids : x == 2 ? volts[0] - volts[2] : volts[1] - volts[2];
         }
 
-        public override string getScopeUnits(int x)
-        {
-            return x == 1 ? "A" : "V";
-        }
-
         public override EditInfo getEditInfo(int n)
         {
             if (n == 0) {

@@ -196,11 +196,6 @@ namespace Circuit.Elements
             return x == SCOPE_CURRENT ? getCurrentD() : getVoltageDiffD();
         }
 
-        public override string getScopeUnits(int x)
-        {
-            return x == SCOPE_CURRENT ? "A" : "V";
-        }
-
         public override EditInfo getEditInfo(int n)
         {
             switch (n) {

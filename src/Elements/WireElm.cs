@@ -84,11 +84,6 @@ namespace Circuit.Elements
             return x == 1 ? getCurrentD() : volts[0];
         }
 
-        public override string getScopeUnits(int x)
-        {
-            return x == 1 ? "A" : "V";
-        }
-
         public override EditInfo getEditInfo(int n)
         {
             if (n == 0) {
