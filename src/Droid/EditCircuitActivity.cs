@@ -463,8 +463,8 @@ namespace Circuit.Droid
 			{
 				scope = new Scope();
 				_circuit.AddScope(scope);
-				_miniScope.Scope = scope;
 			}
+			_miniScope.Scope = scope;
 			return scope;
 		}
 

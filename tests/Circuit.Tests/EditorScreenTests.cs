@@ -184,13 +184,14 @@ namespace Circuit.Tests
         public void MiniScopeOpensTheScopeScreenAndTheMeterAddsValuesToIt()
         {
             var sim = Open(File.ReadAllText(Path.Combine(Host.AssetsFolder, "Examples", "Switch.cir")));
-            Touch(512, 256);
-            Assert.Equal("5:S", Selection(sim));
-            Host.Menu(Resource.Id.inspectButton);
-            Tap(Resource.Id.Meter, 100, 68); // the meter's third row
-            Assert.Contains("\"V = 5 V\"", Host.Screen());
+            Host.Menu(Resource.Id.addElementMenuButton);
+            Host.Item(Resource.Id.AddElement_gridView, 26); // a lamp, selected, no scope yet
+            Tap(Resource.Id.dialView, 80, 80);
+            Tap(Resource.Id.Meter, 100, 68); // the meter's third row makes the scope
+            Assert.Contains("\"R = 11.54 Ω\"", Host.Screen());
             Host.Back();
-            Until(() => Host.Screen().Contains("\"V = 5 V\""));
+            Touch(448, 320);
+            Until(() => Host.Screen().Contains("\"I = 50 mA\""));
 
             Tap(Resource.Id.miniScopeView, 50, 50);
             Host.Menu(Resource.Id.addTrack);
@@ -198,10 +199,10 @@ namespace Circuit.Tests
             Host.Ok();
             Assert.Contains("ScopeActivity", Host.Screen());
             Host.Menu(Resource.Id.inspect);
-            Assert.Contains("[3] TextView \"2*E2.2+1\"", Host.Screen());
+            Assert.Contains("[4] TextView \"2*E2.2+1\"", Host.Screen());
             Host.Back();
             Host.Up();
-            Assert.Equal(3, sim.ActiveScope.Tracks.Count());
+            Assert.Equal(4, sim.ActiveScope.Tracks.Count());
         }
 
         [Fact]
