@@ -893,9 +893,11 @@ namespace Circuit.Elements
 
                 _a.Execute(true, true, pins[13].value, reset);
                 _b.Execute(true, true, pins[0].value, reset);
-                // Stages C and D are clocked by the new QB and QC, so B, C and D count up together.
-                _c.Execute(true, true, _b.Q, reset);
-                _d.Execute(true, true, _c.Q, reset);
+                // Stages C and D are clocked by the QB and QC pin values left from the previous
+                // step, because those pins are only rewritten below. A toggle therefore ripples to
+                // the next stage one step later.
+                _c.Execute(true, true, pins[8].value, reset);
+                _d.Execute(true, true, pins[7].value, reset);
 
                 pins[11].value = _a.Q;
                 pins[8].value = _b.Q;
@@ -1819,7 +1821,7 @@ namespace Circuit.Elements
 
                             if (countT && countP)
                             {
-                                _count = (_count + 1) & 15;
+                                _count = (_count + 1) & 31;
                             }
                         }
                     }

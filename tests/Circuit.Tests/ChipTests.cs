@@ -142,7 +142,7 @@ namespace Circuit.Tests
                 Probe(128, 160) + Probe(128, 192) + Probe(128, 96), 3);
             for (int n = 1; n <= 5; n++) {
                 Set(sim, 1, 5);
-                Set(sim, 1, 0);
+                Set(sim, 1, 0, 4); // QC and QD follow one step after the stage before
                 int count = Enumerable.Range(0, 3).Sum(k => Out(sim, k) > 2.5 ? 1 << k : 0);
                 Assert.Equal(n, count);
             }
