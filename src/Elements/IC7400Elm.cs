@@ -1185,10 +1185,6 @@ namespace Circuit.Elements
                             pins[14].value = _q[0];
                         }
 
-                        // Q7S takes the old top bit before the shift, which is what a following
-                        // cascaded register shifts in.
-                        pins[8].value = _qs[7];
-
                         // Shifts from the top down so each bit is copied before it is overwritten.
                         // DS then enters at bit 0.
                         for (int i = 7; i >= 1; i--)
@@ -1197,6 +1193,10 @@ namespace Circuit.Elements
                         }
 
                         _qs[0] = ds;
+
+                        // Q7S shows the top bit after the shift; a following cascaded register
+                        // shifts it in on the next clock edge.
+                        pins[8].value = _qs[7];
                     }
                 }
 

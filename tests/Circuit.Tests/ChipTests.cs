@@ -117,12 +117,12 @@ namespace Circuit.Tests
         }
 
         [Fact]
-        public void Shift74595OutputEnableDisablesAndRestoresTheOutputs()
+        public void Shift74595OutputEnableDisablesAndRestoresTheOutputsAndQ7SShowsTheEighthBit()
         {
-            // East side from the top: VCC, Q0, DS, OE, STCP, SHCP, MR; GND at (0,224).
+            // East side from the top: VCC, Q0, DS, OE, STCP, SHCP, MR, Q7S; GND at (0,224).
             var sim = Run(H + "274 0 0 0 64 0 74595\n" + Rail(128, 0, 5) + "g 0 224 0 256 0\n" +
                 Rail(128, 64, 5) + Rail(128, 96, 0) + Rail(128, 128, 0) + Rail(128, 160, 0) + Rail(128, 192, 5) +
-                Probe(128, 32), 3);
+                Probe(128, 32) + Probe(128, 224), 3);
             Set(sim, 4, 5);
             Set(sim, 4, 0);
             Assert.Equal(0, Out(sim, 0), 6);
@@ -132,6 +132,13 @@ namespace Circuit.Tests
             Assert.Equal(0, Out(sim, 0), 3);
             Set(sim, 2, 0);
             Assert.Equal(5, Out(sim, 0), 6);
+            Set(sim, 1, 0);
+            for (int i = 1; i < 8; i++) {
+                Assert.Equal(0, Out(sim, 1), 6);
+                Set(sim, 4, 5);
+                Set(sim, 4, 0);
+            }
+            Assert.Equal(5, Out(sim, 1), 6);
         }
 
         [Fact]
