@@ -1965,9 +1965,9 @@ namespace Circuit.Elements
                 var cp1 = pins[6].value;
                 var cp2 = pins[5].value;
 
-                // The first term is !_lastCp1 && cp1. A rising edge on either CP1 or CP2 therefore
-                // counts as a clock.
-                var cp = !(_lastCp1 || !cp1) || (_lastCp2 ? false : cp2);
+                // The register clocks on a rising edge of CP1 OR CP2, so either held high
+                // inhibits the other.
+                var cp = !(_lastCp1 || _lastCp2) && (cp1 || cp2);
 
                 var mr = pins[8].value;
 

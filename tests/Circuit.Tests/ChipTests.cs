@@ -142,6 +142,21 @@ namespace Circuit.Tests
         }
 
         [Fact]
+        public void Shift74166ClockInhibitHoldsTheRegister()
+        {
+            // West from the top: DS, P0-P3, CP2, CP1, GND; east: VCC, PE, P7, Q7, P6, P5, P4, MR.
+            var sim = Run(H + "274 0 0 0 64 0 74166\n" + Rail(128, 0, 5) + "g 0 224 0 256 0\n" + Rail(128, 32, 5) +
+                Rail(128, 224, 5) + Rail(0, 0, 0) + Rail(0, 160, 5) + Rail(0, 192, 0) + Probe(128, 96), 3);
+            Set(sim, 3, 5); // DS high after the first step's edge of CP2 shifted in a 0
+            for (int n = 1; n <= 16; n++) {
+                if (n == 9) Set(sim, 4, 0); // CP2, the clock inhibit, goes low
+                Set(sim, 5, 5);
+                Set(sim, 5, 0);
+                Assert.Equal(n == 16 ? 5 : 0, Out(sim, 0), 6);
+            }
+        }
+
+        [Fact]
         public void Counter7493CountsUpOnFallingEdges()
         {
             // INB (0,0), VCC (0,128); GND (128,128), QD (128,96), QB (128,160), QC (128,192).
