@@ -814,7 +814,7 @@ namespace Circuit
                 _stepDebt -= wanted;
                 int done = 0;
                 double budgetEnd = now + 0.05;
-                while (done < wanted && !HasError) {
+                while (done < wanted && !HasError && !_needsAnalysis) {
                     RunStep ();
                     done++;
                     if ((done & 15) == 0 && _clock.Elapsed.TotalSeconds > budgetEnd) {

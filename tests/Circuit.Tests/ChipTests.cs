@@ -130,7 +130,11 @@ namespace Circuit.Tests
             Assert.Equal(5, Out(sim, 0), 6);
             Set(sim, 2, 5);
             Assert.Equal(0, Out(sim, 0), 3);
-            Set(sim, 2, 0);
+            Set(sim, 2, 0, 0);
+            for (int i = 0; i < 2; i++) {
+                System.Threading.Thread.Sleep(20);
+                sim.Update(false); // as the updater does: many steps in one call
+            }
             Assert.Equal(5, Out(sim, 0), 6);
             Set(sim, 1, 0);
             for (int i = 1; i < 8; i++) {
