@@ -65,12 +65,11 @@ namespace Circuit.Elements
 			Circuit.stampVoltageSource(nodes[1], nodes[0], voltSource);
 		}
 
-		public override void doStep()
+		/// <summary>
+		/// Takes one sample a time step; doStep, called on every solver iteration, only outputs it.
+		/// </summary>
+		public override void startIteration()
 		{
-			// Outputs the sample taken on the previous step, because _lastSample is only refreshed
-			// further down, so the voltage lags one step.
-			Circuit.updateVoltageSource(nodes[1], nodes[0], voltSource, GetVoltage());
-
 			// Sample rate matches the simulation step, rounded to the nearest integer; a 5e-6 s
 			// step asks for 200000.
 			var reqFrequency = (int)((1.0 / Circuit.SimTimeStep) + 0.5);
@@ -104,6 +103,11 @@ namespace Circuit.Elements
 			{
 				_lastSample = 0.0;
 			}
+		}
+
+		public override void doStep()
+		{
+			Circuit.updateVoltageSource(nodes[1], nodes[0], voltSource, GetVoltage());
 		}
 
 		private double GetVoltage()

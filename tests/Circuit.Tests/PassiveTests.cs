@@ -207,15 +207,28 @@ namespace Circuit.Tests
             public override void Stop() => Stopped = true;
         }
 
+        class Recorder : IAudioRecorder
+        {
+            public int Samples;
+            public Recorder(int rate) => SimFrequency = rate;
+            public int SimFrequency { get; }
+            public double NextSample(CirSim circuit) { Samples++; return 1; }
+            public void Stop() { }
+        }
+
         [Fact]
-        public void SpeakerPlaysItsVoltageAtAudioRate()
+        public void SpeakerPlaysItsVoltageAndMicrophoneSamplesAtAudioRate()
         {
             Player p = null;
-            var sim = new CirSim(new NoCircuitRepo()) { NewAudioPlayer = rate => p = new Player(rate) };
-            sim.ReadDump(H(0.01) + Rail(0, 0, 2.5) + "285 0 0 0 64 0\ng 0 64 0 128 0\n");
+            Recorder r = null;
+            var sim = new CirSim(new NoCircuitRepo()) { NewAudioPlayer = rate => p = new Player(rate), NewAudioRecorder = rate => r = new Recorder(rate) };
+            // The microphone drives a diode, so each step takes several solver iterations.
+            sim.ReadDump(H(0.01) + Rail(0, 0, 2.5) + "285 0 0 0 64 0\ng 0 64 0 128 0\n269 64 0 64 64 0 0.3 1\nd 64 0 64 64 0\ng 64 64 64 128 0\n");
             Step(sim, 2, () => 0);
             Assert.Equal(44100, p.SimFrequency);
             Assert.Equal(0.5, p.Last, 9);
+            Assert.Equal(2, r.Samples);
+            Assert.Equal(0.3, Elm<MicrophoneElm>(sim).getVoltageDiff(), 9);
             sim.RemoveElement(Elm<SpeakerElm>(sim));
             Assert.True(p.Stopped);
         }
