@@ -58,7 +58,8 @@ namespace Circuit.Elements
         public override void UpdatePoints()
         {
             base.UpdatePoints();
-            setBbox(point1, point2, 11);
+            // The bars are drawn up to 10 past the post.
+            setBbox(point1, interpPoint(point1, point2, 1 + 11 / dn), 11);
         }
 
         protected override void draw(IGraphics g)

@@ -130,6 +130,7 @@ namespace Circuit.Tests
             var sim = SimulatorTests.Run(SimulatorTests.Template);
             var html = Export(sim, "HTML");
             Assert.Contains("<svg", html);
+            Assert.Contains("viewBox=\"432 221 153 207\"", html); // down past the ground's last bar at y 426
             Assert.Contains("<h2>Parts List</h2>", html);
             Assert.Contains("<tr><td>Resistor</td><td>Resistance (\u03a9) = 1k</td><td>1</td>", html);
             Assert.DoesNotContain("<td>Wire</td>", html);
