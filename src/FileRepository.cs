@@ -72,7 +72,7 @@ namespace Circuit
 		}
 
 		/// <summary>
-		/// Adds " 1", " 2" and so on before the extension until no file exists: "a.icircuit"
+		/// Adds " 1", " 2" and so on before the extension until no file or folder exists: "a.icircuit"
 		/// becomes "a 1.icircuit". After 100000 tries it returns path unchanged.
 		/// </summary>
 		public static string GetUniquePath(string path)
@@ -83,7 +83,7 @@ namespace Circuit
 			for (var i = 0; i < 100000; i++) {
 				var name = name0 + (i <= 0 ? "" : " " + i) + ext;
 				var p = Path.Combine (folder, name);
-				if (!File.Exists (p))
+				if (!File.Exists (p) && !Directory.Exists (p))
 					return p;
 			}
 			return path;

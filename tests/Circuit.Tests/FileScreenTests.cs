@@ -102,6 +102,10 @@ namespace Circuit.Tests
             Host.Ok();
             Assert.Equal("Examples,Projects", Grid());
             Context(1, Resource.Id.menu_rename);
+            Host.Text(Resource.Id.txtName, "Examples");
+            Host.Ok();
+            Assert.Equal("Examples,Examples 1", Grid());
+            Context(1, Resource.Id.menu_rename);
             Host.Text(Resource.Id.txtName, " Work ");
             Host.Ok();
             Assert.Equal("Examples,Work", Grid());
