@@ -540,9 +540,10 @@ namespace Circuit.Droid
 	public class CircuitFolderReference : IFileReference
 	{
 		/// <summary>
-		/// Worked out on each use, so it follows the external storage folder.
+		/// Depends on RootFolderName, which is a const and so is already set when this static field
+		/// is initialised.
 		/// </summary>
-		public static string RootFolderPath => System.IO.Path.Combine (Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "Android", "data", "com.lorradexsystems.circuitdroid", RootFolderName);
+		public static readonly string RootFolderPath = System.IO.Path.Combine (Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "Android", "data", "com.lorradexsystems.circuitdroid", RootFolderName);
 
 		public const string RootFolderName = "Circuits";
 

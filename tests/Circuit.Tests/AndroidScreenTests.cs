@@ -15,7 +15,6 @@ namespace Circuit.Tests
         [Fact]
         public void HomeListsItsFourItemsBelowADisabledHeader()
         {
-            Host.StorageRoot = Path.Combine(Path.GetTempPath(), "circuit-tests-device");
             var home = Host.Launch(typeof(HomeActivity));
             var list = home.FindViewById<ListView>(Resource.Id.listView);
 

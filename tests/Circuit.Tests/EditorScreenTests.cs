@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Android.App;
 using Android.Views;
 using Circuit.Droid;
@@ -11,7 +10,7 @@ using Xunit;
 
 namespace Circuit.Tests
 {
-    // The circuit editor and the screens it opens, driven on the host stand-in, each test on a storage folder of its own.
+    // The circuit editor and the screens it opens, driven on the host stand-in, each test on an emptied storage folder.
     [Collection("Host")]
     public class EditorScreenTests : IDisposable
     {
@@ -22,13 +21,12 @@ namespace Circuit.Tests
         public void Dispose() => Host.Launch(typeof(HomeActivity));
 
         static CircuitOpenGLView View => Host.Current.FindViewById<CircuitOpenGLView>(CircuitView);
-        static string Folder => Path.Combine(Host.StorageRoot, "Android", "data", Host.PackageName, "Circuits");
+        static string Folder => CircuitFolderReference.RootFolderPath;
 
         /// <summary>A fresh device holding the circuit as Test.cir, opened from the file browser.</summary>
-        CirSim Open(string dump = SimulatorTests.Template, [CallerMemberName] string test = "")
+        CirSim Open(string dump = SimulatorTests.Template)
         {
-            Host.StorageRoot = Path.Combine(Path.GetTempPath(), "circuit-editor-" + test);
-            if (Directory.Exists(Host.StorageRoot)) Directory.Delete(Host.StorageRoot, true);
+            Storage.Clear();
             Directory.CreateDirectory(Folder);
             File.WriteAllText(file = Path.Combine(Folder, "Test.cir"), dump);
             Host.Launch(typeof(ChooseCircuitActivity));

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -9,18 +10,26 @@ using Xunit;
 
 namespace Circuit.Tests
 {
-    // The file browser and its drawer, driven on the host stand-in, each test on a storage folder of its own.
+    // The stand-in's storage folder, set once before the app reads it (its circuits root is fixed from then on).
+    static class Storage
+    {
+        [ModuleInitializer]
+        internal static void Set() => Host.StorageRoot = Path.Combine(AppContext.BaseDirectory, "device");
+
+        /// <summary>Empties the storage folder, so that a test sees only its own files.</summary>
+        public static void Clear() { if (Directory.Exists(Host.StorageRoot)) Directory.Delete(Host.StorageRoot, true); }
+    }
+
+    // The file browser and its drawer, driven on the host stand-in, each test on an emptied storage folder.
     [Collection("Host")]
     public class FileScreenTests
     {
         string root;
 
-        void Launch([CallerMemberName] string test = "", string file = null)
+        void Launch(string file = null)
         {
-            var storage = Path.Combine(Path.GetTempPath(), "circuit-files-" + test);
-            if (Directory.Exists(storage)) Directory.Delete(storage, true);
-            Host.StorageRoot = storage;
-            root = Path.Combine(storage, "Android", "data", Host.PackageName, "Circuits");
+            Storage.Clear();
+            root = CircuitFolderReference.RootFolderPath;
             if (file != null) {
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(root, file)));
                 File.WriteAllText(Path.Combine(root, file), SimulatorTests.Template);

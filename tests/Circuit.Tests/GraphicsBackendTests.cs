@@ -45,7 +45,6 @@ namespace Circuit.Tests
 
         static void Launch()
         {
-            Host.StorageRoot = Path.Combine(Path.GetTempPath(), "circuit-tests-graphics");
             Host.Launch(typeof(HomeActivity));
         }
 
@@ -119,7 +118,6 @@ namespace Circuit.Tests
         [Fact]
         public void OpenGLDrawsACircuitAndItsStoreKeepsTheTexts()
         {
-            Host.StorageRoot = Path.Combine(Path.GetTempPath(), "circuit-tests-graphics");
             var store = new AndroidShapeStore(Host.PackageName, "Test");
             var g = new OpenGLGraphics(store, new Provider());
             g.BeginDrawing(2);
