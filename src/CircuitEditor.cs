@@ -102,6 +102,7 @@ namespace Circuit
 			// The element's dump is inserted at LastCircuitPoint, so a new element appears where
 			// the user last touched.
 			AddElement (elm.ElementTypeName, elm.dump ());
+			Circuit.EndEdit ();
 			OnSelectionChanged ();
 		}
 
