@@ -1,3 +1,4 @@
+using Android.Media;
 
 namespace Circuit
 {

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 
+using Refractored.Xam.Settings;
+using Refractored.Xam.Settings.Abstractions;
 
 namespace Circuit
 {

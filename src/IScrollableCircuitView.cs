@@ -1,4 +1,8 @@
 using System.Drawing;
+using Android.App;
+using Android.Media;
+using Android.OS;
+using Android.Views;
 using CrossGraphics;
 
 namespace Circuit

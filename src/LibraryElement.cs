@@ -1,4 +1,11 @@
 using System;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+using Android.App;
+using Android.Support.V7.Widget;
+using Java.Lang;
+using Android.Graphics;
 
 namespace Circuit
 {

@@ -1,4 +1,6 @@
 using CrossGraphics;
+using Refractored.Xam.Settings;
+using Refractored.Xam.Settings.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
