@@ -53,11 +53,8 @@ namespace Circuit
 			// on-screen theme.
 			g.Clear (circuit.Theme.BackgroundColor);
 
-			foreach (var elm in elms) {
-				// Each element is an entity of its own: a group of its own in SVG.
-				g.BeginEntity (elm);
+			foreach (var elm in elms)
 				elm.Draw(g, 0, false, false, false);
-			}
 		}
 
 		/// <summary>

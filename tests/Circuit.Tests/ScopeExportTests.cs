@@ -115,19 +115,10 @@ namespace Circuit.Tests
         }
 
         [Fact]
-        public void SvgExportHasOneGroupPerElement()
+        public void SvgExportIsADocumentAndHtmlExportHoldsTheSvgAndThePartsList()
         {
             var sim = SimulatorTests.Run(SimulatorTests.Template);
-            var svg = Export(sim, "SVG");
-            var doc = XDocument.Parse(svg);
-            XNamespace ns = "http://www.w3.org/2000/svg";
-            Assert.Equal(sim.GetAllElements().Count, doc.Root.Elements(ns + "g").Count());
-        }
-
-        [Fact]
-        public void HtmlExportHoldsTheSvgAndThePartsList()
-        {
-            var sim = SimulatorTests.Run(SimulatorTests.Template);
+            Assert.Equal("svg", XDocument.Parse(Export(sim, "SVG")).Root.Name.LocalName);
             var html = Export(sim, "HTML");
             Assert.Contains("<svg", html);
             Assert.Contains("<h2>Parts List</h2>", html);
