@@ -59,8 +59,6 @@ namespace Circuit
             }
         }
 
-        public bool IsEditing { get { return _editDepth > 0; } }
-
         public bool CanUndo { get { return _repo != null && _repo.CanUndo; } }
 
         public bool CanRedo { get { return _repo != null && _repo.CanRedo; } }

@@ -40,11 +40,6 @@ namespace Circuit
 
         public ICircuitRepository Repository { get { return _repo; } }
 
-        /// <summary>
-        /// Held while the circuit is stepped or changed.
-        /// </summary>
-        public object SyncRoot { get { return _lock; } }
-
         #region Settings
 
         public bool ShowDots { get; set; }
@@ -261,8 +256,6 @@ namespace Circuit
             _needsAnalysis = true;
         }
 
-        public int NodeCount { get { return _nodeCount; } }
-
         void Analyze ()
         {
             _needsAnalysis = false;
@@ -448,7 +441,7 @@ namespace Circuit
 
         /// <summary>
         /// Adds x at row i, column j; both are node numbers counting ground as 0, or
-        /// NodeCount + a voltage source's number. Ground rows and columns are dropped.
+        /// the node count + a voltage source's number. Ground rows and columns are dropped.
         /// </summary>
         public void stampMatrix (int i, int j, double x)
         {
@@ -568,24 +561,9 @@ namespace Circuit
         }
 
         /// <summary>
-        /// A current gain * I(vs) flowing from n1 through the element to n2.
-        /// </summary>
-        public void stampCCCS (int n1, int n2, int vs, double gain)
-        {
-            int vn = VoltageSourceRow (vs);
-            stampMatrix (n1, vn, gain);
-            stampMatrix (n2, vn, -gain);
-        }
-
-        /// <summary>
         /// Cleared by a nonlinear element whose operating point moved too much this iteration.
         /// </summary>
         public bool Converged { get; set; }
-
-        /// <summary>
-        /// The iteration of the current step, from 0.
-        /// </summary>
-        public int SubIterations { get; private set; }
 
         #endregion
 
@@ -670,7 +648,6 @@ namespace Circuit
             }
             int iter;
             for (iter = 0; iter < MaxSubIterations; iter++) {
-                SubIterations = iter;
                 Converged = true;
                 Array.Copy (_origRightSide, _rightSide, _rightSide.Length);
                 if (_nonLinear) {

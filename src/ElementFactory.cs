@@ -75,11 +75,6 @@ namespace Circuit
             { (int)Constants.SerializationIdentifier.PhotoresistorElm, (s, xa, ya, xb, yb, f, st) => new PhotoresistorElm (s, xa, ya, xb, yb, f, st) },
         };
 
-        public static bool IsKnownType (int type)
-        {
-            return Types.ContainsKey (type);
-        }
-
         /// <summary>
         /// A number, or the value of a one-character code; -1 for anything else.
         /// </summary>
