@@ -31,9 +31,6 @@ namespace CrossGraphics
 
 		public SvgGraphics(TextWriter writer, RectangleF bounds)
 		{
-			if (writer == null) {
-				throw new ArgumentNullException("writer");
-			}
 			_w = writer;
 			_bounds = bounds;
 		}

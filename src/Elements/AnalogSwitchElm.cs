@@ -22,7 +22,6 @@ namespace Circuit.Elements
             ron = st.NextDouble(20);
             roff = st.NextDouble(1e10);
             threshold = st.NextDouble(2.5);
-            Fix();
             allocNodes();
         }
 

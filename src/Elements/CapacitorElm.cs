@@ -19,9 +19,6 @@ namespace Circuit.Elements
             : base(sim, xa, ya, xb, yb, f)
         {
             _capacitance = st.NextDouble(1e-5);
-            if (_capacitance <= 0) {
-                _capacitance = 1e-5;
-            }
             _voltdiff = st.NextDouble(0);
             _cap.SetNodeVoltages(_voltdiff, 0);
         }

@@ -25,7 +25,6 @@ namespace Circuit.Elements
             _parallelC = st.NextDouble(1.5e-12);
             _inductance = st.NextDouble(7863);
             _resistance = st.NextDouble(30e3);
-            Fix();
         }
 
         public override string DescriptionText { get { return "A piezoelectric resonator with a very sharp series resonance, used to set the frequency of oscillators."; } }

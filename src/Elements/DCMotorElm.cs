@@ -25,7 +25,6 @@ namespace Circuit.Elements
             _k = st.NextDouble(0.05);
             _inertia = st.NextDouble(1e-4);
             _friction = st.NextDouble(1e-5);
-            Fix();
         }
 
         public override string DescriptionText { get { return "Turns electric current into rotation; turning, it generates a back-EMF proportional to its speed."; } }

@@ -17,9 +17,6 @@ namespace Circuit.Elements
             : base(sim, xa, ya, xb, yb, f)
         {
             fwdrop = st.NextDouble(DefaultForwardDrop);
-            if (fwdrop <= 0) {
-                fwdrop = DefaultForwardDrop;
-            }
             setup();
         }
 

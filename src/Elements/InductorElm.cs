@@ -17,9 +17,6 @@ namespace Circuit.Elements
             : base(sim, xa, ya, xb, yb, f)
         {
             _inductance = st.NextDouble(1);
-            if (_inductance <= 0) {
-                _inductance = 1;
-            }
             current = st.NextDouble(0);
         }
 

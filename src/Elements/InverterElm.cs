@@ -20,8 +20,6 @@ namespace Circuit.Elements
         public InverterElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f)
         {
             _slewRate = st.NextDouble(2);
-            if (_slewRate <= 0)
-                _slewRate = 2;
         }
 
         public override string DescriptionText => "Logic gate whose output is the opposite of its input.";

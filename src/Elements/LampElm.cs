@@ -29,7 +29,6 @@ namespace Circuit.Elements
             _nomPower = st.NextDouble(100);
             _nomVolts = st.NextDouble(120);
             _warmTime = st.NextDouble(0.4);
-            Fix();
             _resistance = ColdResistance;
         }
 

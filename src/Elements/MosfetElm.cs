@@ -31,9 +31,6 @@ namespace Circuit.Elements
             pnp = IsFlagSet(FlagPChannel) ? -1 : 1;
             vt = st.NextDouble(DefaultThreshold);
             beta = st.NextDouble(DefaultBeta);
-            if (beta <= 0) {
-                beta = DefaultBeta;
-            }
         }
 
         public override string DescriptionText { get { return "A transistor whose gate voltage controls the current between drain and source."; } }

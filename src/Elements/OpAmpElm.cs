@@ -27,9 +27,6 @@ namespace Circuit.Elements
             maxOut = st.NextDouble(15);
             minOut = st.NextDouble(-15);
             gain = st.NextDouble(1e5);
-            if (gain <= 0) {
-                gain = 1e5;
-            }
         }
 
         public override string DescriptionText { get { return "Amplifies the difference between its two inputs by a very large gain, within its output range."; } }

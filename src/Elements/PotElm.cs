@@ -20,9 +20,6 @@ namespace Circuit.Elements
             : base(sim, xa, ya, xb, yb, f)
         {
             _maxResistance = st.NextDouble(1000);
-            if (_maxResistance <= 0) {
-                _maxResistance = 1000;
-            }
             _position = Math.Max(0, Math.Min(1, st.NextDouble(0.5)));
             allocNodes();
         }

@@ -28,7 +28,6 @@ namespace Circuit.Elements
             _inductance = st.NextDouble(0.2);
             _coilResistance = st.NextDouble(20);
             _onCurrent = st.NextDouble(0.1);
-            Fix();
             allocNodes();
         }
 

@@ -9,9 +9,6 @@ namespace Circuit.Elements
             : base(sim, xa, ya, xb, yb, f)
         {
             Resistance = st.NextDouble(GetDefaultResistance());
-            if (Resistance <= 0) {
-                Resistance = GetDefaultResistance();
-            }
         }
 
         public override string DescriptionText { get { return "Opposes the current through it in proportion to the voltage across it."; } }

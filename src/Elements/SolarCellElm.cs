@@ -22,7 +22,6 @@ namespace Circuit.Elements
             _isc = st.NextDouble(0.5);
             _is = st.NextDouble(1e-10);
             _n = st.NextDouble(1);
-            Fix();
         }
 
         public override string DescriptionText { get { return "Turns light into electricity: a photocurrent source in parallel with a diode."; } }

@@ -23,7 +23,6 @@ namespace Circuit.Elements
             _maxF = st.NextDouble(4000);
             _maxV = st.NextDouble(5);
             _sweepTime = st.NextDouble(0.1);
-            Fix();
             _frequency = _minF;
         }
 

@@ -25,7 +25,6 @@ namespace Circuit.Elements
             inductance = st.NextDouble(4);
             ratio = st.NextDouble(1);
             couplingCoef = st.NextDouble(0.999);
-            Fix();
             int w = Windings.GetLength(0);
             _windingCurrents = new double[w];
             _curSources = new double[w];

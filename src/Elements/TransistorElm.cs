@@ -29,9 +29,6 @@ namespace Circuit.Elements
         {
             pnp = st.NextInt(1) == -1 ? -1 : 1;
             beta = st.NextDouble(100);
-            if (beta <= 0) {
-                beta = 100;
-            }
         }
 
         public override string DescriptionText { get { return "Amplifies or switches: a small base current controls a much larger collector current."; } }

@@ -10,9 +10,6 @@ namespace Circuit.Elements
             : base(sim, xa, ya, xb, yb, f, st)
         {
             zvoltage = st.NextDouble(5.6);
-            if (zvoltage <= 0) {
-                zvoltage = 5.6;
-            }
             setup();
         }
 
