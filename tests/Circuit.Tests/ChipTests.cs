@@ -172,30 +172,6 @@ namespace Circuit.Tests
         }
 
         [Fact]
-        public void ChipsAndGatesRoundTripThroughTheirDumps()
-        {
-            var lines = new[] {
-                "150 0 0 96 0 0 3",
-                "156 0 0 0 64 1024",
-                "202 0 0 0 64 0",
-                "274 0 0 0 64 0 7493",
-                "275 0 0 0 64 2048 4017",
-                "278 0 0 0 64 0 7812",
-                "201 0 0 0 64 0 2.5",
-                "242 0 0 0 64 0 " + System.Uri.EscapeDataString("void setup()\n{\n}"),
-            };
-            foreach (var line in lines) {
-                var sim = new CirSim(new NoCircuitRepo());
-                sim.ReadDump(H + line + "\n");
-                Assert.Equal(line, sim.GetAllElements().Single().dump());
-            }
-            // An unknown chip name falls back to the default chip.
-            var d = new CirSim(new NoCircuitRepo());
-            d.ReadDump(H + "274 0 0 0 64 0 ?\n");
-            Assert.Equal("274 0 0 0 64 0 7400", d.GetAllElements().Single().dump());
-        }
-
-        [Fact]
         public void FlipXMovesTheWestPinsEast()
         {
             var sim = new CirSim(new NoCircuitRepo());

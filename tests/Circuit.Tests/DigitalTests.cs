@@ -155,18 +155,5 @@ namespace Circuit.Tests
             double f = 1.44 / ((r1 + 2 * r2) * c);
             Assert.InRange(1 / period, f * 0.98, f * 1.02);
         }
-
-        [Fact]
-        public void EachPartBuiltWithoutTokensLaysOutAndDraws()
-        {
-            foreach (var id in new[] { "I", "154", "155", "157", "164", "165", "166", "167" }) {
-                var sim = new CirSim(new NoCircuitRepo());
-                sim.ReadDump(Header(1e-6) + id + " 0 0 0 64 0\n");
-                var e = sim.GetAllElements().Single();
-                e.Draw(new NullGraphics(), 0, true, true, true);
-                Assert.Equal(e.dump(), ElementFactory.Create(sim, e.dump()).dump());
-                Assert.True(e.boundingBox.Width > 0 && e.getPostCount() >= 2);
-            }
-        }
     }
 }

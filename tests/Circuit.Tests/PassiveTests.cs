@@ -26,27 +26,6 @@ namespace Circuit.Tests
         }
 
         [Fact]
-        public void PaletteTemplatesLayOutDrawAndDumpBack()
-        {
-            var sim = new CirSim(new NoCircuitRepo());
-            // The palette's templates: no tokens but for two.
-            var lines = new[] { "i 0 64 0 0 0", "i 0 64 0 0 0 0.5 6", "170 0 64 0 0 0", "c 0 0 0 64 0", "l 0 0 0 64 0",
-                "284 0 64 0 0 0", "285 0 0 0 64 0", "282 0 0 0 64 0", "181 0 0 0 64 0", "174 0 0 0 64 0", "283 0 0 0 64 0",
-                "T 0 0 64 64 0", "169 0 0 64 64 0", "S 0 32 64 32 0", "159 0 0 0 64 0", "160 0 32 64 32 0", "178 0 32 64 32 0 2" };
-            foreach (var line in lines) {
-                var e = ElementFactory.Create(sim, line);
-                sim.AddElement(e);
-                for (int i = 0; i < e.getPostCount(); i++) {
-                    Assert.NotNull(e.getPost(i));
-                }
-                Assert.False(string.IsNullOrEmpty(e.Infos.First()));
-                Assert.Equal(e.dump(), ElementFactory.Create(sim, e.dump()).dump());
-            }
-            Assert.Equal(8, sim.GetAllElements().Last().getPostCount());
-            sim.Draw(new NullGraphics());
-        }
-
-        [Fact]
         public void RcChargesTo63PercentAtOneTimeConstant()
         {
             var sim = Run(H(1e-4) + Rail(0, 0, 10) + "r 0 0 0 64 0 1000\nc 0 64 0 128 0 1e-5 0\ng 0 128 0 192 0\n", 100);

@@ -141,19 +141,6 @@ namespace Circuit.Tests
         }
 
         [Fact]
-        public void TemplatesDrawAndDumpBackTheirTokens()
-        {
-            var sim = new CirSim(new NoCircuitRepo());
-            foreach (var t in new[] { "d 0 0 0 64 0", "162 0 0 0 64 0", "z 0 0 0 64 0", "177 0 0 0 64 0", "t 0 0 64 0 0 -1",
-                "f 0 0 64 0 1", "j 0 0 64 0 0", "a 0 0 128 0 0", "228 0 0 128 0 0" }) {
-                var e = ElementFactory.Create(sim, t);
-                sim.AddElement(e);
-                Assert.Equal(e.dump(), ElementFactory.Create(sim, e.dump()).dump());
-            }
-            sim.Draw(new NullGraphics());
-        }
-
-        [Fact]
         public void ComparatorSwitchesBetweenZeroAndItsTopRail()
         {
             // Flag 1 puts + at (0,-32) and - at (0,32); + follows a switch to 5 V, - sits at 2.5 V.

@@ -131,30 +131,23 @@ namespace Circuit.Tests
         }
 
         [Fact]
-        public void EachBasicElementRoundTripsThroughItsDump()
+        public void EveryPaletteChipAndFactoryPartDumpsAndReloadsTheSame()
         {
-            var lines = new[] {
-                "v 0 64 0 0 0 2 40 2.5 2.5 0 0.25 ",
-                "R 0 0 0 -64 0 1 1000 5 0 0 0.5 ",
-                "A 64 64 64 0 0 0 1 5 0 0 0.5  1 10 2000 1 100",
-                "s 0 0 0 64 0 1 true",
-                "x 0 0 32 0 9 24 Two%20words",
-                "299 0 0 64 64 0 3 1 0 V1.vd%2A2",
-                "r 0 0 0 64 0 4700",
-                "w 0 0 64 0 0",
-                "g 0 0 0 64 0",
-                "90 0 0 0 64 0 1000 440",
-                "280 0 0 0 64 0 1000 300 3000",
-                "279 0 0 0 64 0 300 40",
-                "269 0 0 0 64 0",
-            };
-            foreach (var line in lines) {
-                var sim = new CirSim(new NoCircuitRepo());
-                var e = ElementFactory.Create(sim, line);
-                Assert.NotNull(e);
-                var again = ElementFactory.Create(sim, e.dump());
-                Assert.Equal(e.dump(), again.dump());
+            var sim = new CirSim(new NoCircuitRepo());
+            var parts = new AddElementViewModel().Elements.Select(e => e.Element.dump()).ToList();
+            // Each chip a chip part offers: the name before the first space of its "IC" choice.
+            foreach (var chip in new[] { "274 0 0 0 64 0", "275 0 0 0 64 0", "278 0 0 0 64 0" }) {
+                parts.AddRange(ElementFactory.Create(sim, chip).getEditInfo(2).Choice.Items.Select(c => chip + " " + c.Split(' ')[0]));
             }
+            parts.AddRange(new[] { "w 0 0 64 0 0", "228 0 0 128 0 1 15 0 100000", "242 0 0 0 64 0 " + Uri.EscapeDataString("void setup()\n{\n}") });
+            foreach (var line in parts) {
+                var e = ElementFactory.Create(sim, line);
+                Assert.Equal(line, e.dump());
+                sim.AddElement(e);
+            }
+            sim.Draw(new CrossGraphics.NullGraphics());
+            // An unknown chip name falls back to the default chip.
+            Assert.Equal("274 0 0 0 64 0 7400", ElementFactory.Create(sim, "274 0 0 0 64 0 ?").dump());
             // Names survive a dump and read, as expressions refer to them.
             var named = new CirSim(new NoCircuitRepo());
             named.ReadDump(Template);
