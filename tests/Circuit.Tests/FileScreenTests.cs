@@ -169,6 +169,7 @@ namespace Circuit.Tests
             Launch();
             Host.Up();
             Assert.Contains("drawer open", Host.Screen());
+            Assert.Throws<InvalidOperationException>(() => Host.Item(Resource.Id.left_drawer, 0)); // the header
             Host.Item(Resource.Id.left_drawer, 3);
             Assert.Equal((Intent.ActionView, "http://manual.example/usermanual"), (Host.Sent.Last().Action, Host.Sent.Last().Data.ToString()));
             Host.Item(Resource.Id.left_drawer, 4);
