@@ -107,27 +107,6 @@ namespace Circuit.Tests
             Assert.Equal("lit = acdfg", SimulatorTests.Elm<SevenSegElm>(sim).Infos.ElementAt(1));
         }
 
-        /// <summary>
-        /// A capacitor from the existing companion model, until the circuit has its own.
-        /// </summary>
-        class Cap : CircuitElm
-        {
-            readonly Capacitor _c = new Capacitor();
-
-            public Cap(CirSim sim, int xa, int ya, int xb, int yb, double c) : base(sim, xa, ya, xb, yb, 0)
-            {
-                _c.Setup(c, true);
-            }
-
-            public override void stamp() => _c.Stamp(Circuit, nodes[0], nodes[1]);
-            public override void startIteration()
-            {
-                _c.SetNodeVoltages(volts[0], volts[1]);
-                _c.StartIteration();
-            }
-            public override void doStep() => _c.DoStep(Circuit, nodes[0], nodes[1]);
-        }
-
         [Fact]
         public void TimerAstableRunsAtItsRcFrequency()
         {
@@ -138,8 +117,7 @@ namespace Circuit.Tests
             var sim = SimulatorTests.Run(Header(1e-6) + timer + "\n" + Dc(t[6], 5) + Dc(t[5], 5) + Dc(top, 5) +
                 $"r {top.X} {top.Y} {t[0].X} {t[0].Y} 0 {r1}\nr {t[0].X} {t[0].Y} {t[1].X} {t[1].Y} 0 {r2}\n" +
                 $"w {t[1].X} {t[1].Y} {t[2].X} {t[2].Y} 0\ng {t[7].X} {t[7].Y} {t[7].X} {t[7].Y + 32} 0\n" +
-                $"g -128 {t[1].Y} -128 {t[1].Y + 32} 0\n" + Probe(t[4]), 0);
-            sim.AddElement(new Cap(sim, t[1].X, t[1].Y, -128, t[1].Y, c));
+                $"g -128 {t[1].Y} -128 {t[1].Y + 32} 0\nc {t[1].X} {t[1].Y} -128 {t[1].Y} 0 {c}\n" + Probe(t[4]), 0);
             double prev = 0, rises = 0, lastTime = 0, period = 0;
             for (int i = 0; i < 6000; i++) {
                 Step(sim, 1);

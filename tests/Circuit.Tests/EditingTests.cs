@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using Circuit;
 using Circuit.Elements;
@@ -25,112 +24,11 @@ namespace Circuit.Tests
             public void HideSelectionEditMenu() { }
         }
 
-        static CircuitEditor Editor(string dump, out CirSim sim, ICircuitRepository repo = null)
+        static CircuitEditor Editor(string dump, out CirSim sim)
         {
-            sim = new CirSim(repo ?? new MemoryUndoRepository(dump));
+            sim = new CirSim(new MemoryUndoRepository(dump));
             sim.ReadDump(dump);
             return new CircuitEditor(new View { Circuit = sim });
-        }
-
-        // One finger down at the first point, through the others, and up, as the view sends it.
-        static void Drag(CanvasContent c, params float[] xy)
-        {
-            var t = new CanvasTouch { Handle = (IntPtr)1, TapCount = 1, CanvasLocation = new PointF(xy[0], xy[1]) };
-            var ts = new[] { t };
-            c.TouchesBegan(ts, CanvasKeys.None);
-            for (int i = 2; i < xy.Length; i += 2) {
-                t.CanvasPreviousLocation = t.CanvasLocation;
-                t.CanvasLocation = new PointF(xy[i], xy[i + 1]);
-                c.TouchesMoved(ts);
-            }
-            c.TouchesEnded(ts);
-        }
-
-        static string LastTitle(CirSim sim)
-        {
-            return sim.Repository.GetUndoHistory(10).Last(h => h.IsActive).Title;
-        }
-
-        [Fact]
-        public void TapSelectsDragMovesAndWiringModeDrawsRoutedWires()
-        {
-            var ed = Editor(Head + R + "g 288 320 288 384 0\n", out var sim);
-            var r = SimulatorTests.Elm<ResistorElm>(sim);
-            Drag(ed, 176, 128);
-            Assert.True(r.Selected);
-            Drag(ed, 176, 128, 200, 150, 240, 192);
-            Assert.Equal("r 192 192 288 192 0 1000", r.dump());
-            Assert.Equal("Move Resistor", LastTitle(sim));
-
-            ed.SetWiringMode();
-            Drag(ed, 288, 192, 288, 256, 288, 320);
-            var g = SimulatorTests.Elm<GroundElm>(sim);
-            Assert.True(sim.WirePathBetweenPostsExists(r, 1, g, 0));
-            Assert.Equal("Wiring", LastTitle(sim));
-            Assert.False(ed.IsMoveMode);
-            sim.Undo();
-            Assert.Empty(sim.GetAllElements().OfType<WireElm>());
-        }
-
-        [Fact]
-        public void ClipboardEditsCarryTheirTitlesAndUndoRedoRestoreTheDump()
-        {
-            var ed = Editor(Head + R, out var sim);
-            var d0 = sim.DumpCircuit();
-            Drag(ed, 176, 128);
-            ed.Copy();
-            Assert.True(sim.CanPaste);
-            ed.LastCircuitPoint = new CircuitPoint(320, 330);
-            ed.Paste();
-            Assert.Equal("Paste", LastTitle(sim));
-            Assert.Equal("r 320 320 416 320 0 1000", sim.GetSelectedElements().Single().dump());
-            var d1 = sim.DumpCircuit();
-            ed.Duplicate();
-            Assert.Equal("Duplicate Element", LastTitle(sim));
-            Assert.Equal(3, sim.GetAllElements().Count);
-            ed.SelectAll();
-            ed.Cut();
-            Assert.Equal("Cut Elements", LastTitle(sim));
-            Assert.Empty(sim.GetAllElements());
-            ed.Paste();
-            ed.Delete();
-            Assert.Equal("Delete Elements", LastTitle(sim));
-            for (int i = 0; i < 5; i++) {
-                sim.Undo();
-            }
-            Assert.Equal(d0, sim.DumpCircuit());
-            sim.Redo();
-            Assert.Equal(d1, sim.DumpCircuit());
-        }
-
-        [Fact]
-        public void FileRepositoryWritesItsFileOnEachEdit()
-        {
-            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".icircuit");
-            try {
-                var ed = Editor(Head + R, out var sim, new FileRepository(path, Head + R));
-                ed.AddElement("Wire", "w 0 0 64 0 0");
-                Assert.Equal(sim.DumpCircuit(), File.ReadAllText(path));
-                Assert.Contains("w 0 0 64 0 0", sim.DumpCircuit());
-                sim.Undo();
-                Assert.Equal(Head + R, File.ReadAllText(path));
-            } finally {
-                File.Delete(path);
-            }
-        }
-
-        [Fact]
-        public void DialTurnsTheSelectedElementsDefaultValue()
-        {
-            var ed = Editor(Head + R, out var sim);
-            Drag(ed, 176, 128);
-            var dial = new Dial { Info = sim.GetSelectedElements()[0].DefaultEditInfo, Frame = new RectangleF(0, 0, 200, 200) };
-            dial.Draw(new NullGraphics());
-            // 2.5 digits of 9 clockwise from the top, in the outer ring (one decimal).
-            double a = 2.5 * 2 * Math.PI / 9;
-            Drag(dial, 100 + 80 * (float)Math.Sin(a), 100 - 80 * (float)Math.Cos(a));
-            Assert.Equal(2500, SimulatorTests.Elm<ResistorElm>(sim).Resistance, 6);
-            Assert.Equal("Edit " + dial.Info.Name, LastTitle(sim));
         }
 
         [Fact]

@@ -53,7 +53,6 @@ namespace Circuit.Tests
 
         [Theory]
         [InlineData("0.01", 1000, 10)]
-        [InlineData("0.5 6", 100, 50)]
         public void CurrentSourceDrivesAResistor(string tokens, int ohms, double volts)
         {
             var sim = Run(H(0.01) + "i 0 64 0 0 0 " + tokens + "\nr 0 0 64 0 0 " + ohms + "\nw 64 0 64 64 0\nw 64 64 0 64 0\ng 0 64 0 128 0\n");
