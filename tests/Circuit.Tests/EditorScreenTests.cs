@@ -97,6 +97,9 @@ namespace Circuit.Tests
             for (var i = 0; i < 3; i++) Host.Menu(Resource.Id.undo);
             Assert.Equal(SimulatorTests.Template.Replace(" \n", "\n"), File.ReadAllText(file).Replace(" \n", "\n"));
             Assert.Throws<InvalidOperationException>(() => Host.Menu(Resource.Id.undo));
+            // Leaving the editor saves the texts the OpenGL view drew.
+            Host.Back();
+            Assert.Contains("\t5V\n", File.ReadAllText(Path.Combine(Host.StorageRoot, "Android", "data", Host.PackageName, "cache", "CircuitView.shapes")));
         }
 
         [Fact]
@@ -164,6 +167,11 @@ namespace Circuit.Tests
             Assert.Contains("r 576 256 576 320 0 6000", File.ReadAllText(file));
             Host.Menu(Resource.Id.undo);
             Assert.Equal(3000, SimulatorTests.Elm<ResistorElm>(sim).Resistance);
+            var p = At(576, 288);
+            Tap(CircuitView, p.X, p.Y);
+            Tap(CircuitView, p.X, p.Y); // a double tap opens the inspector too
+            Assert.Contains("InspectActivity \"Resistor\"", Host.Screen());
+            Host.Back();
 
             Touch(704, 448);
             Host.Menu(Resource.Id.inspectButton);
