@@ -1,8 +1,8 @@
 // Stand-in for the Android host's remaining parts: sensors with settable accelerometer values
-// (Android.Hardware), an audio track that keeps its samples and a recorder (Android.Media), Java.Lang.Object
-// and Java.IO.File over System.IO, OpenTK's ES11 GL (calls do nothing) and AndroidGameView (a frame per Host
-// frame while running), the settings plug-in replaced by a file of values, and one placeholder type for each
-// namespace the app only names in `using` lines.
+// (Android.Hardware), an audio track that counts its samples and a recorder that hears the Host's queued sound
+// (Android.Media), Java.Lang.Object and Java.IO.File over System.IO, OpenTK's ES11 GL (calls do nothing) and
+// AndroidGameView (a frame per Host frame while running), the settings plug-in replaced by a file of values,
+// and one placeholder type for each namespace the app only names in `using` lines.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -68,45 +68,49 @@ namespace Android.Media
 	public enum AudioTrackMode { Stream = 1 }
 	public enum AudioSource { Mic = 1 }
 
-	/// <summary>Keeps every sample written while playing (the Host lists the tracks made).</summary>
+	/// <summary>Counts the samples written and their peak; listed in the Host while open (till Release).</summary>
 	public class AudioTrack
 	{
-		public readonly List<short> Samples = new List<short>();
+		internal readonly int rate;
+		internal int written, peak, shown;
 
 		public AudioTrack(Stream streamType, int sampleRateInHz, ChannelOut channelConfig, Encoding audioFormat, int bufferSizeInBytes, AudioTrackMode mode)
 		{
-			SampleRate = sampleRateInHz;
-			lock (Host.AudioTracks) Host.AudioTracks.Add(this);
+			rate = sampleRateInHz;
+			lock (Host.audioTracks) Host.audioTracks.Add(this);
 		}
 
-		public int SampleRate { get; }
-		public bool Playing { get; private set; }
 		public static int GetMinBufferSize(int sampleRateInHz, ChannelOut channelConfig, Encoding audioFormat) => sampleRateInHz / 10 * 2;
-		public void Play() => Playing = true;
-		public void Stop() => Playing = false;
-		public void Release() => Playing = false;
+		public void Play() { }
+		public void Stop() { }
+		public void Release() { lock (Host.audioTracks) Host.audioTracks.Remove(this); }
 
 		public int Write(short[] audioData, int offsetInShorts, int sizeInShorts)
 		{
-			lock (Samples) Samples.AddRange(audioData.Skip(offsetInShorts).Take(sizeInShorts));
+			lock (this) {
+				written += sizeInShorts;
+				for (var i = offsetInShorts; i < offsetInShorts + sizeInShorts; i++) peak = Math.Max(peak, Math.Abs((int)audioData[i]));
+			}
 			return sizeInShorts;
 		}
 	}
 
-	/// <summary>Reads the samples queued in Host.Microphone, silence when it runs dry.</summary>
+	/// <summary>Reads the samples Host.Sound queued, silence when they run out; Host.Sound makes them at this recorder's rate.</summary>
 	public class AudioRecord
 	{
-		public AudioRecord(AudioSource audioSource, int sampleRateInHz, ChannelIn channelConfig, Encoding audioFormat, int bufferSizeInBytes) { }
+		public AudioRecord(AudioSource audioSource, int sampleRateInHz, ChannelIn channelConfig, Encoding audioFormat, int bufferSizeInBytes)
+		{
+			Host.microphoneRate = sampleRateInHz;
+		}
 
-		public bool Recording { get; private set; }
 		public static int GetMinBufferSize(int sampleRateInHz, ChannelIn channelConfig, Encoding audioFormat) => sampleRateInHz / 10 * 2;
-		public void StartRecording() => Recording = true;
-		public void Stop() => Recording = false;
-		public void Release() => Recording = false;
+		public void StartRecording() { }
+		public void Stop() { }
+		public void Release() { }
 
 		public int Read(short[] audioData, int offsetInShorts, int sizeInShorts)
 		{
-			for (var i = 0; i < sizeInShorts; i++) audioData[offsetInShorts + i] = Host.Microphone.TryDequeue(out var s) ? s : (short)0;
+			for (var i = 0; i < sizeInShorts; i++) audioData[offsetInShorts + i] = Host.microphone.TryDequeue(out var s) ? s : (short)0;
 			return sizeInShorts;
 		}
 	}

@@ -1,7 +1,7 @@
 // Stand-in for the Android host: the device's side, not an Android API. It keeps the back stack, the UI
-// queue and host clock, the dialogs and menus on screen and the app's resources, and plays the user's part
-// (taps, keys, touches, tilt, waiting) for the start program and the tests. Every command runs the UI queue
-// and draws one frame of the top screen afterwards.
+// queue and host clock, the dialogs and menus on screen, the audio tracks open and the app's resources, and
+// plays the user's part (taps, keys, touches, tilt, sound for the microphone, waiting) for the start program
+// and the tests. Every command runs the UI queue and draws one frame of the top screen afterwards.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,9 +40,10 @@ namespace Android.App
 		/// <summary>Intents with no activity type (a URL to view, an e-mail to send), kept as sent.</summary>
 		public static readonly List<Intent> Sent = new List<Intent>();
 		public static readonly SensorManager Sensors = new SensorManager();
-		public static readonly List<Android.Media.AudioTrack> AudioTracks = new List<Android.Media.AudioTrack>();
-		/// <summary>Samples the microphone will hear (16-bit), read by AudioRecord.</summary>
-		public static readonly System.Collections.Concurrent.ConcurrentQueue<short> Microphone = new System.Collections.Concurrent.ConcurrentQueue<short>();
+		internal static readonly List<Android.Media.AudioTrack> audioTracks = new List<Android.Media.AudioTrack>();
+		/// <summary>Samples the microphone will hear, at the rate of the last AudioRecord made.</summary>
+		internal static readonly System.Collections.Concurrent.ConcurrentQueue<short> microphone = new System.Collections.Concurrent.ConcurrentQueue<short>();
+		internal static int microphoneRate;
 		/// <summary>Host clock in milliseconds; only Wait moves it.</summary>
 		public static long Time { get; private set; }
 
@@ -381,6 +382,13 @@ namespace Android.App
 		/// <summary>Accelerometer reading in m/s² (flat on a table: 0, 0, 9.80665).</summary>
 		public static void Tilt(float x, float y, float z) => Do(() => Sensors.Set(x, y, z));
 
+		/// <summary>Queues a sine for the microphone (amplitude 1 is full scale), at the rate the app's recorder asked for.</summary>
+		public static void Sound(float hz, float amplitude, int ms) => Do(() => {
+			if (microphoneRate == 0) throw new InvalidOperationException("no microphone opened yet");
+			for (var i = 0; i < (long)microphoneRate * ms / 1000; i++)
+				microphone.Enqueue((short)Math.Max(-short.MaxValue, Math.Min(short.MaxValue, amplitude * short.MaxValue * Math.Sin(2 * Math.PI * hz * i / microphoneRate))));
+		});
+
 		/// <summary>Lets the given time pass, in real time, running the UI queue as its posts come due.</summary>
 		public static void Wait(int ms) => Do(() => {
 			for (var end = Time + ms; Time < end;) {
@@ -397,7 +405,7 @@ namespace Android.App
 
 		static int sentShown;
 
-		/// <summary>The screen as text: activity and title, views with ids and texts, rows, drawn strings, menus, dialog.</summary>
+		/// <summary>The screen as text: activity and title, views with ids and texts, rows, drawn strings, menus, dialog, audio tracks.</summary>
 		public static string Screen()
 		{
 			var sb = new StringBuilder();
@@ -419,6 +427,13 @@ namespace Android.App
 			}
 			if (contextMenu != null) sb.AppendLine($"  context menu {Q(contextMenu.header)}: " + Items(contextMenu));
 			for (; sentShown < Sent.Count; sentShown++) sb.AppendLine("  sent: " + Sent[sentShown]);
+			lock (audioTracks)
+				foreach (var t in audioTracks)
+					lock (t) {
+						sb.AppendLine($"  audio track {t.rate} Hz: {t.written} samples written, {t.written - t.shown} since the last screen, their peak {t.peak}");
+						t.shown = t.written;
+						t.peak = 0;
+					}
 			return sb.ToString();
 		}
 

@@ -12,7 +12,7 @@ using Android.Views;
 static class Program
 {
 	const string Help = "commands: click <id> | item <id> <pos> | longpress <id> [<pos>] | menu <itemId> | text <id>|<id>[<pos>] <text> | ok | cancel | choose <n>"
-		+ " | back | up | touch <id> down|move|up <x> <y> [<finger>] | tilt <x> <y> <z> | wait <ms> | quit";
+		+ " | back | up | touch <id> down|move|up <x> <y> [<finger>] | tilt <x> <y> <z> | mic <hz> <amplitude> <ms> | wait <ms> | quit";
 
 	static int Main(string[] args)
 	{
@@ -67,6 +67,7 @@ static class Program
 			Host.Touch(Host.IdOf(Arg(1)), action, F(3), F(4), w.Length > 5 ? int.Parse(w[5]) : 0);
 			break;
 		case "tilt": Host.Tilt(F(1), F(2), F(3)); break;
+		case "mic": Host.Sound(F(1), F(2), int.Parse(Arg(3))); break;
 		case "wait": Host.Wait(int.Parse(Arg(1))); break;
 		default: throw new ArgumentException(Help);
 		}
