@@ -244,5 +244,16 @@ namespace Circuit.Tests
             Host.Back();
             Left();
         }
+
+        [Fact]
+        public void MicrophoneToneReachesTheSpeakerTrack()
+        {
+            Open(SimulatorTests.Template.Split('\n')[0] + "\n\n269 704 448 704 512 0 2.192 1\n285 768 448 768 512 0 8\nw 704 448 768 448 0\nw 704 512 768 512 0\ng 704 512 704 576 0\n");
+            Until(() => Host.Screen().Contains("audio track 44100 Hz"));
+            Host.Sound(440, 0.5f, 1000);
+            // Half scale on the microphone's 2.192 V peak, over the 5 V range: 7182 of 32767.
+            var screens = "";
+            Until(() => (screens += Host.Screen()).Contains("their peak 7182"));
+        }
     }
 }
