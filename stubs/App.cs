@@ -18,7 +18,7 @@ namespace Android.App
 		public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
 	}
 
-	public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+	public enum Result { Canceled = 0, Ok = -1 }
 
 	public class Activity : Context
 	{

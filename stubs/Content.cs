@@ -82,7 +82,7 @@ namespace Android.Content
 
 namespace Android.Content.Res
 {
-	public enum Access { Unknown = 0, Random = 1, Streaming = 2, Buffer = 3 }
+	public enum Access { Streaming = 2 }
 
 	/// <summary>The app's assets, read from the Host's Assets folder.</summary>
 	public class AssetManager
@@ -118,7 +118,7 @@ namespace Android.Content.PM
 		public PackageInfo GetPackageInfo(string packageName, int flags) => new PackageInfo { VersionName = "1.0", VersionCode = 1 };
 	}
 
-	public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
+	public enum LaunchMode { SingleTop = 1 }
 
 	[Flags]
 	public enum ConfigChanges { Orientation = 128 }
@@ -186,15 +186,14 @@ namespace Android.Util
 {
 	public interface IAttributeSet { }
 
-	public enum ComplexUnitType { Px = 0, Dip = 1 }
+	public enum ComplexUnitType { Dip = 1 }
 
-	public enum DisplayMetricsDensity { Medium = 160 }
+	public enum DisplayMetricsDensity { }
 
 	public class DisplayMetrics
 	{
 		public DisplayMetricsDensity DensityDpi;
 		public float Density;
-		public int WidthPixels, HeightPixels;
 
 		internal static DisplayMetrics Device()
 		{
@@ -207,8 +206,6 @@ namespace Android.Util
 		{
 			DensityDpi = (DisplayMetricsDensity)Host.Dpi;
 			Density = Host.Dpi / 160f;
-			WidthPixels = Host.ScreenWidth;
-			HeightPixels = Host.ScreenHeight;
 		}
 	}
 

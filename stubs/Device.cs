@@ -15,7 +15,7 @@ namespace Android.Hardware
 {
 	public enum SensorType { Accelerometer = 1 }
 	public enum SensorDelay { Normal = 3 }
-	public enum SensorStatus { Unreliable = 0 }
+	public enum SensorStatus { }
 
 	public class Sensor { }
 

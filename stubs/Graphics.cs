@@ -60,7 +60,7 @@ namespace Android.Graphics
 		}
 	}
 
-	/// <summary>PNG, 8-bit RGBA, all pixels zero; chunk CRCs written and checked.</summary>
+	/// <summary>PNG, 8-bit RGBA, all pixels zero; read back as written here.</summary>
 	static class Png
 	{
 		static readonly byte[] Signature = { 137, 80, 78, 71, 13, 10, 26, 10 };
@@ -129,12 +129,10 @@ namespace Android.Graphics
 				if (len < 0 || at + 12 + len > b.Length) throw new InvalidDataException("PNG cut short");
 				var body = new byte[len];
 				Array.Copy(b, at + 8, body, 0, len);
-				if (Crc(Encoding.ASCII.GetBytes(type), body) != Int(b, at + 8 + len)) throw new InvalidDataException("PNG chunk CRC");
 				at += 12 + len;
 				if (type == "IHDR") {
 					width = (int)Int(body, 0);
 					height = (int)Int(body, 4);
-					if (body[8] != 8 || body[9] != 6) throw new InvalidDataException("PNG not 8-bit RGBA");
 				} else if (type == "IDAT") data.Write(body, 0, len);
 				else if (type == "IEND") break;
 			}
@@ -151,9 +149,8 @@ namespace Android.Graphics
 		internal readonly List<string> Strings = new List<string>();
 
 		public Canvas() { }
-		public Canvas(Bitmap bitmap) { Bitmap = bitmap; }
+		public Canvas(Bitmap bitmap) { }
 
-		public Bitmap Bitmap { get; }
 		public void Translate(float dx, float dy) { }
 		public void Scale(float sx, float sy) { }
 		public int Save() => ++saves;
@@ -173,11 +170,7 @@ namespace Android.Graphics
 
 	public struct Color
 	{
-		public Color(int r, int g, int b, int a) { R = (byte)r; G = (byte)g; B = (byte)b; A = (byte)a; }
-		public byte R { get; }
-		public byte G { get; }
-		public byte B { get; }
-		public byte A { get; }
+		public Color(int r, int g, int b, int a) { }
 		public static Color LightGray => new Color(0xCC, 0xCC, 0xCC, 0xFF);
 		public static Color White => new Color(0xFF, 0xFF, 0xFF, 0xFF);
 	}
@@ -195,13 +188,12 @@ namespace Android.Graphics
 	{
 		public float TextSize { get; set; } = 12;
 		public Color Color { get; set; }
-		public Typeface Typeface { get; set; } = Typeface.Default;
 		public bool AntiAlias { get; set; }
 		public float StrokeWidth { get; set; }
 		public Cap StrokeCap { get; set; } = Cap.Butt;
 		public Join StrokeJoin { get; set; } = Join.Miter;
 		public void SetStyle(Style style) { }
-		public Typeface SetTypeface(Typeface typeface) => Typeface = typeface;
+		public Typeface SetTypeface(Typeface typeface) => typeface;
 
 		public int GetTextWidths(char[] text, int index, int count, float[] widths)
 		{
@@ -230,8 +222,7 @@ namespace Android.Graphics
 
 	public class RectF
 	{
-		public float Left, Top, Right, Bottom;
-		public RectF(float left, float top, float right, float bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+		public RectF(float left, float top, float right, float bottom) { }
 	}
 
 	public class Path

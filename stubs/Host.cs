@@ -50,7 +50,6 @@ namespace Android.App
 		public static Activity Current => stack.Count > 0 ? stack[stack.Count - 1] : null;
 		public static IReadOnlyList<Activity> Activities => stack;
 		public static Dialog Dialog => dialogs.Count > 0 ? dialogs[dialogs.Count - 1] : null;
-		public static IContextMenu ContextMenu => contextMenu;
 
 		#region UI queue
 

@@ -27,14 +27,13 @@ namespace Android.Views
 
 	public enum FeedbackConstants { LongPress = 0 }
 
-	public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, PointerDown = 5, PointerUp = 6, Mask = 255 }
+	public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, PointerDown = 5, PointerUp = 6 }
 
 	public class View : Java.Lang.Object
 	{
 		static readonly IBinder token = new Token();
 		readonly Dictionary<int, Java.Lang.Object> tags = new Dictionary<int, Java.Lang.Object>();
 		internal List<string> drawn = new List<string>();
-		internal Color background;
 
 		public View(Context context) { Context = context; }
 		public View(Context context, IAttributeSet attrs) : this(context) { }
@@ -64,7 +63,7 @@ namespace Android.Views
 		public bool PerformHapticFeedback(FeedbackConstants feedbackConstant) => true;
 		public bool ShowContextMenu() => Host.OpenContextMenu(this, null);
 		public virtual bool OnTouchEvent(MotionEvent e) => false;
-		public virtual void SetBackgroundColor(Color color) => background = color;
+		public virtual void SetBackgroundColor(Color color) { }
 		public void GetHitRect(Rect outRect) => outRect.Set(0, 0, Width, Height);
 
 		public virtual bool PerformClick()
@@ -171,7 +170,6 @@ namespace Android.Views
 			EventTime = time;
 		}
 
-		public MotionEventActions Action => (MotionEventActions)((int)ActionMasked | ActionIndex << 8);
 		public MotionEventActions ActionMasked { get; }
 		public int ActionIndex { get; }
 		public int PointerCount => ids.Length;
@@ -252,7 +250,7 @@ namespace Android.Views
 			string Attr(string name) => (string)x.Attribute(A + name);
 			var t = ViewType(x.Name.LocalName);
 			var ctor = t.GetConstructor(new[] { typeof(Context), typeof(IAttributeSet) });
-			var v = (View)(ctor != null ? ctor.Invoke(new object[] { context, new AttributeSet(x) }) : Activator.CreateInstance(t, context));
+			var v = (View)(ctor != null ? ctor.Invoke(new object[] { context, new AttributeSet() }) : Activator.CreateInstance(t, context));
 			var id = Attr("id");
 			if (id != null) v.Id = Host.IdOf(id.Substring(id.IndexOf('/') + 1));
 			v.Visibility = Attr("visibility") == "gone" ? ViewStates.Gone : Attr("visibility") == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
@@ -303,11 +301,7 @@ namespace Android.Views
 			}
 		}
 
-		class AttributeSet : IAttributeSet
-		{
-			internal readonly XElement element;
-			internal AttributeSet(XElement element) { this.element = element; }
-		}
+		class AttributeSet : IAttributeSet { }
 	}
 
 	public class MenuInflater
@@ -355,7 +349,7 @@ namespace Android.Views
 namespace Android.Views.InputMethods
 {
 	[Flags]
-	public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
+	public enum HideSoftInputFlags { NotAlways = 2 }
 
 	public class InputMethodManager : Java.Lang.Object
 	{

@@ -16,7 +16,6 @@ namespace Android.Widget
 	public interface IListAdapter
 	{
 		int Count { get; }
-		long GetItemId(int position);
 		View GetView(int position, View convertView, ViewGroup parent);
 		bool IsEnabled(int position);
 		int GetItemViewType(int position);
@@ -94,30 +93,26 @@ namespace Android.Widget
 		internal void HostItemClick(int position)
 		{
 			var row = Row(position);
-			ItemClick?.Invoke(this, new ItemClickEventArgs(this, row, position, adapter.GetItemId(position)));
+			ItemClick?.Invoke(this, new ItemClickEventArgs(row, position));
 		}
 
 		internal AdapterContextMenuInfo HostContextInfo(int position)
 		{
-			var row = Row(position);
-			return new AdapterContextMenuInfo(row, position, adapter.GetItemId(position));
+			Row(position);
+			return new AdapterContextMenuInfo(position);
 		}
 
 		public class ItemClickEventArgs : EventArgs
 		{
-			public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
-			public AdapterView Parent { get; }
+			public ItemClickEventArgs(View view, int position) { View = view; Position = position; }
 			public View View { get; }
 			public int Position { get; }
-			public long Id { get; }
 		}
 
 		public class AdapterContextMenuInfo : Java.Lang.Object, IContextMenuContextMenuInfo
 		{
-			public AdapterContextMenuInfo(View targetView, int position, long id) { TargetView = targetView; Position = position; Id = id; }
-			public View TargetView { get; }
+			public AdapterContextMenuInfo(int position) { Position = position; }
 			public int Position { get; }
-			public long Id { get; }
 		}
 	}
 
@@ -146,8 +141,7 @@ namespace Android.Widget
 		public new class LayoutParams : MarginLayoutParams
 		{
 			public LayoutParams(int width, int height) : base(width, height) { }
-			public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
-			public float Weight { get; set; }
+			public LayoutParams(int width, int height, float weight) : base(width, height) { }
 			public GravityFlags Gravity { get; set; }
 		}
 	}
@@ -161,14 +155,11 @@ namespace Android.Widget
 		public Typeface Typeface { get; set; }
 		public GravityFlags Gravity { get; set; }
 		public Android.Text.InputTypes InputType { get; set; }
-		public Color TextColor { get; private set; }
-		public float TextSize { get; private set; } = 14;
-		public int MaxLines { get; private set; } = int.MaxValue;
 
 		public void SetText(int resid) => Text = Context.GetString(resid);
-		public void SetTextColor(Color color) => TextColor = color;
-		public void SetTextSize(ComplexUnitType unit, float size) => TextSize = TypedValue.ApplyDimension(unit, size, Resources.DisplayMetrics);
-		public void SetMaxLines(int maxlines) => MaxLines = maxlines;
+		public void SetTextColor(Color color) { }
+		public void SetTextSize(ComplexUnitType unit, float size) { }
+		public void SetMaxLines(int maxlines) { }
 		public void SetMinEms(int minems) { }
 
 		/// <summary>A typed key: the text takes the character (replacing all, as after select-all) unless a KeyPress handler took the key.</summary>
@@ -199,7 +190,7 @@ namespace Android.Widget
 			set {
 				if (isChecked == value) return;
 				isChecked = value;
-				CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+				CheckedChange?.Invoke(this, new CheckedChangeEventArgs());
 			}
 		}
 
@@ -214,8 +205,6 @@ namespace Android.Widget
 
 		public class CheckedChangeEventArgs : EventArgs
 		{
-			public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; }
-			public bool IsChecked { get; }
 		}
 	}
 
@@ -259,10 +248,8 @@ namespace Android.Support.V7.App
 
 	public class ActionBar
 	{
-		public bool HomeAsUp { get; private set; }
-		public bool HomeButton { get; private set; }
-		public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => HomeAsUp = showHomeAsUp;
-		public void SetHomeButtonEnabled(bool enabled) => HomeButton = enabled;
+		public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) { }
+		public void SetHomeButtonEnabled(bool enabled) { }
 	}
 
 	/// <summary>Up/Home opens or closes the drawer (unless it is locked closed).</summary>
@@ -347,8 +334,6 @@ namespace Android.Support.V4.Widget
 		{
 			void OnDrawerOpened(View drawerView);
 			void OnDrawerClosed(View drawerView);
-			void OnDrawerSlide(View drawerView, float slideOffset);
-			void OnDrawerStateChanged(int newState);
 		}
 	}
 }
