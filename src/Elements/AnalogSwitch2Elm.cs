@@ -49,7 +49,8 @@ namespace Circuit.Elements
         {
             setVoltageColor(g, volts[0]);
             drawThickLine(g, point1, lead1);
-            for (int i = 0; i < 2; i++) {
+            for (int i = 0; i < 2; i++)
+            {
                 setVoltageColor(g, volts[i + 1]);
                 drawThickLine(g, _contacts[i], _throws[i]);
             }

@@ -30,10 +30,12 @@ namespace Circuit.Elements
 
         void Fix()
         {
-            if (ron <= 0) {
+            if (ron <= 0)
+            {
                 ron = 20;
             }
-            if (roff <= ron) {
+            if (roff <= ron)
+            {
                 roff = 1e10;
             }
         }
@@ -92,7 +94,8 @@ namespace Circuit.Elements
             SetElementColor(g);
             drawThickLine(g, lead1, isOn ? _lever[1] : _lever[0]);
             DrawControl(g);
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, "", OpenHs + 8);
             }
             doDots(g);
@@ -122,7 +125,8 @@ namespace Circuit.Elements
         public override void doStep()
         {
             bool on = volts[ControlPost] > threshold;
-            if (on != isOn) {
+            if (on != isOn)
+            {
                 Circuit.Converged = false;
             }
             isOn = on;
@@ -176,29 +180,31 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            switch (n) {
-            case 0:
-                return new EditInfo("On Resistance (\u03a9)", ron) { IsPositive = true };
-            case 1:
-                return new EditInfo("Off Resistance (\u03a9)", roff) { IsPositive = true };
-            case 2:
-                return new EditInfo("Threshold (V)", threshold);
+            switch (n)
+            {
+                case 0:
+                    return new EditInfo("On Resistance (\u03a9)", ron) { IsPositive = true };
+                case 1:
+                    return new EditInfo("Off Resistance (\u03a9)", roff) { IsPositive = true };
+                case 2:
+                    return new EditInfo("Threshold (V)", threshold);
             }
             return null;
         }
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            switch (n) {
-            case 0:
-                ron = ei.Value;
-                break;
-            case 1:
-                roff = ei.Value;
-                break;
-            case 2:
-                threshold = ei.Value;
-                break;
+            switch (n)
+            {
+                case 0:
+                    ron = ei.Value;
+                    break;
+                case 1:
+                    roff = ei.Value;
+                    break;
+                case 2:
+                    threshold = ei.Value;
+                    break;
             }
             Fix();
         }

@@ -54,7 +54,8 @@ namespace Circuit.Elements
             drawThickLine(g, _plate1[0], _plate1[1]);
             setVoltageColor(g, volts[1]);
             drawThickLine(g, _plate2[0], _plate2[1]);
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, getShortUnitText(_capacitance, "F"), 12);
             }
             doDots(g);
@@ -112,12 +113,14 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 var ei = new EditInfo("Capacitance (F)", _capacitance);
                 ei.IsPositive = true;
                 return ei;
             }
-            if (n == 1) {
+            if (n == 1)
+            {
                 return new EditInfo("Trapezoidal Approximation", !IsFlagSet(FLAG_BACK_EULER));
             }
             return null;
@@ -125,10 +128,12 @@ namespace Circuit.Elements
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            if (n == 0 && ei.Value > 0) {
+            if (n == 0 && ei.Value > 0)
+            {
                 _capacitance = ei.Value;
             }
-            if (n == 1) {
+            if (n == 1)
+            {
                 SetFlag(FLAG_BACK_EULER, !ei.checkbox.Checked);
             }
         }

@@ -30,7 +30,8 @@ namespace Circuit.Elements
         protected ChipElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st)
             : base(sim, xa, ya, xb, yb, f)
         {
-            if (needsBits()) {
+            if (needsBits())
+            {
                 bits = st.NextInt(defaultBitCount());
             }
             SetupPins();
@@ -94,7 +95,8 @@ namespace Circuit.Elements
             return GetType().Name;
         }
 
-        protected virtual string ChipLabel {
+        protected virtual string ChipLabel
+        {
             get { return getChipName(); }
         }
 
@@ -118,18 +120,21 @@ namespace Circuit.Elements
         {
         }
 
-        protected virtual double GroundVoltage {
+        protected virtual double GroundVoltage
+        {
             get { return 0; }
         }
 
-        protected virtual double MinTrueDifferentialVoltage {
+        protected virtual double MinTrueDifferentialVoltage
+        {
             get { return 2.5; }
         }
 
         /// <summary>
         /// An output's voltage above GroundVoltage when its value is true.
         /// </summary>
-        protected virtual double HighOutputDifferentialVoltage {
+        protected virtual double HighOutputDifferentialVoltage
+        {
             get { return 5; }
         }
 
@@ -145,8 +150,10 @@ namespace Circuit.Elements
 
         #region Geometry
 
-        int PinSpacing {
-            get {
+        int PinSpacing
+        {
+            get
+            {
                 int g = Circuit != null && Circuit.GridSize > 0 ? Circuit.GridSize : 32;
                 return g * ((16 + g - 1) / g);
             }
@@ -158,16 +165,21 @@ namespace Circuit.Elements
             int s = PinSpacing;
             int left = x + s / 2, top = y - s / 2, right = left + sizeX * s, bottom = top + sizeY * s;
             bool fx = IsFlagSet(FLAG_FLIP_X), fy = IsFlagSet(FLAG_FLIP_Y);
-            foreach (var p in pins) {
-                if (p == null) {
+            foreach (var p in pins)
+            {
+                if (p == null)
+                {
                     continue;
                 }
                 int side = p.side, pos = p.pos;
-                if (side == SIDE_W || side == SIDE_E) {
-                    if (fx) {
+                if (side == SIDE_W || side == SIDE_E)
+                {
+                    if (fx)
+                    {
                         side = side == SIDE_W ? SIDE_E : SIDE_W;
                     }
-                    if (fy) {
+                    if (fy)
+                    {
                         pos = sizeY - 1 - pos;
                     }
                     int py = y + pos * s;
@@ -176,11 +188,15 @@ namespace Circuit.Elements
                     p.stub = new CircuitPoint(w ? left : right, py);
                     p.inX = w ? 1 : -1;
                     p.inY = 0;
-                } else {
-                    if (fy) {
+                }
+                else
+                {
+                    if (fy)
+                    {
                         side = side == SIDE_N ? SIDE_S : SIDE_N;
                     }
-                    if (fx) {
+                    if (fx)
+                    {
                         pos = sizeX - 1 - pos;
                     }
                     int px = x + (pos + 1) * s;
@@ -210,7 +226,8 @@ namespace Circuit.Elements
 
         public override int GetPostDirection(int n)
         {
-            if (n >= pins.Length || pins[n] == null) {
+            if (n >= pins.Length || pins[n] == null)
+            {
                 return CircuitPoint.DirectionNone;
             }
             var p = pins[n];
@@ -229,8 +246,10 @@ namespace Circuit.Elements
 
         Pin SourcePin(int j)
         {
-            foreach (var p in pins) {
-                if (HasSource(p) && j-- == 0) {
+            foreach (var p in pins)
+            {
+                if (HasSource(p) && j-- == 0)
+                {
                     return p;
                 }
             }
@@ -240,8 +259,10 @@ namespace Circuit.Elements
         public override int getVoltageSourceCount()
         {
             int n = 0;
-            foreach (var p in pins) {
-                if (HasSource(p)) {
+            foreach (var p in pins)
+            {
+                if (HasSource(p))
+                {
                     n++;
                 }
             }
@@ -252,7 +273,8 @@ namespace Circuit.Elements
         {
             base.setVoltageSource(j, vs);
             var p = SourcePin(j);
-            if (p != null) {
+            if (p != null)
+            {
                 p.voltSource = vs;
             }
         }
@@ -260,7 +282,8 @@ namespace Circuit.Elements
         public override void setCurrent(int j, double c)
         {
             var p = SourcePin(j);
-            if (p != null) {
+            if (p != null)
+            {
                 p.current = c;
             }
         }
@@ -279,14 +302,19 @@ namespace Circuit.Elements
 
         public override void stamp()
         {
-            for (int i = 0; i < pins.Length && i < getPostCount(); i++) {
+            for (int i = 0; i < pins.Length && i < getPostCount(); i++)
+            {
                 var p = pins[i];
-                if (p == null) {
+                if (p == null)
+                {
                     continue;
                 }
-                if (p.output) {
+                if (p.output)
+                {
                     Circuit.stampVoltageSource(0, nodes[i], p.voltSource);
-                } else if (p.ConnectedTo >= 0) {
+                }
+                else if (p.ConnectedTo >= 0)
+                {
                     Circuit.stampVoltageSource(nodes[p.ConnectedTo], nodes[i], p.voltSource, 0);
                 }
             }
@@ -295,17 +323,21 @@ namespace Circuit.Elements
         public override void doStep()
         {
             int n = Math.Min(pins.Length, getPostCount());
-            for (int i = 0; i < n; i++) {
+            for (int i = 0; i < n; i++)
+            {
                 var p = pins[i];
-                if (p != null && !p.output) {
+                if (p != null && !p.output)
+                {
                     p.Voltage = volts[i];
                     p.value = VoltageIsTrue(p.Voltage);
                 }
             }
             execute();
-            for (int i = 0; i < n; i++) {
+            for (int i = 0; i < n; i++)
+            {
                 var p = pins[i];
-                if (p != null && p.output) {
+                if (p != null && p.output)
+                {
                     Circuit.updateVoltageSource(0, nodes[i], p.voltSource,
                         GroundVoltage + (p.value ? HighOutputDifferentialVoltage : 0));
                 }
@@ -327,20 +359,24 @@ namespace Circuit.Elements
         protected override void draw(IGraphics g)
         {
             int n = Math.Min(pins.Length, getPostCount());
-            for (int i = 0; i < n; i++) {
+            for (int i = 0; i < n; i++)
+            {
                 var p = pins[i];
-                if (p == null || p.post == null) {
+                if (p == null || p.post == null)
+                {
                     continue;
                 }
                 setVoltageColor(g, volts[i]);
                 var end = p.bubble ? new CircuitPoint(p.stub.X - 6 * p.inX, p.stub.Y - 6 * p.inY) : p.stub;
                 drawThickLine(g, p.post, end);
                 SetElementColor(g);
-                if (p.bubble) {
+                if (p.bubble)
+                {
                     g.DrawOval(p.stub.X - 3 * p.inX - 3, p.stub.Y - 3 * p.inY - 3, 6, 6, 2);
                 }
                 int inset = 4;
-                if (p.clock) {
+                if (p.clock)
+                {
                     // A triangle on the body edge marks an edge-triggered input.
                     int tx = p.inY * 6, ty = p.inX * 6;
                     var tip = new CircuitPoint(p.stub.X + 8 * p.inX, p.stub.Y + 8 * p.inY);
@@ -351,15 +387,18 @@ namespace Circuit.Elements
                 DrawPinName(g, p, inset);
             }
             SetElementColor(g);
-            if (_body != null) {
+            if (_body != null)
+            {
                 g.DrawPolygon(_body, ThickLineWidth);
             }
             var label = ChipLabel;
-            if (!string.IsNullOrEmpty(label) && _body != null) {
+            if (!string.IsNullOrEmpty(label) && _body != null)
+            {
                 // The label goes in the middle when it fits between the pin names.
                 var b = _body.Points;
                 g.SetFont(PinFont);
-                if (g.GetFontMetrics().StringWidth(label) <= b[2].X - b[0].X - 48) {
+                if (g.GetFontMetrics().StringWidth(label) <= b[2].X - b[0].X - 48)
+                {
                     drawCenteredText(g, label, (int)((b[0].X + b[2].X) / 2), (int)((b[0].Y + b[2].Y) / 2), true, false);
                 }
             }
@@ -368,7 +407,8 @@ namespace Circuit.Elements
 
         void DrawPinName(IGraphics g, Pin p, int inset)
         {
-            if (string.IsNullOrEmpty(p.text)) {
+            if (string.IsNullOrEmpty(p.text))
+            {
                 return;
             }
             g.SetFont(PinFont);
@@ -376,11 +416,13 @@ namespace Circuit.Elements
             int w = fm.StringWidth(p.text);
             int cx = p.stub.X + inset * p.inX, cy = p.stub.Y + inset * p.inY;
             int left = p.inX > 0 ? cx : p.inX < 0 ? cx - w : cx - w / 2;
-            if (p.inY != 0) {
+            if (p.inY != 0)
+            {
                 cy += p.inY * fm.Height / 2;
             }
             drawCenteredText(g, p.text, left, cy, false, false);
-            if (p.lineOver) {
+            if (p.lineOver)
+            {
                 int ly = cy - fm.Height / 2;
                 g.DrawLine(left, ly, left + w, ly, 1);
             }
@@ -395,13 +437,16 @@ namespace Circuit.Elements
             arr[0] = getChipName();
             int a = 1;
             int n = Math.Min(pins.Length, getPostCount());
-            for (int i = 0; i < n && a < arr.Length; i++) {
+            for (int i = 0; i < n && a < arr.Length; i++)
+            {
                 var p = pins[i];
-                if (p == null || string.IsNullOrEmpty(p.text)) {
+                if (p == null || string.IsNullOrEmpty(p.text))
+                {
                     continue;
                 }
                 var s = (p.lineOver ? "/" : "") + p.text + " = " + getVoltageText(volts[i]);
-                if (p.output) {
+                if (p.output)
+                {
                     s += ", " + getCurrentText(p.current);
                 }
                 arr[a++] = s;
@@ -413,10 +458,12 @@ namespace Circuit.Elements
         /// </summary>
         public override EditInfo getEditInfo(int n)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 return new EditInfo("Flip X", IsFlagSet(FLAG_FLIP_X));
             }
-            if (n == 1) {
+            if (n == 1)
+            {
                 return new EditInfo("Flip Y", IsFlagSet(FLAG_FLIP_Y));
             }
             return null;
@@ -424,9 +471,12 @@ namespace Circuit.Elements
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 SetFlag(FLAG_FLIP_X, ei.checkbox.Checked);
-            } else if (n == 1) {
+            }
+            else if (n == 1)
+            {
                 SetFlag(FLAG_FLIP_Y, ei.checkbox.Checked);
             }
         }

@@ -32,16 +32,20 @@ namespace Circuit.Elements
 
         void Fix()
         {
-            if (_seriesC <= 0) {
+            if (_seriesC <= 0)
+            {
                 _seriesC = 3e-15;
             }
-            if (_parallelC <= 0) {
+            if (_parallelC <= 0)
+            {
                 _parallelC = 1.5e-12;
             }
-            if (_inductance <= 0) {
+            if (_inductance <= 0)
+            {
                 _inductance = 7863;
             }
-            if (_resistance <= 0) {
+            if (_resistance <= 0)
+            {
                 _resistance = 30e3;
             }
         }
@@ -90,7 +94,8 @@ namespace Circuit.Elements
             drawThickLine(g, _plate2[0], _plate2[1]);
             SetElementColor(g);
             g.DrawPolygon(createPolygon(new[] { _body[0], _body[1], _body[2], _body[3] }), ThickLineWidth);
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, getShortUnitText(SeriesResonance, "Hz"), 14);
             }
             doDots(g);
@@ -160,34 +165,36 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            switch (n) {
-            case 0:
-                return new EditInfo("Series Capacitance (F)", _seriesC) { IsPositive = true };
-            case 1:
-                return new EditInfo("Parallel Capacitance (F)", _parallelC) { IsPositive = true };
-            case 2:
-                return new EditInfo("Inductance (H)", _inductance) { IsPositive = true };
-            case 3:
-                return new EditInfo("Resistance (\u03a9)", _resistance) { IsPositive = true };
+            switch (n)
+            {
+                case 0:
+                    return new EditInfo("Series Capacitance (F)", _seriesC) { IsPositive = true };
+                case 1:
+                    return new EditInfo("Parallel Capacitance (F)", _parallelC) { IsPositive = true };
+                case 2:
+                    return new EditInfo("Inductance (H)", _inductance) { IsPositive = true };
+                case 3:
+                    return new EditInfo("Resistance (\u03a9)", _resistance) { IsPositive = true };
             }
             return null;
         }
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            switch (n) {
-            case 0:
-                _seriesC = ei.Value;
-                break;
-            case 1:
-                _parallelC = ei.Value;
-                break;
-            case 2:
-                _inductance = ei.Value;
-                break;
-            case 3:
-                _resistance = ei.Value;
-                break;
+            switch (n)
+            {
+                case 0:
+                    _seriesC = ei.Value;
+                    break;
+                case 1:
+                    _parallelC = ei.Value;
+                    break;
+                case 2:
+                    _inductance = ei.Value;
+                    break;
+                case 3:
+                    _resistance = ei.Value;
+                    break;
             }
             Fix();
         }

@@ -22,7 +22,8 @@ namespace Circuit.Elements
             phaseShift = st.NextDouble(0);
             dutyCycle = st.NextDouble(0.5);
             _customExpressionText = Uri.UnescapeDataString(st.NextToken(""));
-            if (waveform == WF_DEPENDENT && _customExpressionText.Length == 0) {
+            if (waveform == WF_DEPENDENT && _customExpressionText.Length == 0)
+            {
                 _customExpressionText = DV(maxValue);
             }
         }
@@ -55,7 +56,8 @@ namespace Circuit.Elements
             setVoltageColor(g, (volts[0] + volts[1]) / 2);
             drawThickCircle(g, c.X, c.Y, 16);
             DrawArrow(g, _arrow);
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, getShortUnitText(maxValue + bias, "A"), 16);
             }
         }
@@ -75,10 +77,13 @@ namespace Circuit.Elements
 
         public override void stamp()
         {
-            if (waveform == WF_DC) {
+            if (waveform == WF_DC)
+            {
                 current = GetWaveformValue();
                 Circuit.stampCurrentSource(nodes[0], nodes[1], current);
-            } else {
+            }
+            else
+            {
                 Circuit.stampRightSide(nodes[0]);
                 Circuit.stampRightSide(nodes[1]);
             }
@@ -86,7 +91,8 @@ namespace Circuit.Elements
 
         public override void doStep()
         {
-            if (waveform != WF_DC) {
+            if (waveform != WF_DC)
+            {
                 current = GetWaveformValue();
                 Circuit.stampCurrentSource(nodes[0], nodes[1], current);
             }
@@ -108,7 +114,8 @@ namespace Circuit.Elements
             arr[1] = "I = " + getCurrentText(getCurrent());
             arr[2] = "Vd = " + getVoltageText(getVoltageDiff());
             arr[3] = "P = " + getUnitText(getPower(), "W");
-            if (waveform != WF_DC && waveform != WF_DEPENDENT) {
+            if (waveform != WF_DC && waveform != WF_DEPENDENT)
+            {
                 arr[4] = "f = " + getUnitText(frequency, "Hz");
             }
         }
@@ -125,8 +132,10 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            if (n == 0) {
-                if (waveform == WF_DEPENDENT) {
+            if (n == 0)
+            {
+                if (waveform == WF_DEPENDENT)
+                {
                     return new EditInfo("i(t)", _customExpressionText);
                 }
                 return new EditInfo(waveform == WF_DC ? "Current (A)" : "Amplitude (A)", maxValue);

@@ -32,13 +32,16 @@ namespace Circuit.Elements
 
         void Fix()
         {
-            if (_resistance <= 0) {
+            if (_resistance <= 0)
+            {
                 _resistance = 2;
             }
-            if (_inductance <= 0) {
+            if (_inductance <= 0)
+            {
                 _inductance = 0.01;
             }
-            if (_inertia <= 0) {
+            if (_inertia <= 0)
+            {
                 _inertia = 1e-4;
             }
             _friction = Math.Max(0, _friction);
@@ -82,7 +85,8 @@ namespace Circuit.Elements
             // A mark on the rotor turning with it.
             var tip = new CircuitPoint(c.X + (int)Math.Round(14 * Math.Cos(_angle)), c.Y - (int)Math.Round(14 * Math.Sin(_angle)));
             g.FillOval(tip.X - 2, tip.Y - 2, 4, 4);
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, getShortUnitText(_speed * 30 / Math.PI, "rpm"), 18);
             }
             doDots(g);
@@ -145,15 +149,16 @@ namespace Circuit.Elements
 
         public override double getScopeValue(int x)
         {
-            switch (x) {
-            case SCOPE_CURRENT:
-                return getCurrentD();
-            case SCOPE_VOLTAGE_DIFF:
-                return getVoltageDiffD();
-            case 3:
-                return _speed * 30 / Math.PI;
-            case 4:
-                return BackEmf;
+            switch (x)
+            {
+                case SCOPE_CURRENT:
+                    return getCurrentD();
+                case SCOPE_VOLTAGE_DIFF:
+                    return getVoltageDiffD();
+                case 3:
+                    return _speed * 30 / Math.PI;
+                case 4:
+                    return BackEmf;
             }
             return _k * current;
         }
@@ -165,39 +170,41 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            switch (n) {
-            case 0:
-                return new EditInfo("Armature Resistance (\u03a9)", _resistance) { IsPositive = true };
-            case 1:
-                return new EditInfo("Armature Inductance (H)", _inductance) { IsPositive = true };
-            case 2:
-                return new EditInfo("EMF Constant (V\u00b7s/rad)", _k);
-            case 3:
-                return new EditInfo("Inertia (kg\u00b7m\u00b2)", _inertia) { IsPositive = true };
-            case 4:
-                return new EditInfo("Friction (N\u00b7m\u00b7s)", _friction) { IsPositive = true };
+            switch (n)
+            {
+                case 0:
+                    return new EditInfo("Armature Resistance (\u03a9)", _resistance) { IsPositive = true };
+                case 1:
+                    return new EditInfo("Armature Inductance (H)", _inductance) { IsPositive = true };
+                case 2:
+                    return new EditInfo("EMF Constant (V\u00b7s/rad)", _k);
+                case 3:
+                    return new EditInfo("Inertia (kg\u00b7m\u00b2)", _inertia) { IsPositive = true };
+                case 4:
+                    return new EditInfo("Friction (N\u00b7m\u00b7s)", _friction) { IsPositive = true };
             }
             return null;
         }
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            switch (n) {
-            case 0:
-                _resistance = ei.Value;
-                break;
-            case 1:
-                _inductance = ei.Value;
-                break;
-            case 2:
-                _k = ei.Value;
-                break;
-            case 3:
-                _inertia = ei.Value;
-                break;
-            case 4:
-                _friction = ei.Value;
-                break;
+            switch (n)
+            {
+                case 0:
+                    _resistance = ei.Value;
+                    break;
+                case 1:
+                    _inductance = ei.Value;
+                    break;
+                case 2:
+                    _k = ei.Value;
+                    break;
+                case 3:
+                    _inertia = ei.Value;
+                    break;
+                case 4:
+                    _friction = ei.Value;
+                    break;
             }
             Fix();
         }

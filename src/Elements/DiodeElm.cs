@@ -69,11 +69,13 @@ namespace Circuit.Elements
             g.FillPolygon(createPolygon(poly));
             setVoltageColor(g, volts[1]);
             drawThickLine(g, cathode[0], cathode[1]);
-            if (zvoltage > 0) {
+            if (zvoltage > 0)
+            {
                 drawThickLine(g, cathode[0], interpPoint(lead1, lead2, 0.75, hs + 3));
                 drawThickLine(g, cathode[1], interpPoint(lead1, lead2, 1.25, -hs - 3));
             }
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, "", hs + 4);
             }
         }
@@ -120,7 +122,8 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 var ei = new EditInfo("Forward Voltage @ 10 mA (V)", fwdrop);
                 ei.IsPositive = true;
                 return ei;
@@ -130,7 +133,8 @@ namespace Circuit.Elements
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            if (n == 0 && ei.Value > 0) {
+            if (n == 0 && ei.Value > 0)
+            {
                 fwdrop = ei.Value;
                 setup();
             }

@@ -56,7 +56,8 @@ namespace Circuit.Elements
             int g = Circuit != null && Circuit.GridSize > 0 ? Circuit.GridSize : 32;
             int s = g * ((16 + g - 1) / g);
             var offsets = new int[inputCount];
-            for (int i = 0; i < inputCount; i++) {
+            for (int i = 0; i < inputCount; i++)
+            {
                 int k = i - inputCount / 2;
                 offsets[i] = inputCount % 2 == 1 || k < 0 ? k * s : (k + 1) * s;
             }
@@ -66,7 +67,8 @@ namespace Circuit.Elements
             calcLeads(2 * ww);
             _inPosts = new CircuitPoint[inputCount];
             _inGates = new CircuitPoint[inputCount];
-            for (int i = 0; i < inputCount; i++) {
+            for (int i = 0; i < inputCount; i++)
+            {
                 // Positive offsets go to the side of (dy, -dx): up for a gate drawn left to right.
                 _inPosts[i] = interpPoint(point1, point2, 0, -offsets[i]);
                 _inGates[i] = interpPoint(lead1, lead2, 0, -offsets[i]);
@@ -109,7 +111,8 @@ namespace Circuit.Elements
         public override void doStep()
         {
             bool f = calcFunction();
-            if (isInverting()) {
+            if (isInverting())
+            {
                 f = !f;
             }
             Circuit.updateVoltageSource(0, nodes[inputCount], voltSource, f ? HighVoltage : 0);
@@ -122,22 +125,27 @@ namespace Circuit.Elements
 
         protected override void draw(IGraphics g)
         {
-            for (int i = 0; i < inputCount && _inPosts != null; i++) {
+            for (int i = 0; i < inputCount && _inPosts != null; i++)
+            {
                 setVoltageColor(g, volts[i]);
                 drawThickLine(g, _inPosts[i], _inGates[i]);
             }
             setVoltageColor(g, volts[inputCount]);
             drawThickLine(g, lead2, point2);
             SetElementColor(g);
-            if (gatePoly != null) {
+            if (gatePoly != null)
+            {
                 g.DrawPolygon(gatePoly, ThickLineWidth);
             }
-            if (linePoints != null) {
-                for (int i = 0; i + 1 < linePoints.Length; i++) {
+            if (linePoints != null)
+            {
+                for (int i = 0; i + 1 < linePoints.Length; i++)
+                {
                     drawThickLine(g, linePoints[i], linePoints[i + 1]);
                 }
             }
-            if (isInverting() && pcircle != null) {
+            if (isInverting() && pcircle != null)
+            {
                 // The bubble fills the gap between the body's tip and the moved lead2.
                 drawThickCircle(g, pcircle.X, pcircle.Y, (int)Math.Round(pcircle.DistanceTo(lead2)));
             }
@@ -153,7 +161,8 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 var ei = new EditInfo("# of Inputs", inputCount);
                 ei.IsPositive = true;
                 ei.IsIntegral = true;
@@ -164,7 +173,8 @@ namespace Circuit.Elements
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            if (n == 0 && ei.Value >= 1) {
+            if (n == 0 && ei.Value >= 1)
+            {
                 inputCount = (int)ei.Value;
                 allocNodes();
             }

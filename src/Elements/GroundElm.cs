@@ -38,9 +38,12 @@ namespace Circuit.Elements
 
         public override void stamp()
         {
-            if (!IsRedundant) {
+            if (!IsRedundant)
+            {
                 Circuit.stampVoltageSource(0, nodes[0], voltSource, 0);
-            } else {
+            }
+            else
+            {
                 current = 0;
             }
         }
@@ -66,7 +69,8 @@ namespace Circuit.Elements
         {
             setVoltageColor(g, 0);
             drawThickLine(g, point1, point2);
-            for (int i = 0; i != 3; i++) {
+            for (int i = 0; i != 3; i++)
+            {
                 int a = 10 - i * 4;
                 int b = i * 5;
                 var p1 = new CircuitPoint();

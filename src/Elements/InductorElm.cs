@@ -47,7 +47,8 @@ namespace Circuit.Elements
         {
             const int segments = 24;
             var prev = a;
-            for (int i = 1; i <= segments; i++) {
+            for (int i = 1; i <= segments; i++)
+            {
                 double f = (double)i / segments;
                 var p = interpPoint(a, b, f, hs * Math.Abs(Math.Sin(Math.PI * f * loops)));
                 drawThickLine(g, prev, p);
@@ -60,7 +61,8 @@ namespace Circuit.Elements
             draw2Leads(g);
             setVoltageColor(g, (volts[0] + volts[1]) / 2);
             DrawCoil(g, lead1, lead2, 8, 4);
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, getShortUnitText(_inductance, "H"), 8);
             }
             doDots(g);
@@ -115,12 +117,14 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 var ei = new EditInfo("Inductance (H)", _inductance);
                 ei.IsPositive = true;
                 return ei;
             }
-            if (n == 1) {
+            if (n == 1)
+            {
                 return new EditInfo("Trapezoidal Approximation", !IsFlagSet(FLAG_BACK_EULER));
             }
             return null;
@@ -128,10 +132,12 @@ namespace Circuit.Elements
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            if (n == 0 && ei.Value > 0) {
+            if (n == 0 && ei.Value > 0)
+            {
                 _inductance = ei.Value;
             }
-            if (n == 1) {
+            if (n == 1)
+            {
                 SetFlag(FLAG_BACK_EULER, !ei.checkbox.Checked);
             }
         }

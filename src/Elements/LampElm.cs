@@ -37,13 +37,16 @@ namespace Circuit.Elements
 
         void Fix()
         {
-            if (_nomPower <= 0) {
+            if (_nomPower <= 0)
+            {
                 _nomPower = 100;
             }
-            if (_nomVolts <= 0) {
+            if (_nomVolts <= 0)
+            {
                 _nomVolts = 120;
             }
-            if (_warmTime <= 0) {
+            if (_warmTime <= 0)
+            {
                 _warmTime = 0.4;
             }
         }
@@ -78,7 +81,8 @@ namespace Circuit.Elements
             draw2Leads(g);
             var c = interpPoint(lead1, lead2, 0.5);
             double glow = Math.Max(0, Math.Min(1, (_temp - RoomTemp - 500) / (HotTemp - RoomTemp - 500)));
-            if (glow > 0) {
+            if (glow > 0)
+            {
                 g.SetColor(new Color(255, 255, (int)(255 * (1 - glow))));
                 g.FillOval(c.X - 16, c.Y - 16, 32, 32);
             }
@@ -93,7 +97,8 @@ namespace Circuit.Elements
             drawThickLine(g, p1, p2);
             setVoltageColor(g, volts[1]);
             drawThickLine(g, p2, lead2);
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, getShortUnitText(_nomPower, "W"), 16);
             }
             doDots(g);
@@ -143,7 +148,8 @@ namespace Circuit.Elements
         public override void doStep()
         {
             double v = volts[0] - volts[1];
-            if (Math.Abs(v - _lastV) > 1e-6 + 1e-6 * Math.Abs(v)) {
+            if (Math.Abs(v - _lastV) > 1e-6 + 1e-6 * Math.Abs(v))
+            {
                 Circuit.Converged = false;
             }
             _lastV = v;
@@ -178,15 +184,16 @@ namespace Circuit.Elements
 
         public override double getScopeValue(int x)
         {
-            switch (x) {
-            case SCOPE_CURRENT:
-                return getCurrentD();
-            case SCOPE_VOLTAGE_DIFF:
-                return getVoltageDiffD();
-            case 3:
-                return _resistance;
-            case 4:
-                return getPower();
+            switch (x)
+            {
+                case SCOPE_CURRENT:
+                    return getCurrentD();
+                case SCOPE_VOLTAGE_DIFF:
+                    return getVoltageDiffD();
+                case 3:
+                    return _resistance;
+                case 4:
+                    return getPower();
             }
             return _temp;
         }
@@ -198,29 +205,31 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            switch (n) {
-            case 0:
-                return new EditInfo("Nominal Power (W)", _nomPower) { IsPositive = true };
-            case 1:
-                return new EditInfo("Nominal Voltage (V)", _nomVolts) { IsPositive = true };
-            case 2:
-                return new EditInfo("Warmup Time (s)", _warmTime) { IsPositive = true };
+            switch (n)
+            {
+                case 0:
+                    return new EditInfo("Nominal Power (W)", _nomPower) { IsPositive = true };
+                case 1:
+                    return new EditInfo("Nominal Voltage (V)", _nomVolts) { IsPositive = true };
+                case 2:
+                    return new EditInfo("Warmup Time (s)", _warmTime) { IsPositive = true };
             }
             return null;
         }
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            switch (n) {
-            case 0:
-                _nomPower = ei.Value;
-                break;
-            case 1:
-                _nomVolts = ei.Value;
-                break;
-            case 2:
-                _warmTime = ei.Value;
-                break;
+            switch (n)
+            {
+                case 0:
+                    _nomPower = ei.Value;
+                    break;
+                case 1:
+                    _nomVolts = ei.Value;
+                    break;
+                case 2:
+                    _warmTime = ei.Value;
+                    break;
             }
             Fix();
         }

@@ -107,7 +107,8 @@ namespace Circuit.Elements
             drawThickLine(g, At(12, -hs - 4), At(12, hs + 4));
             setVoltageColor(g, volts[0]);
             drawGate(g);
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, "", hs);
             }
             drawPosts(g);
@@ -120,7 +121,8 @@ namespace Circuit.Elements
         {
             drawThickLine(g, point1, At(20, 0));
             drawThickLine(g, At(20, -hs), At(20, hs));
-            if (pnp == -1) {
+            if (pnp == -1)
+            {
                 var c = At(26, 0);
                 setBlankColor(g);
                 g.FillOval(c.X - 4, c.Y - 4, 8, 8);
@@ -147,7 +149,8 @@ namespace Circuit.Elements
         {
             double vgsNew = pnp * (volts[0] - volts[2]);
             double vdsNew = pnp * (volts[1] - volts[2]);
-            if (Math.Abs(vgsNew - vgs) > Tolerance || Math.Abs(vdsNew - vds) > Tolerance) {
+            if (Math.Abs(vgsNew - vgs) > Tolerance || Math.Abs(vdsNew - vds) > Tolerance)
+            {
                 Circuit.Converged = false;
             }
             // Small gate steps keep the iteration from jumping between regions.
@@ -155,7 +158,8 @@ namespace Circuit.Elements
             vds = vdsNew;
             int d = nodes[1], s = nodes[2];
             double gs = vgs, ds = vds;
-            if (ds < 0) {
+            if (ds < 0)
+            {
                 d = nodes[2];
                 s = nodes[1];
                 gs = vgs - vds;
@@ -181,12 +185,14 @@ namespace Circuit.Elements
         double Evaluate(double gs, double ds, out double gds)
         {
             double ov = gs - vt;
-            if (ov <= 0) {
+            if (ov <= 0)
+            {
                 mode = 0;
                 gm = gds = 0;
                 return 0;
             }
-            if (ds < ov) {
+            if (ds < ov)
+            {
                 mode = 1;
                 gm = beta * ds;
                 gds = beta * (ov - ds);
@@ -228,10 +234,12 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 return new EditInfo(ThresholdName + " (V)", vt);
             }
-            if (n == 1) {
+            if (n == 1)
+            {
                 var ei = new EditInfo("Beta (A/V\u00b2)", beta);
                 ei.IsPositive = true;
                 return ei;
@@ -241,9 +249,12 @@ namespace Circuit.Elements
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 vt = ei.Value;
-            } else if (n == 1 && ei.Value > 0) {
+            }
+            else if (n == 1 && ei.Value > 0)
+            {
                 beta = ei.Value;
             }
         }

@@ -131,25 +131,33 @@ namespace Circuit.Elements
         {
             double x = gain * (volts[1] - volts[0]);
             int m = mode;
-            if (started && mode == 0) {
+            if (started && mode == 0)
+            {
                 m = x > maxOut ? 1 : x < minOut ? -1 : 0;
-                if (m != 0 && m == leftRail) {
+                if (m != 0 && m == leftRail)
+                {
                     m = -m;
                 }
                 leftRail = 0;
-            } else if (started && (mode == 1 ? x < maxOut : x > minOut)) {
+            }
+            else if (started && (mode == 1 ? x < maxOut : x > minOut))
+            {
                 m = 0;
                 leftRail = mode;
             }
             started = true;
-            if (m != mode) {
+            if (m != mode)
+            {
                 Circuit.Converged = false;
                 mode = m;
             }
-            if (mode == 0) {
+            if (mode == 0)
+            {
                 Circuit.stampVCVS(nodes[1], nodes[0], gain, voltSource);
                 Circuit.updateVoltageSource(0, nodes[2], voltSource, 0);
-            } else {
+            }
+            else
+            {
                 Circuit.updateVoltageSource(0, nodes[2], voltSource, mode == 1 ? maxOut : minOut);
             }
         }
@@ -187,38 +195,41 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            switch (n) {
-            case 0:
-                return new EditInfo("Max Output (V)", maxOut);
-            case 1:
-                return new EditInfo("Min Output (V)", minOut);
-            case 2:
-                var ei = new EditInfo("Gain", gain);
-                ei.IsPositive = true;
-                return ei;
-            case 3:
-                return new EditInfo("Swap Inputs", IsFlagSet(FlagSwap));
+            switch (n)
+            {
+                case 0:
+                    return new EditInfo("Max Output (V)", maxOut);
+                case 1:
+                    return new EditInfo("Min Output (V)", minOut);
+                case 2:
+                    var ei = new EditInfo("Gain", gain);
+                    ei.IsPositive = true;
+                    return ei;
+                case 3:
+                    return new EditInfo("Swap Inputs", IsFlagSet(FlagSwap));
             }
             return null;
         }
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            switch (n) {
-            case 0:
-                maxOut = ei.Value;
-                break;
-            case 1:
-                minOut = ei.Value;
-                break;
-            case 2:
-                if (ei.Value > 0) {
-                    gain = ei.Value;
-                }
-                break;
-            case 3:
-                SetFlag(FlagSwap, ei.checkbox.Checked);
-                break;
+            switch (n)
+            {
+                case 0:
+                    maxOut = ei.Value;
+                    break;
+                case 1:
+                    minOut = ei.Value;
+                    break;
+                case 2:
+                    if (ei.Value > 0)
+                    {
+                        gain = ei.Value;
+                    }
+                    break;
+                case 3:
+                    SetFlag(FlagSwap, ei.checkbox.Checked);
+                    break;
             }
         }
     }

@@ -60,7 +60,8 @@ namespace Circuit.Elements
 
         void LayoutWiper()
         {
-            if (dn == 0) {
+            if (dn == 0)
+            {
                 _corner = _arrowTip = point1;
                 _arrow = MakeArrow(point1, point1, 0, 0);
                 return;
@@ -87,7 +88,8 @@ namespace Circuit.Elements
             setVoltageColor(g, volts[2]);
             drawThickLine(g, _post3, _corner);
             DrawArrow(g, _arrow);
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, getShortUnitText(_maxResistance, "\u03a9"), 24);
             }
             doDots(g);
@@ -120,7 +122,8 @@ namespace Circuit.Elements
         {
             _position = Math.Max(0, Math.Min(1, position));
             LayoutWiper();
-            if (Circuit != null) {
+            if (Circuit != null)
+            {
                 Circuit.SetNeedsAnalysis();
             }
         }
@@ -132,13 +135,15 @@ namespace Circuit.Elements
         /// </summary>
         public override void TouchesBegan(CanvasTouch[] touches)
         {
-            if (touches.Length == 0) {
+            if (touches.Length == 0)
+            {
                 return;
             }
             var t = touches[0].CanvasLocation;
             double ax = lead2.X - lead1.X, ay = lead2.Y - lead1.Y;
             double len2 = ax * ax + ay * ay;
-            if (len2 > 0) {
+            if (len2 > 0)
+            {
                 SetPosition(((t.X - lead1.X) * ax + (t.Y - lead1.Y) * ay) / len2);
             }
         }
@@ -176,10 +181,12 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 return new EditInfo("Resistance (\u03a9)", _maxResistance) { IsPositive = true };
             }
-            if (n == 1) {
+            if (n == 1)
+            {
                 return new EditInfo("Position", _position, 0, 1, 0.01);
             }
             return null;
@@ -187,10 +194,12 @@ namespace Circuit.Elements
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            if (n == 0 && ei.Value > 0) {
+            if (n == 0 && ei.Value > 0)
+            {
                 _maxResistance = ei.Value;
             }
-            if (n == 1) {
+            if (n == 1)
+            {
                 SetPosition(ei.Value);
             }
         }

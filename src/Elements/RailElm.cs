@@ -39,16 +39,20 @@ namespace Circuit.Elements
 
         public override void stamp()
         {
-            if (waveform == WF_DC) {
+            if (waveform == WF_DC)
+            {
                 Circuit.stampVoltageSource(0, nodes[0], voltSource, getVoltage());
-            } else {
+            }
+            else
+            {
                 Circuit.stampVoltageSource(0, nodes[0], voltSource);
             }
         }
 
         public override void doStep()
         {
-            if (waveform != WF_DC) {
+            if (waveform != WF_DC)
+            {
                 Circuit.updateVoltageSource(0, nodes[0], voltSource, getVoltage());
             }
         }
@@ -69,10 +73,12 @@ namespace Circuit.Elements
         /// </summary>
         protected virtual string GetTitle()
         {
-            if (waveform == WF_DC) {
+            if (waveform == WF_DC)
+            {
                 return getShortUnitText(maxValue + bias, "V");
             }
-            if (waveform == WF_DEPENDENT) {
+            if (waveform == WF_DEPENDENT)
+            {
                 return "v(t)";
             }
             return getShortUnitText(frequency, "Hz");
@@ -82,10 +88,13 @@ namespace Circuit.Elements
         {
             setVoltageColor(g, volts[0]);
             drawThickLine(g, point1, lead2);
-            if (GetType() == typeof(RailElm)) {
+            if (GetType() == typeof(RailElm))
+            {
                 drawThickLine(g, _cap0, _cap1);
                 drawCenteredText(g, GetTitle(), point2.X, point2.Y - 10, true, true);
-            } else {
+            }
+            else
+            {
                 drawCenteredText(g, GetTitle(), point2.X, point2.Y - 20, true, false);
             }
             doDots(g);

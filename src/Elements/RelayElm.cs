@@ -37,13 +37,16 @@ namespace Circuit.Elements
         void Fix()
         {
             _poles = Math.Max(1, Math.Min(MaxPoles, _poles));
-            if (_inductance <= 0) {
+            if (_inductance <= 0)
+            {
                 _inductance = 0.2;
             }
-            if (_coilResistance <= 0) {
+            if (_coilResistance <= 0)
+            {
                 _coilResistance = 20;
             }
-            if (_onCurrent <= 0) {
+            if (_onCurrent <= 0)
+            {
                 _onCurrent = 0.1;
             }
         }
@@ -86,7 +89,8 @@ namespace Circuit.Elements
             _posts = new CircuitPoint[getPostCount()];
             _contacts = new CircuitPoint[2 * _poles];
             _levers = new CircuitPoint[_poles];
-            for (int p = 0; p < _poles; p++) {
+            for (int p = 0; p < _poles; p++)
+            {
                 // Each pole two grid cells above the last; its normally-open post a cell higher.
                 int h = 2 * gs * (p + 1);
                 _posts[3 * p] = interpPoint(point1, point2, 0, h);
@@ -107,17 +111,20 @@ namespace Circuit.Elements
             draw2Leads(g);
             setVoltageColor(g, (volts[CoilPost] + volts[CoilPost + 1]) / 2);
             InductorElm.DrawCoil(g, lead1, lead2, 8, 4);
-            for (int p = 0; p < _poles; p++) {
+            for (int p = 0; p < _poles; p++)
+            {
                 setVoltageColor(g, volts[3 * p]);
                 drawThickLine(g, _posts[3 * p], _levers[p]);
-                for (int k = 0; k < 2; k++) {
+                for (int k = 0; k < 2; k++)
+                {
                     setVoltageColor(g, volts[3 * p + 1 + k]);
                     drawThickLine(g, _contacts[2 * p + k], _posts[3 * p + 1 + k]);
                 }
                 SetElementColor(g);
                 drawThickLine(g, _levers[p], _contacts[2 * p + (_energized ? 1 : 0)]);
             }
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, "", 12);
             }
             drawPosts(g);
@@ -136,7 +143,8 @@ namespace Circuit.Elements
             _coil.Setup(_inductance, current, false);
             _coil.Stamp(Circuit, c0, mid);
             Circuit.stampResistor(mid, c1, _coilResistance);
-            for (int p = 0; p < _poles; p++) {
+            for (int p = 0; p < _poles; p++)
+            {
                 Circuit.stampNonLinear(nodes[3 * p]);
             }
         }
@@ -153,7 +161,8 @@ namespace Circuit.Elements
         public override void doStep()
         {
             _coil.DoStep(Circuit, nodes[CoilPost], nodes[CoilPost + 2]);
-            for (int p = 0; p < _poles; p++) {
+            for (int p = 0; p < _poles; p++)
+            {
                 Circuit.stampResistor(nodes[3 * p], nodes[3 * p + 1], _energized ? OffResistance : OnResistance);
                 Circuit.stampResistor(nodes[3 * p], nodes[3 * p + 2], _energized ? OnResistance : OffResistance);
             }
@@ -197,36 +206,38 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            switch (n) {
-            case 0:
-                return new EditInfo("Inductance (H)", _inductance) { IsPositive = true };
-            case 1:
-                return new EditInfo("Coil Resistance (\u03a9)", _coilResistance) { IsPositive = true };
-            case 2:
-                return new EditInfo("Switching Current (A)", _onCurrent) { IsPositive = true };
-            case 3:
-                return new EditInfo("Number of Poles", _poles, 1, MaxPoles, 1) { IsIntegral = true };
+            switch (n)
+            {
+                case 0:
+                    return new EditInfo("Inductance (H)", _inductance) { IsPositive = true };
+                case 1:
+                    return new EditInfo("Coil Resistance (\u03a9)", _coilResistance) { IsPositive = true };
+                case 2:
+                    return new EditInfo("Switching Current (A)", _onCurrent) { IsPositive = true };
+                case 3:
+                    return new EditInfo("Number of Poles", _poles, 1, MaxPoles, 1) { IsIntegral = true };
             }
             return null;
         }
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            switch (n) {
-            case 0:
-                _inductance = ei.Value;
-                break;
-            case 1:
-                _coilResistance = ei.Value;
-                break;
-            case 2:
-                _onCurrent = ei.Value;
-                break;
-            case 3:
-                _poles = ei.IntegralValue;
-                Fix();
-                allocNodes();
-                break;
+            switch (n)
+            {
+                case 0:
+                    _inductance = ei.Value;
+                    break;
+                case 1:
+                    _coilResistance = ei.Value;
+                    break;
+                case 2:
+                    _onCurrent = ei.Value;
+                    break;
+                case 3:
+                    _poles = ei.IntegralValue;
+                    Fix();
+                    allocNodes();
+                    break;
             }
             Fix();
         }

@@ -64,7 +64,8 @@ namespace Circuit.Elements
             draw2Leads(g);
             setVoltageColor(g, (volts[0] + volts[1]) / 2);
             DrawRectangle(g);
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, getShortUnitText(Resistance, "\u03a9"), 10);
             }
             doDots(g);
@@ -92,7 +93,8 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 var ei = new EditInfo("Resistance (\u03a9)", Resistance);
                 ei.IsPositive = true;
                 return ei;
@@ -102,7 +104,8 @@ namespace Circuit.Elements
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            if (n == 0 && ei.Value > 0) {
+            if (n == 0 && ei.Value > 0)
+            {
                 Resistance = ei.Value;
             }
         }

@@ -90,7 +90,8 @@ namespace Circuit.Elements
             setVoltageColor(g, volts[2]);
             drawThickLine(g, cathode[0], gateCorner);
             drawThickLine(g, gateCorner, gatePost);
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, "", hs + 4);
             }
             doDots(g);
@@ -117,9 +118,12 @@ namespace Circuit.Elements
         /// </summary>
         public override void startIteration()
         {
-            if (ig > triggerCurrent) {
+            if (ig > triggerCurrent)
+            {
                 on = true;
-            } else if (ia < holdingCurrent) {
+            }
+            else if (ia < holdingCurrent)
+            {
                 on = false;
             }
         }
@@ -155,15 +159,16 @@ namespace Circuit.Elements
 
         public override double getScopeValue(int x)
         {
-            switch (x) {
-            case 1:
-                return ia;
-            case 2:
-                return volts[0] - volts[1];
-            case 3:
-                return ig;
-            case 4:
-                return volts[2] - volts[1];
+            switch (x)
+            {
+                case 1:
+                    return ia;
+                case 2:
+                    return volts[0] - volts[1];
+                case 3:
+                    return ig;
+                case 4:
+                    return volts[2] - volts[1];
             }
             return 0;
         }
@@ -176,12 +181,16 @@ namespace Circuit.Elements
         public override EditInfo getEditInfo(int n)
         {
             EditInfo ei = null;
-            if (n == 0) {
+            if (n == 0)
+            {
                 ei = new EditInfo("Trigger Current (A)", triggerCurrent);
-            } else if (n == 1) {
+            }
+            else if (n == 1)
+            {
                 ei = new EditInfo("Holding Current (A)", holdingCurrent);
             }
-            if (ei != null) {
+            if (ei != null)
+            {
                 ei.IsPositive = true;
             }
             return ei;
@@ -189,12 +198,16 @@ namespace Circuit.Elements
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            if (ei.Value <= 0) {
+            if (ei.Value <= 0)
+            {
                 return;
             }
-            if (n == 0) {
+            if (n == 0)
+            {
                 triggerCurrent = ei.Value;
-            } else if (n == 1) {
+            }
+            else if (n == 1)
+            {
                 holdingCurrent = ei.Value;
             }
         }

@@ -30,10 +30,12 @@ namespace Circuit.Elements
         void Fix()
         {
             _isc = Math.Max(0, _isc);
-            if (_is <= 0) {
+            if (_is <= 0)
+            {
                 _is = 1e-10;
             }
-            if (_n <= 0) {
+            if (_n <= 0)
+            {
                 _n = 1;
             }
         }
@@ -78,7 +80,8 @@ namespace Circuit.Elements
             SetElementColor(g);
             DrawArrow(g, _arrow1);
             DrawArrow(g, _arrow2);
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, getShortUnitText(_isc, "A"), 16);
             }
             doDots(g);
@@ -102,7 +105,8 @@ namespace Circuit.Elements
         {
             // A Newton step is kept from jumping far up the diode's exponential.
             double vd = Diode.Limit(volts[1] - volts[0], _lastVd, Diode.CriticalVoltage(_is, NVt), NVt);
-            if (Math.Abs(vd - _lastVd) > 1e-6) {
+            if (Math.Abs(vd - _lastVd) > 1e-6)
+            {
                 Circuit.Converged = false;
             }
             _lastVd = vd;
@@ -151,29 +155,31 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            switch (n) {
-            case 0:
-                return new EditInfo("Short-Circuit Current (A)", _isc) { IsPositive = true };
-            case 1:
-                return new EditInfo("Saturation Current (A)", _is) { IsPositive = true };
-            case 2:
-                return new EditInfo("Ideality Factor", _n) { IsPositive = true };
+            switch (n)
+            {
+                case 0:
+                    return new EditInfo("Short-Circuit Current (A)", _isc) { IsPositive = true };
+                case 1:
+                    return new EditInfo("Saturation Current (A)", _is) { IsPositive = true };
+                case 2:
+                    return new EditInfo("Ideality Factor", _n) { IsPositive = true };
             }
             return null;
         }
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            switch (n) {
-            case 0:
-                _isc = ei.Value;
-                break;
-            case 1:
-                _is = ei.Value;
-                break;
-            case 2:
-                _n = ei.Value;
-                break;
+            switch (n)
+            {
+                case 0:
+                    _isc = ei.Value;
+                    break;
+                case 1:
+                    _is = ei.Value;
+                    break;
+                case 2:
+                    _n = ei.Value;
+                    break;
             }
             Fix();
         }

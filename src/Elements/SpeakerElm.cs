@@ -38,11 +38,13 @@ namespace Circuit.Elements
         {
             int simFreq = (int)((1 / Circuit.SimTimeStep) + 0.5);
             // A new player when the step, and so the sample rate, changes.
-            if ((_player == null || _player.SimFrequency != simFreq) && Circuit.NewAudioPlayer != null) {
+            if ((_player == null || _player.SimFrequency != simFreq) && Circuit.NewAudioPlayer != null)
+            {
                 KillPlayer();
                 _player = Circuit.NewAudioPlayer(simFreq);
             }
-            if (_player != null) {
+            if (_player != null)
+            {
                 double range = Circuit.VoltageRange > 0 ? Circuit.VoltageRange : 5;
                 _player.EmitSample(Circuit, getVoltageDiff() / range);
             }
@@ -62,7 +64,8 @@ namespace Circuit.Elements
 
         void KillPlayer()
         {
-            if (_player != null) {
+            if (_player != null)
+            {
                 _player.Stop();
                 _player = null;
             }
@@ -91,7 +94,8 @@ namespace Circuit.Elements
             g.DrawPolygon(createPolygon(_magnet), ThickLineWidth);
             SetElementColor(g);
             g.DrawPolygon(createPolygon(_cone), ThickLineWidth);
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, getShortUnitText(Resistance, "\u03a9"), 18);
             }
             doDots(g);

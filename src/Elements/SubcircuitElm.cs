@@ -49,8 +49,10 @@ namespace Circuit.Elements
 
         public string SubcircuitRepositoryAppId { get { return _path; } }
 
-        public IEnumerable<CircuitElm> Elements {
-            get {
+        public IEnumerable<CircuitElm> Elements
+        {
+            get
+            {
                 Load();
                 return _elements;
             }
@@ -66,43 +68,55 @@ namespace Circuit.Elements
         /// </summary>
         void Load()
         {
-            if (_loading == null) {
+            if (_loading == null)
+            {
                 _loading = new HashSet<string>();
             }
-            if (!string.IsNullOrEmpty(_path) && _loading.Contains(_path)) {
+            if (!string.IsNullOrEmpty(_path) && _loading.Contains(_path))
+            {
                 _cyclic = true;
             }
             var d = _cyclic || string.IsNullOrEmpty(_path) ? null : new SubcircuitRepo().Find(_path);
             var dump = d != null ? d.Dump : null;
-            if (dump == _loadedDump) {
+            if (dump == _loadedDump)
+            {
                 return;
             }
             _loadedDump = dump;
-            foreach (var e in _elements) {
+            foreach (var e in _elements)
+            {
                 e.delete();
             }
             _elements = new List<CircuitElm>();
-            if (dump != null) {
+            if (dump != null)
+            {
                 _loading.Add(_path);
                 var lines = dump.Replace("\r", "").Split('\n');
-                for (int i = 0; i < lines.Length; i++) {
+                for (int i = 0; i < lines.Length; i++)
+                {
                     var line = lines[i];
-                    if (line.StartsWith("$", StringComparison.Ordinal)) {
+                    if (line.StartsWith("$", StringComparison.Ordinal))
+                    {
                         // The settings line is followed by the scope line.
                         i++;
                         continue;
                     }
-                    if (string.IsNullOrWhiteSpace(line)) {
+                    if (string.IsNullOrWhiteSpace(line))
+                    {
                         continue;
                     }
-                    try {
+                    try
+                    {
                         var e = ElementFactory.Create(Circuit, line);
-                        if (e != null) {
+                        if (e != null)
+                        {
                             e.UpdatePoints();
                             e.allocNodes();
                             _elements.Add(e);
                         }
-                    } catch (Exception ex) {
+                    }
+                    catch (Exception ex)
+                    {
                         Log.Error(ex);
                     }
                 }
@@ -120,14 +134,16 @@ namespace Circuit.Elements
         public override void reset()
         {
             base.reset();
-            foreach (var e in _elements) {
+            foreach (var e in _elements)
+            {
                 e.reset();
             }
         }
 
         public override void delete()
         {
-            foreach (var e in _elements) {
+            foreach (var e in _elements)
+            {
                 e.delete();
             }
             base.delete();
@@ -155,7 +171,8 @@ namespace Circuit.Elements
             int perSide = (n + 1) / 2;
             int h = Math.Max(2, perSide + 1) * gs;
             _posts = new CircuitPoint[n];
-            for (int i = 0; i < n; i++) {
+            for (int i = 0; i < n; i++)
+            {
                 bool left = i < perSide;
                 int row = left ? i : i - perSide;
                 _posts[i] = new CircuitPoint(x + (left ? -gs : gs), y + (row + 1) * gs);
@@ -176,7 +193,8 @@ namespace Circuit.Elements
             g.FillRect(r.X + gs / 2, r.Y, r.Width - gs, r.Height);
             SetElementColor(g);
             g.DrawRoundedRect(r.X + gs / 2, r.Y, r.Width - gs, r.Height, 2, 2);
-            for (int i = 0; i < _posts.Length; i++) {
+            for (int i = 0; i < _posts.Length; i++)
+            {
                 var p = _posts[i];
                 int inner = p.X < x ? p.X + gs / 2 : p.X - gs / 2;
                 drawThickLine(g, p, new CircuitPoint(inner, p.Y));
@@ -194,7 +212,8 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 var ei = new EditInfo("Circuit");
                 ei.FilePicker = new FilePicker(_path, ".cir");
                 return ei;
@@ -204,7 +223,8 @@ namespace Circuit.Elements
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            if (n == 0 && ei.FilePicker != null) {
+            if (n == 0 && ei.FilePicker != null)
+            {
                 _path = ei.FilePicker.FilePath ?? "";
                 _loadedDump = null;
                 _cyclic = false;

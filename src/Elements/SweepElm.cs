@@ -31,13 +31,16 @@ namespace Circuit.Elements
 
         void Fix()
         {
-            if (_minF <= 0) {
+            if (_minF <= 0)
+            {
                 _minF = 20;
             }
-            if (_maxF < _minF) {
+            if (_maxF < _minF)
+            {
                 _maxF = _minF;
             }
-            if (_sweepTime <= 0) {
+            if (_sweepTime <= 0)
+            {
                 _sweepTime = 0.1;
             }
         }
@@ -90,7 +93,8 @@ namespace Circuit.Elements
             // A chirp: a sine whose period shrinks from left to right.
             const int w = 12;
             float px = _center.X - w, py = _center.Y;
-            for (int i = 1; i <= 24; i++) {
+            for (int i = 1; i <= 24; i++)
+            {
                 double u = i / 24.0;
                 float xx = (float)(_center.X - w + 2 * w * u);
                 float yy = (float)(_center.Y - 6 * Math.Sin(2 * Math.PI * (u + 2 * u * u)));
@@ -98,7 +102,8 @@ namespace Circuit.Elements
                 px = xx;
                 py = yy;
             }
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, getShortUnitText(_frequency, "Hz"), CircleSize);
             }
             doDots(g);
@@ -162,39 +167,41 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            switch (n) {
-            case 0:
-                return new EditInfo("Max Frequency (Hz)", _maxF) { IsPositive = true };
-            case 1:
-                return new EditInfo("Min Frequency (Hz)", _minF) { IsPositive = true };
-            case 2:
-                return new EditInfo("Sweep Time (s)", _sweepTime) { IsPositive = true };
-            case 3:
-                return new EditInfo("Logarithmic", IsFlagSet(FLAG_LOG));
-            case 4:
-                return new EditInfo("Max Voltage", _maxV);
+            switch (n)
+            {
+                case 0:
+                    return new EditInfo("Max Frequency (Hz)", _maxF) { IsPositive = true };
+                case 1:
+                    return new EditInfo("Min Frequency (Hz)", _minF) { IsPositive = true };
+                case 2:
+                    return new EditInfo("Sweep Time (s)", _sweepTime) { IsPositive = true };
+                case 3:
+                    return new EditInfo("Logarithmic", IsFlagSet(FLAG_LOG));
+                case 4:
+                    return new EditInfo("Max Voltage", _maxV);
             }
             return null;
         }
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            switch (n) {
-            case 0:
-                _maxF = ei.Value;
-                break;
-            case 1:
-                _minF = ei.Value;
-                break;
-            case 2:
-                _sweepTime = ei.Value;
-                break;
-            case 3:
-                SetFlag(FLAG_LOG, ei.checkbox.Checked);
-                break;
-            case 4:
-                _maxV = ei.Value;
-                break;
+            switch (n)
+            {
+                case 0:
+                    _maxF = ei.Value;
+                    break;
+                case 1:
+                    _minF = ei.Value;
+                    break;
+                case 2:
+                    _sweepTime = ei.Value;
+                    break;
+                case 3:
+                    SetFlag(FLAG_LOG, ei.checkbox.Checked);
+                    break;
+                case 4:
+                    _maxV = ei.Value;
+                    break;
             }
             Fix();
         }

@@ -50,13 +50,15 @@ namespace Circuit.Elements
         {
             setVoltageColor(g, volts[0]);
             drawThickLine(g, point1, lead1);
-            for (int i = 0; i < 2; i++) {
+            for (int i = 0; i < 2; i++)
+            {
                 setVoltageColor(g, volts[i + 1]);
                 drawThickLine(g, _contacts[i], _throws[i]);
             }
             SetElementColor(g);
             drawThickLine(g, lead1, _contacts[position]);
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, "", OpenHs + 8);
             }
             doDots(g);
@@ -112,7 +114,8 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 var ei = new EditInfo("Position");
                 ei.Choice = new Choice("Throw 1", "Throw 2");
                 ei.Choice.SelectedIndex = position;
@@ -123,7 +126,8 @@ namespace Circuit.Elements
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 position = Math.Max(0, Math.Min(1, ei.Choice.SelectedIndex));
                 return;
             }

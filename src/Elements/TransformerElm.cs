@@ -37,10 +37,12 @@ namespace Circuit.Elements
 
         void Fix()
         {
-            if (inductance <= 0) {
+            if (inductance <= 0)
+            {
                 inductance = 4;
             }
-            if (ratio <= 0) {
+            if (ratio <= 0)
+            {
                 ratio = 1;
             }
             couplingCoef = Math.Max(0, Math.Min(MaxCoupling, couplingCoef));
@@ -96,8 +98,10 @@ namespace Circuit.Elements
             var wd = Windings;
             int n = wd.GetLength(0);
             _coilEnds = new CircuitPoint[2 * n];
-            for (int i = 0; i < n; i++) {
-                for (int j = 0; j < 2; j++) {
+            for (int i = 0; i < n; i++)
+            {
+                for (int j = 0; j < 2; j++)
+                {
                     var p = posts[wd[i, j]];
                     int cx = p.X == x ? x + (x2 - x) / 3 : x2 - (x2 - x) / 3;
                     _coilEnds[2 * i + j] = new CircuitPoint(cx, p.Y);
@@ -114,7 +118,8 @@ namespace Circuit.Elements
         {
             var wd = Windings;
             int n = wd.GetLength(0);
-            for (int i = 0; i < n; i++) {
+            for (int i = 0; i < n; i++)
+            {
                 int a = wd[i, 0], b = wd[i, 1];
                 var ca = _coilEnds[2 * i];
                 var cb = _coilEnds[2 * i + 1];
@@ -131,7 +136,8 @@ namespace Circuit.Elements
             drawThickLine(g, _core[0], _core[1], 2);
             drawThickLine(g, _core[2], _core[3], 2);
             // Dots mark the winding ends of the same polarity.
-            for (int i = 0; i < n; i++) {
+            for (int i = 0; i < n; i++)
+            {
                 var ca = _coilEnds[2 * i];
                 int dxs = posts[wd[i, 0]].X == x ? -8 : 8;
                 g.FillOval(ca.X + dxs - 2, ca.Y + 4, 5, 5);
@@ -155,16 +161,20 @@ namespace Circuit.Elements
             var turns = Turns;
             int n = turns.Length;
             var l = new double[n, n];
-            for (int i = 0; i < n; i++) {
-                for (int j = 0; j < n; j++) {
+            for (int i = 0; i < n; i++)
+            {
+                for (int j = 0; j < n; j++)
+                {
                     double m = inductance * turns[i] * turns[j];
                     l[i, j] = i == j ? m : couplingCoef * m;
                 }
             }
             _g = Invert(l);
             double h = Circuit.SimTimeStep / 2;
-            for (int i = 0; i < n; i++) {
-                for (int j = 0; j < n; j++) {
+            for (int i = 0; i < n; i++)
+            {
+                for (int j = 0; j < n; j++)
+                {
                     _g[i, j] *= h;
                     Circuit.stampVCCurrentSource(nodes[wd[i, 0]], nodes[wd[i, 1]], nodes[wd[j, 0]], nodes[wd[j, 1]], _g[i, j]);
                 }
@@ -181,21 +191,27 @@ namespace Circuit.Elements
             int n = a.GetLength(0);
             var m = (double[,])a.Clone();
             var inv = new double[n, n];
-            for (int i = 0; i < n; i++) {
+            for (int i = 0; i < n; i++)
+            {
                 inv[i, i] = 1;
             }
-            for (int c = 0; c < n; c++) {
+            for (int c = 0; c < n; c++)
+            {
                 double p = m[c, c];
-                for (int j = 0; j < n; j++) {
+                for (int j = 0; j < n; j++)
+                {
                     m[c, j] /= p;
                     inv[c, j] /= p;
                 }
-                for (int r = 0; r < n; r++) {
-                    if (r == c) {
+                for (int r = 0; r < n; r++)
+                {
+                    if (r == c)
+                    {
                         continue;
                     }
                     double f = m[r, c];
-                    for (int j = 0; j < n; j++) {
+                    for (int j = 0; j < n; j++)
+                    {
                         m[r, j] -= f * m[c, j];
                         inv[r, j] -= f * inv[c, j];
                     }
@@ -217,13 +233,16 @@ namespace Circuit.Elements
 
         public override void startIteration()
         {
-            if (_g == null) {
+            if (_g == null)
+            {
                 return;
             }
             int n = _curSources.Length;
-            for (int i = 0; i < n; i++) {
+            for (int i = 0; i < n; i++)
+            {
                 double s = _windingCurrents[i];
-                for (int j = 0; j < n; j++) {
+                for (int j = 0; j < n; j++)
+                {
                     s += _g[i, j] * WindingVoltage(j);
                 }
                 _curSources[i] = s;
@@ -233,20 +252,24 @@ namespace Circuit.Elements
         public override void doStep()
         {
             var wd = Windings;
-            for (int i = 0; i < _curSources.Length; i++) {
+            for (int i = 0; i < _curSources.Length; i++)
+            {
                 Circuit.stampCurrentSource(nodes[wd[i, 0]], nodes[wd[i, 1]], _curSources[i]);
             }
         }
 
         public override void calculateCurrent()
         {
-            if (_g == null) {
+            if (_g == null)
+            {
                 return;
             }
             int n = _curSources.Length;
-            for (int i = 0; i < n; i++) {
+            for (int i = 0; i < n; i++)
+            {
                 double s = _curSources[i];
-                for (int j = 0; j < n; j++) {
+                for (int j = 0; j < n; j++)
+                {
                     s += _g[i, j] * WindingVoltage(j);
                 }
                 _windingCurrents[i] = s;
@@ -294,29 +317,31 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            switch (n) {
-            case 0:
-                return new EditInfo("Primary Inductance (H)", inductance) { IsPositive = true };
-            case 1:
-                return new EditInfo("Ratio", ratio) { IsPositive = true };
-            case 2:
-                return new EditInfo("Coupling Coefficient", couplingCoef, 0, 1, 0.001);
+            switch (n)
+            {
+                case 0:
+                    return new EditInfo("Primary Inductance (H)", inductance) { IsPositive = true };
+                case 1:
+                    return new EditInfo("Ratio", ratio) { IsPositive = true };
+                case 2:
+                    return new EditInfo("Coupling Coefficient", couplingCoef, 0, 1, 0.001);
             }
             return null;
         }
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            switch (n) {
-            case 0:
-                inductance = ei.Value;
-                break;
-            case 1:
-                ratio = ei.Value;
-                break;
-            case 2:
-                couplingCoef = ei.Value;
-                break;
+            switch (n)
+            {
+                case 0:
+                    inductance = ei.Value;
+                    break;
+                case 1:
+                    ratio = ei.Value;
+                    break;
+                case 2:
+                    couplingCoef = ei.Value;
+                    break;
             }
             Fix();
         }

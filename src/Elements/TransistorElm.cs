@@ -89,7 +89,8 @@ namespace Circuit.Elements
             drawThickLine(g, emitBar, emitCorner);
             drawThickLine(g, emitCorner, emitPost);
             DrawArrow(g, arrow);
-            if (Circuit.ShowValues) {
+            if (Circuit.ShowValues)
+            {
                 drawValues(g, "", hs);
             }
             doDots(g);
@@ -115,7 +116,8 @@ namespace Circuit.Elements
         {
             double vbeNew = pnp * (volts[0] - volts[2]);
             double vbcNew = pnp * (volts[0] - volts[1]);
-            if (Math.Abs(vbeNew - vbe) > Tolerance || Math.Abs(vbcNew - vbc) > Tolerance) {
+            if (Math.Abs(vbeNew - vbe) > Tolerance || Math.Abs(vbcNew - vbc) > Tolerance)
+            {
                 Circuit.Converged = false;
             }
             vbe = Diode.Limit(vbeNew, vbe, Vcrit);
@@ -173,17 +175,18 @@ namespace Circuit.Elements
 
         public override double getScopeValue(int x)
         {
-            switch (x) {
-            case 1:
-                return ic;
-            case 2:
-                return ib;
-            case 3:
-                return volts[0] - volts[2];
-            case 4:
-                return volts[0] - volts[1];
-            case 5:
-                return volts[1] - volts[2];
+            switch (x)
+            {
+                case 1:
+                    return ic;
+                case 2:
+                    return ib;
+                case 3:
+                    return volts[0] - volts[2];
+                case 4:
+                    return volts[0] - volts[1];
+                case 5:
+                    return volts[1] - volts[2];
             }
             return 0;
         }
@@ -195,7 +198,8 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 var ei = new EditInfo("Beta (Gain)", beta);
                 ei.IsPositive = true;
                 return ei;
@@ -205,7 +209,8 @@ namespace Circuit.Elements
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            if (n == 0 && ei.Value > 0) {
+            if (n == 0 && ei.Value > 0)
+            {
                 beta = ei.Value;
             }
         }

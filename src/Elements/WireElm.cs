@@ -37,9 +37,12 @@ namespace Circuit.Elements
 
         public override void stamp()
         {
-            if (!IsRedundant) {
+            if (!IsRedundant)
+            {
                 Circuit.stampVoltageSource(nodes[0], nodes[1], voltSource, 0);
-            } else {
+            }
+            else
+            {
                 current = 0;
             }
         }
@@ -60,9 +63,12 @@ namespace Circuit.Elements
             setVoltageColor(g, volts[0]);
             drawThickLine(g, point1, point2);
             doDots(g);
-            if (ShowsCurrent) {
+            if (ShowsCurrent)
+            {
                 drawValues(g, getCurrentDText(getCurrent()), 12);
-            } else if (ShowsVoltage) {
+            }
+            else if (ShowsVoltage)
+            {
                 drawValues(g, getVoltageText(volts[0]), 12);
             }
         }
@@ -86,10 +92,12 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 return new EditInfo("Show Current", ShowsCurrent);
             }
-            if (n == 1) {
+            if (n == 1)
+            {
                 return new EditInfo("Show Voltage", ShowsVoltage);
             }
             return null;
@@ -97,9 +105,12 @@ namespace Circuit.Elements
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            if (n == 0) {
+            if (n == 0)
+            {
                 ShowsCurrent = ei.checkbox.Checked;
-            } else if (n == 1) {
+            }
+            else if (n == 1)
+            {
                 ShowsVoltage = ei.checkbox.Checked;
             }
         }

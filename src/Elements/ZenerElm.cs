@@ -40,7 +40,8 @@ namespace Circuit.Elements
 
         public override EditInfo getEditInfo(int n)
         {
-            if (n == 1) {
+            if (n == 1)
+            {
                 var ei = new EditInfo("Zener Voltage @ 10 mA (V)", zvoltage);
                 ei.IsPositive = true;
                 return ei;
@@ -50,7 +51,8 @@ namespace Circuit.Elements
 
         public override void setEditValue(int n, EditInfo ei)
         {
-            if (n == 1 && ei.Value > 0) {
+            if (n == 1 && ei.Value > 0)
+            {
                 zvoltage = ei.Value;
                 setup();
                 return;
