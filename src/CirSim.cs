@@ -587,7 +587,7 @@ namespace Circuit
                         p = i;
                     }
                 }
-                if (max < 1e-18 || double.IsNaN (max)) {
+                if (max == 0 || double.IsNaN (max)) {
                     return false;
                 }
                 if (p != k) {

@@ -177,7 +177,8 @@ namespace Circuit.Elements
                 int row = left ? i : i - perSide;
                 _posts[i] = new CircuitPoint(x + (left ? -gs : gs), y + (row + 1) * gs);
             }
-            setBbox(x - gs, y, x + gs, y + h);
+            // The label is drawn centred 8 above the box, in the 12-high value font.
+            setBbox(x - gs, y - 14, x + gs, y + h);
         }
 
         public override bool getConnection(int n1, int n2)
@@ -190,9 +191,9 @@ namespace Circuit.Elements
             var r = boundingBox;
             int gs = Circuit.GridSize;
             SetElementFillColor(g);
-            g.FillRect(r.X + gs / 2, r.Y, r.Width - gs, r.Height);
+            g.FillRect(x - gs / 2, y, gs, r.Bottom - y);
             SetElementColor(g);
-            g.DrawRoundedRect(r.X + gs / 2, r.Y, r.Width - gs, r.Height, 2, 2);
+            g.DrawRoundedRect(x - gs / 2, y, gs, r.Bottom - y, 2, 2);
             for (int i = 0; i < _posts.Length; i++)
             {
                 var p = _posts[i];
@@ -200,7 +201,7 @@ namespace Circuit.Elements
                 drawThickLine(g, p, new CircuitPoint(inner, p.Y));
             }
             var label = string.IsNullOrEmpty(_path) ? "Sub" : System.IO.Path.GetFileNameWithoutExtension(_path);
-            drawCenteredText(g, label, x, r.Y - 8, true, false);
+            drawCenteredText(g, label, x, y - 8, true, false);
             drawPosts(g);
         }
 

@@ -51,6 +51,9 @@ namespace Circuit.Tests
                 Assert.Contains(System.Net.WebUtility.HtmlEncode(le.Element.Title), html);
             }
             Assert.Contains("<svg", html);
+            // The subcircuit's label (baseline 28, top 18) lies inside its picture.
+            Assert.Contains("viewBox=\"1120 18 65 79\"", html);
+            Assert.Contains("<text x=\"1142\" y=\"28\"", html);
         }
     }
 }

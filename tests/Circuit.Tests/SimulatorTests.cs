@@ -128,6 +128,8 @@ namespace Circuit.Tests
             // Parallel wires and a second ground on a grounded node are no loop.
             Run("$ 1 32 0.01 0 5 50 White 1024 1024 false\n\nv 0 64 0 0 0 0 1 5 0 0 0.5 \nr 0 0 64 0 0 100\n" +
                 "w 64 0 64 64 0\nw 64 0 64 64 0\nw 64 64 0 64 0\ng 0 64 0 128 0\ng 64 64 64 128 0\n");
+            // An LED straight across a source is badly scaled, not singular.
+            Run("$ 1 32 0.00390625 0 5 50 White 1024 1024 false\n\nv 256 352 256 256 0 0 40 5 0 0 0.5\n162 256 256 256 352 0 2.1\ng 256 352 256 416 0\n", 20);
         }
 
         [Fact]
