@@ -198,6 +198,15 @@ namespace Circuit.Tests
         }
 
         [Fact]
+        public void ArduinoControllerTakesASourceWithoutAnInterpreter()
+        {
+            // Nothing supplies a script engine, so a new source leaves the controller idle.
+            var c = GenericChipControllers.Activate("Arduino", "Uno");
+            c.SetSource("void setup()\n{\n}\n\nvoid loop()\n{\n}");
+            Assert.False(c.Execute(0.001, new ChipElm.Pin[0]));
+        }
+
+        [Fact]
         public void FlipXMovesTheWestPinsEast()
         {
             var sim = new CirSim(new NoCircuitRepo());
