@@ -91,7 +91,19 @@ namespace Circuit.Elements
 			else if (_recorder != null && _recorder.SimFrequency != reqFrequency)
 			{
 				_recorder.Stop();
-				_recorder = Circuit.NewAudioRecorder(reqFrequency);
+				_recorder = null;
+				if (Circuit.NewAudioRecorder != null)
+				{
+					try
+					{
+						_recorder = Circuit.NewAudioRecorder(reqFrequency);
+					}
+					catch (Exception e)
+					{
+						Log.Error(e);
+						_recorderFailed = true;
+					}
+				}
 			}
 
 			// With no recorder or when switched off the source holds 0 V, not the last sample.

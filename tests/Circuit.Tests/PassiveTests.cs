@@ -210,5 +210,19 @@ namespace Circuit.Tests
             sim.RemoveElement(Elm<SpeakerElm>(sim));
             Assert.True(p.Stopped);
         }
+
+        [Fact]
+        public void MicrophoneHoldsZeroWhenItsRecorderCannotBeMadeAtANewStep()
+        {
+            Recorder r = null;
+            var sim = new CirSim(new NoCircuitRepo()) { NewAudioRecorder = rate => r == null ? r = new Recorder(rate) : throw new InvalidOperationException("recorder busy") };
+            sim.ReadDump(H(0.01) + "269 0 0 0 64 0 0.3 1\nr 0 0 0 64 0 1000\ng 0 64 0 128 0\n");
+            Step(sim, 1, () => 0);
+            Assert.Equal(0.3, Elm<MicrophoneElm>(sim).getVoltageDiff(), 9);
+            // A shorter step asks for a faster recorder, which cannot be made.
+            sim.TimeStepSetting = 1e-5;
+            Step(sim, 2, () => 0);
+            Assert.Equal(0, Elm<MicrophoneElm>(sim).getVoltageDiff(), 9);
+        }
     }
 }
