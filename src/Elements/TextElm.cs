@@ -12,7 +12,7 @@ namespace Circuit.Elements
         private string text;
 		private string[] lines;
 		/// <summary>
-		/// Loaded sizes below 6 are raised to 6. Edited sizes are clamped to
+		/// Loaded sizes below MinFontSize are raised to it. Edited sizes are clamped to
 		/// MinFontSize..MaxFontSize.
 		/// </summary>
 		private int size;
@@ -30,7 +30,7 @@ namespace Circuit.Elements
 
 		public TextElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base (sim, xa, ya, xb, yb, f) {
 		    CanBeNamed = false;
-			size = Math.Max(6, st.NextInt(20));
+			size = Math.Max(MinFontSize, st.NextInt(20));
 			// The text is stored percent-escaped so spaces and newlines stay inside one token.
 			// dump escapes it the same way.
 			text = Uri.UnescapeDataString(st.NextToken("Text\nLabel"));
