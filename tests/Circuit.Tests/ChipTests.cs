@@ -117,6 +117,18 @@ namespace Circuit.Tests
         }
 
         [Fact]
+        public void LoadedChipShowsItsChipNameAsItsLabel()
+        {
+            var sim = Run(H + "274 0 0 0 64 0 7474\n");
+            var w = new System.IO.StringWriter();
+            var g = new CrossGraphics.SvgGraphics(w, new System.Drawing.RectangleF(-64, -64, 256, 320));
+            g.BeginDrawing();
+            Elm<IC7400Elm>(sim).Draw(g, 0, true, true, false);
+            g.EndDrawing();
+            Assert.Contains(">7474<", w.ToString());
+        }
+
+        [Fact]
         public void Shift74595OutputEnableDisablesAndRestoresTheOutputsAndQ7SShowsTheEighthBit()
         {
             // East side from the top: VCC, Q0, DS, OE, STCP, SHCP, MR, Q7S; GND at (0,224).
