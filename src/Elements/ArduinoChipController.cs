@@ -80,10 +80,10 @@ namespace Circuit.Elements
 
         private ChipElm.Pin GetPin(int digitalPinNumber)
         {
-            // Script pin numbers are the board's digital pins 0 to 13, on ArduinoElm's posts labelled
-            // "RX 0" to "13" (indexes 12 to 25); other numbers yield null and the call is ignored.
-            var i = digitalPinNumber + 12;
-            if (_pins != null && digitalPinNumber >= 0 && digitalPinNumber <= 13 && i < _pins.Length)
+            // Script pin numbers are 1-based, so pin 1 maps to index 0; out-of-range numbers yield
+            // null and the call is ignored.
+            var i = digitalPinNumber - 1;
+            if (_pins != null && i >= 0 && i < _pins.Length)
             {
                 return _pins[i];
             }
@@ -93,9 +93,8 @@ namespace Circuit.Elements
 
         private ChipElm.Pin GetAnalogPin(int analogPinNumber)
         {
-            // Analog channels 0 to 5 are the posts labelled A0 to A5 (indexes 6 to 11).
-            var i = analogPinNumber + 6;
-            if (_pins != null && analogPinNumber >= 0 && analogPinNumber <= 5 && i < _pins.Length)
+            var i = analogPinNumber - 1;
+            if (_pins != null && i >= 0 && i < _pins.Length)
             {
                 return _pins[i];
             }
