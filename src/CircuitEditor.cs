@@ -102,7 +102,6 @@ namespace Circuit
 			// The element's dump is inserted at LastCircuitPoint, so a new element appears where
 			// the user last touched.
 			AddElement (elm.ElementTypeName, elm.dump ());
-			Circuit.EndEdit ();
 			OnSelectionChanged ();
 		}
 

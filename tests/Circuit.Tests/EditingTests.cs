@@ -70,6 +70,23 @@ namespace Circuit.Tests
             Assert.True(sim.WirePathBetweenPostsExists(r, 1, SimulatorTests.Elm<GroundElm>(sim), 0));
         }
 
+        static CanvasTouch[] T(int handle, float x, float y)
+        {
+            return new[] { new CanvasTouch { Handle = (IntPtr)handle, CanvasLocation = new PointF(x, y) } };
+        }
+
+        [Fact]
+        public void ElementsAddedInsideOneEditUndoTogether()
+        {
+            var ed = Editor(Head + R, out var sim);
+            sim.BeginEdit("Add Wires");
+            ed.AddElement(sim.ConstructWire(0, 0, 64, 0));
+            ed.AddElement(sim.ConstructWire(0, 0, 0, 64));
+            sim.EndEdit();
+            sim.Undo();
+            Assert.Single(sim.GetAllElements());
+        }
+
         [Fact]
         public void CancelledWiringLeavesNoEditOpen()
         {
