@@ -596,6 +596,7 @@ namespace Circuit
                 circuit.EndEdit();
                 _performedMove = false;
             }
+            _movedPoint = false;
 
             Reset();
             View.RedrawInter();

@@ -98,5 +98,20 @@ namespace Circuit.Tests
             ed.AddElement("Wire", "w 0 0 64 0 0");
             Assert.True(sim.CanUndo);
         }
+
+        [Fact]
+        public void CancelledPointDragKeepsItsEditAndTheNextDragMovesTheElement()
+        {
+            var ed = Editor(Head + R, out var sim);
+            var r = SimulatorTests.Elm<ResistorElm>(sim);
+            ed.TouchesBegan(T(1, 220, 135), CanvasKeys.None);
+            ed.TouchesMoved(T(1, 284, 135));
+            ed.TouchesCancelled(T(1, 284, 135));
+            Assert.True(sim.CanUndo);
+            ed.TouchesBegan(T(2, 176, 130), CanvasKeys.None);
+            ed.TouchesMoved(T(2, 176, 194));
+            ed.TouchesEnded(T(2, 176, 194));
+            Assert.Equal("ResistorElm 128,192 288,192", r.ToString());
+        }
     }
 }
