@@ -522,6 +522,7 @@ namespace Circuit
                 }
 
                 _movedPoint = false;
+                _moveContainer = null;
 
                 _selElmTouchHandle = IntPtr.Zero;
                 _hit = null;

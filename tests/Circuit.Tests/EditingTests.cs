@@ -113,5 +113,22 @@ namespace Circuit.Tests
             ed.TouchesEnded(T(2, 176, 194));
             Assert.Equal("ResistorElm 128,192 288,192", r.ToString());
         }
+
+        [Fact]
+        public void EveryDragWithoutRealTimeMovingShowsItsPreview()
+        {
+            Editor(Head + R, out var sim);
+            var mode = new EditingMode(new View { Circuit = sim });
+            var shown = 0;
+            mode.ShowContainer += c => shown++;
+            foreach (var dy in new[] { 4, 64 })
+            {
+                mode.TouchesBegan(sim, T(1, 176, 130), CanvasKeys.None);
+                mode.TouchesMoved(sim, T(1, 176, 130 + dy), CanvasKeys.None);
+                mode.TouchesEnded(sim, T(1, 176, 130 + dy));
+            }
+            Assert.Equal(2, shown);
+            Assert.Equal("ResistorElm 128,192 224,192", SimulatorTests.Elm<ResistorElm>(sim).ToString());
+        }
     }
 }
