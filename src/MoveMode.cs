@@ -153,6 +153,7 @@ namespace Circuit
                 canScroll = false;
                 isScrolling = false;
                 isZooming = false;
+                canZoom = false;
             }
             else if (activeTouches.Count == 1)
             {

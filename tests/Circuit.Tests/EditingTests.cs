@@ -130,5 +130,19 @@ namespace Circuit.Tests
             Assert.Equal(2, shown);
             Assert.Equal("ResistorElm 128,192 224,192", SimulatorTests.Elm<ResistorElm>(sim).ToString());
         }
+
+        [Fact]
+        public void TouchAfterAPinchLiftedAtOnceSelects()
+        {
+            var ed = Editor(Head + R, out var sim);
+            var a = T(1, 400, 400)[0];
+            var b = T(2, 500, 500)[0];
+            ed.TouchesBegan(new[] { a }, CanvasKeys.None);
+            ed.TouchesBegan(new[] { b }, CanvasKeys.None);
+            ed.TouchesEnded(new[] { a, b });
+            ed.TouchesBegan(T(3, 176, 130), CanvasKeys.None);
+            ed.TouchesEnded(T(3, 176, 130));
+            Assert.True(SimulatorTests.Elm<ResistorElm>(sim).Selected);
+        }
     }
 }
