@@ -65,7 +65,7 @@ namespace Circuit
 
         public override int GetHashCode()
         {
-            return Element.GetHashCode() + Post.GetHashCode();
+            return (Element != null ? Element.GetHashCode() : 0) + Post.GetHashCode();
         }
 
         public override string ToString()
