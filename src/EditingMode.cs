@@ -522,6 +522,7 @@ namespace Circuit
                 }
 
                 _movedPoint = false;
+                _moveContainer = null;
 
                 _selElmTouchHandle = IntPtr.Zero;
                 _hit = null;
@@ -596,6 +597,7 @@ namespace Circuit
                 circuit.EndEdit();
                 _performedMove = false;
             }
+            _movedPoint = false;
 
             Reset();
             View.RedrawInter();

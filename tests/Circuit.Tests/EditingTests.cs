@@ -70,6 +70,23 @@ namespace Circuit.Tests
             Assert.True(sim.WirePathBetweenPostsExists(r, 1, SimulatorTests.Elm<GroundElm>(sim), 0));
         }
 
+        static CanvasTouch[] T(int handle, float x, float y)
+        {
+            return new[] { new CanvasTouch { Handle = (IntPtr)handle, CanvasLocation = new PointF(x, y) } };
+        }
+
+        [Fact]
+        public void ElementsAddedInsideOneEditUndoTogether()
+        {
+            var ed = Editor(Head + R, out var sim);
+            sim.BeginEdit("Add Wires");
+            ed.AddElement(sim.ConstructWire(0, 0, 64, 0));
+            ed.AddElement(sim.ConstructWire(0, 0, 0, 64));
+            sim.EndEdit();
+            sim.Undo();
+            Assert.Single(sim.GetAllElements());
+        }
+
         [Fact]
         public void CancelledWiringLeavesNoEditOpen()
         {
@@ -80,6 +97,52 @@ namespace Circuit.Tests
             ed.TouchesCancelled(ts);
             ed.AddElement("Wire", "w 0 0 64 0 0");
             Assert.True(sim.CanUndo);
+        }
+
+        [Fact]
+        public void CancelledPointDragKeepsItsEditAndTheNextDragMovesTheElement()
+        {
+            var ed = Editor(Head + R, out var sim);
+            var r = SimulatorTests.Elm<ResistorElm>(sim);
+            ed.TouchesBegan(T(1, 220, 135), CanvasKeys.None);
+            ed.TouchesMoved(T(1, 284, 135));
+            ed.TouchesCancelled(T(1, 284, 135));
+            Assert.True(sim.CanUndo);
+            ed.TouchesBegan(T(2, 176, 130), CanvasKeys.None);
+            ed.TouchesMoved(T(2, 176, 194));
+            ed.TouchesEnded(T(2, 176, 194));
+            Assert.Equal("ResistorElm 128,192 288,192", r.ToString());
+        }
+
+        [Fact]
+        public void EveryDragWithoutRealTimeMovingShowsItsPreview()
+        {
+            Editor(Head + R, out var sim);
+            var mode = new EditingMode(new View { Circuit = sim });
+            var shown = 0;
+            mode.ShowContainer += c => shown++;
+            foreach (var dy in new[] { 4, 64 })
+            {
+                mode.TouchesBegan(sim, T(1, 176, 130), CanvasKeys.None);
+                mode.TouchesMoved(sim, T(1, 176, 130 + dy), CanvasKeys.None);
+                mode.TouchesEnded(sim, T(1, 176, 130 + dy));
+            }
+            Assert.Equal(2, shown);
+            Assert.Equal("ResistorElm 128,192 224,192", SimulatorTests.Elm<ResistorElm>(sim).ToString());
+        }
+
+        [Fact]
+        public void TouchAfterAPinchLiftedAtOnceSelects()
+        {
+            var ed = Editor(Head + R, out var sim);
+            var a = T(1, 400, 400)[0];
+            var b = T(2, 500, 500)[0];
+            ed.TouchesBegan(new[] { a }, CanvasKeys.None);
+            ed.TouchesBegan(new[] { b }, CanvasKeys.None);
+            ed.TouchesEnded(new[] { a, b });
+            ed.TouchesBegan(T(3, 176, 130), CanvasKeys.None);
+            ed.TouchesEnded(T(3, 176, 130));
+            Assert.True(SimulatorTests.Elm<ResistorElm>(sim).Selected);
         }
     }
 }
