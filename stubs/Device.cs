@@ -49,6 +49,11 @@ namespace Android.Hardware
 			return true;
 		}
 
+		public void UnregisterListener(ISensorEventListener listener)
+		{
+			lock (listeners) listeners.RemoveAll(l => l == listener);
+		}
+
 		internal void Set(float x, float y, float z)
 		{
 			values = new[] { x, y, z };

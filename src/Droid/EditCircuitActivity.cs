@@ -131,6 +131,11 @@ namespace Circuit.Droid
 
 			UnbindCircuit();
 
+			if (_accel != null)
+			{
+				((SensorManager)GetSystemService(Context.SensorService)).UnregisterListener(this);
+			}
+
 			if (_sharedShapeStore != null)
 			{
 				try

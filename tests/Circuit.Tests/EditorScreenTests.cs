@@ -23,10 +23,11 @@ namespace Circuit.Tests
         static CircuitOpenGLView View => Host.Current.FindViewById<CircuitOpenGLView>(CircuitView);
         static string Folder => CircuitFolderReference.RootFolderPath;
 
-        /// <summary>A fresh device holding the circuit as Test.cir, opened from the file browser.</summary>
+        /// <summary>A fresh device, lying flat, holding the circuit as Test.cir, opened from the file browser.</summary>
         CirSim Open(string dump = SimulatorTests.Template)
         {
             Storage.Clear();
+            Host.Tilt(0, 0, 9.80665f); // lying flat
             Directory.CreateDirectory(Folder);
             File.WriteAllText(file = Path.Combine(Folder, "Test.cir"), dump);
             Host.Launch(typeof(ChooseCircuitActivity));
@@ -250,6 +251,18 @@ namespace Circuit.Tests
             sim = View.Circuit;
             Host.Back();
             Left();
+        }
+
+        [Fact]
+        public void LeftEditorHearsTheAccelerometerNoMore()
+        {
+            var a = SimulatorTests.Elm<AccelerometerElm>(Open(SimulatorTests.Template.Split('\n')[0] + "\n\n201 704 448 768 448 0 5\n"));
+            Until(() => a.Infos.Contains("Z = 5 V, 0 A"));
+            var editor = Host.Current;
+            Host.Up();
+            Host.Tilt(4.903325f, 0, 0);
+            var values = (double[])typeof(EditCircuitActivity).GetField("_accelValues", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(editor);
+            Assert.Equal(1, values[2], 3);
         }
 
         [Fact]
