@@ -121,7 +121,7 @@ namespace Android.Content.PM
 	public enum LaunchMode { SingleTop = 1 }
 
 	[Flags]
-	public enum ConfigChanges { Orientation = 128 }
+	public enum ConfigChanges { Orientation = 128, ScreenSize = 1024 }
 }
 
 namespace Android.OS

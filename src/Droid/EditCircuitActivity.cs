@@ -16,10 +16,11 @@ using OpenTK.Graphics.ES11;
 namespace Circuit.Droid
 {
 	/// <summary>
-	/// The activity keeps running through rotation because orientation changes are declared as
-	/// handled, so the bound circuit and its update loop are not rebuilt when the device turns.
+	/// The activity keeps running through rotation because orientation and screen size changes are
+	/// declared as handled, so the bound circuit and its update loop are not rebuilt when the device
+	/// turns.
 	/// </summary>
-	[Activity(Label = "iCircuit", Theme = "@style/Theme", ConfigurationChanges = ConfigChanges.Orientation)]
+	[Activity(Label = "iCircuit", Theme = "@style/Theme", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
 	public class EditCircuitActivity : BaseActivity, ISensorEventListener, View.IOnClickListener
 	{
 		#region Private
@@ -497,8 +498,9 @@ namespace Circuit.Droid
 		{
 			base.OnCreateContextMenu(menu, v, menuInfo);
 
-			// There is no null check here. This assumes a circuit is bound whenever the context
-			// menu opens.
+			// With no circuit bound, no menu is inflated, so none opens.
+			if (_circuit == null)
+				return;
 			var items = _circuit.GetSelectedElements();
 
 			if (items.Count > 0)
@@ -520,8 +522,8 @@ namespace Circuit.Droid
 
 		public override bool OnContextItemSelected(IMenuItem item)
 		{
-			// Handled items return false rather than true.
-			var r = false;
+			// Handled items return true; others get the base result.
+			var r = true;
 			switch (item.ItemId)
 			{
 			case Resource.Id.addElementMenuButton:
