@@ -55,9 +55,14 @@ namespace Circuit.Droid
 			lv.Adapter = new HomeAdapter (c, items);
 			lv.ItemClick += (sender, e) => {				
 				// The adapter's row 0 is its header, so item i is at row i + 1. Item 0 (open
-				// circuit) has no handler here, and the branch for item 4 is never reached.
+				// circuit) starts the editor with no path, so it reopens the last circuit. The
+				// branch for item 4 is never reached.
 				var position = e.Position - 1;
-				if (position == 1) // restore examples
+				if (position == 0)
+				{
+					c.StartActivity (new Intent (c, typeof (EditCircuitActivity)));
+				}
+				else if (position == 1) // restore examples
 				{
 					restoreExamples();
 				}

@@ -167,6 +167,16 @@ namespace Circuit.Tests
         }
 
         [Fact]
+        public void DrawerOpenCircuitRowReopensTheLastCircuit()
+        {
+            Launch(file: "Amp.cir");
+            Host.Up();
+            Host.Item(Resource.Id.left_drawer, 1);
+            Assert.Equal(("EditCircuitActivity", "Amp"), (Host.Current.GetType().Name, Title));
+            Host.Back();
+        }
+
+        [Fact]
         public void DrawerRowsSendTheManualAndSupportUrls()
         {
             // The e-mail branch of the drawer's handler has no row, so it cannot be reached.
