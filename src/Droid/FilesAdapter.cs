@@ -128,6 +128,8 @@ namespace Circuit.Droid
 				var iv = view.FindViewById<ImageView> (Resource.Id.thumb);
 				if (_thumbs != null) {
 					if (fileref.Thumbnail != null) {
+						// Clearing the tag keeps a load pending from an earlier bind off this row.
+						iv.SetTag (Resource.Id.thumb_image_view, null);
 						iv.SetImageBitmap (fileref.Thumbnail);
 					} else {
 						iv.SetImageBitmap (_placeholderThumbnail);
@@ -138,7 +140,7 @@ namespace Circuit.Droid
 						// Runs off the UI thread. The result is cached on the file reference so
 						// later binds skip loading, then posted to the UI thread.
 						_thumbs.GetThumbnailAsync (fileref).ContinueWith (task => {
-							if (task.IsCompleted) {
+							if (task.Status == System.Threading.Tasks.TaskStatus.RanToCompletion) {
 								fileref.Thumbnail = task.Result;
 								_list.RunOnUiThread (() => {
 									// Apply only if no newer bind has retagged the view meanwhile.
