@@ -179,7 +179,8 @@ namespace Circuit.Droid
 
 		public void SetZoom(float zoom, PointF superViewLocation)
 		{
-			if (_circuit == null)
+			// Before the first frame sizes the area it is empty, and its ratio would be NaN.
+			if (_circuit == null || _viewableArea.IsEmpty)
 				return;
 
 			var center = _viewableArea.GetCenter();
@@ -274,8 +275,9 @@ namespace Circuit.Droid
 			{
 				Editor.Draw(_gl);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				Log.Error(ex);
 			}
 
 			_gl.EndDrawing();
