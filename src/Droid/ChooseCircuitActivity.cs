@@ -238,9 +238,9 @@ namespace Circuit.Droid
 				var examples = from f in assetList orderby f select (IFileReference)FileManager.GetCachedFileReference(System.IO.Path.Combine("Examples", f));
 				files = examples.ToList ();
 			} else {
-				// GetFileNameWithoutExtension takes the last segment as the title, for example
+				// GetFileName takes the last segment as the title, for example
 				// "Circuits/Projects" gives "Projects".
-				var folder = System.IO.Path.GetFileNameWithoutExtension(relPath);
+				var folder = System.IO.Path.GetFileName(relPath);
 				title = folder;
 				_canManageFiles = true;
 				_fullPath = FileManager.GetAbsolutePath (relPath, this);
@@ -556,7 +556,7 @@ namespace Circuit.Droid
 
 		public string Name {
 			get {
-				return System.IO.Path.GetFileNameWithoutExtension (this.AbsolutePath);
+				return System.IO.Path.GetFileName (this.AbsolutePath);
 			}
 		}
 
@@ -569,10 +569,9 @@ namespace Circuit.Droid
 				// "/x/Circuits/Projects/Sub" gives "Circuits/Projects/Sub/". If no segment is
 				// named "Circuits", the walk runs to the root.
 				while (!String.IsNullOrEmpty (abs)) {
-					// Each segment goes through GetFileNameWithoutExtension, so any folder whose
-					// name has a dot loses its suffix in the result. The folder dialogs reject
-					// names containing '.'.
-					var name = System.IO.Path.GetFileNameWithoutExtension (abs);
+					// Each segment keeps its whole name, so a folder whose name has a dot (made
+					// outside the app; the folder dialogs reject '.') keeps it in the result.
+					var name = System.IO.Path.GetFileName (abs);
 					relative = System.IO.Path.Combine (name, relative);
 					abs = System.IO.Path.GetDirectoryName (abs);
 					if (name == RootFolderName) {
