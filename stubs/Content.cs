@@ -138,6 +138,11 @@ namespace Android.OS
 			Host.Post(action, delayMillis);
 			return true;
 		}
+
+		public void RemoveCallbacks(Action action)
+		{
+			Host.Unpost(action);
+		}
 	}
 
 	public static class Build

@@ -63,6 +63,11 @@ namespace Android.App
 			lock (gate) queue.Add((Time + Math.Max(0, delay), seq++, act));
 		}
 
+		internal static void Unpost(Action act)
+		{
+			lock (gate) queue.RemoveAll(q => q.act == act);
+		}
+
 		internal static void RunOnUi(Action act)
 		{
 			if (Thread.CurrentThread == ui) act(); else Post(act);

@@ -159,10 +159,13 @@ namespace Circuit.Droid
                 _editable.EndEdit();
             }
 
-            // Clearing the flag is what ends the timer loop: the pending UpdateMeter sees it false
-            // and does not post again. A stop and start within one period can leave two loops
-            // posting.
+            // Clearing the flag ends the timer loop, and removing the pending UpdateMeter keeps a
+            // stop and start within one period from leaving two loops posting.
             _running = false;
+            if (_handler != null)
+            {
+                _handler.RemoveCallbacks(this.UpdateMeter);
+            }
         }
 
         void Meter_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
