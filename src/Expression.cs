@@ -56,6 +56,7 @@ namespace Circuit
 				if (env.IsValid)
 				{
 					Expression expr = ParseExpression(env);
+					if (env.IsValid) return null;
 					if (expr != null)
 					{
 						// The user's text is kept so that Dump and ToString give it back as typed.
@@ -95,6 +96,8 @@ namespace Circuit
 					if (right == null) return null;
 					left = new FuncallExpression(op == '+' ? ExpressionFunction.Add : ExpressionFunction.Subtract, left, right);
 				}
+				else
+					return null;
 			}
 			return left;
 		}
@@ -114,6 +117,8 @@ namespace Circuit
 					if (right == null) return null;
 					left = new FuncallExpression(op == '*' ? ExpressionFunction.Multiply : ExpressionFunction.Divide, left, right);
 				}
+				else
+					return null;
 			}
 			return left;
 		}
@@ -133,6 +138,8 @@ namespace Circuit
 					if (right == null) return null;
 					left = new FuncallExpression(ExpressionFunction.Pow, left, right);
 				}
+				else
+					return null;
 			}
 			return left;
 		}
@@ -153,6 +160,7 @@ namespace Circuit
 			{
 				env.Next();
 				Expression expr = ParsePrimary(env);
+				if (expr == null) return null;
 				return new FuncallExpression(ExpressionFunction.Negate, expr);
 			}
 			// Number
@@ -193,10 +201,8 @@ namespace Circuit
 					while (env.IsValid)
 					{
 						Expression arg = ParseExpression(env);
-						if (arg != null)
-						{
-							args.Add(arg);
-						}
+						if (arg == null) return null;
+						args.Add(arg);
 						if (env.IsValid)
 						{
 							// CurrentToken was already incremented by ParseExpression

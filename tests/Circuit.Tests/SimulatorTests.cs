@@ -93,6 +93,23 @@ namespace Circuit.Tests
         }
 
         [Fact]
+        public void FormulaWithAnUnknownNameFails()
+        {
+            var inv = System.Globalization.CultureInfo.InvariantCulture;
+            Assert.Null(Expression.Parse("-foo", null, inv));
+            Assert.Null(Expression.Parse("max(foo,5)", null, inv));
+        }
+
+        [Fact]
+        public void FormulaWithTokensLeftOverFails()
+        {
+            var inv = System.Globalization.CultureInfo.InvariantCulture;
+            Assert.Null(Expression.Parse("2^3^2", null, inv));
+            Assert.Null(Expression.Parse("5-", null, inv));
+            Assert.Equal(64, Expression.Parse("(2^3)^2", null, inv).Eval(0));
+        }
+
+        [Fact]
         public void SwitchOpensAndClosesItsBranch()
         {
             var sim = Run("$ 1 32 0.01 0 5 50 White 1024 1024 false\n\n" +
