@@ -496,11 +496,12 @@ namespace Circuit
 
             g.SetColor (_arrowColor);
 			g.FillArc (_center.X, _center.Y, _radius, (float)(-a - HalfArrowAngle), (float)(-a + HalfArrowAngle));
-            // The polygon is rebuilt only when the angle moves more than 0.01 rad, and not before
-            // the first layout gives a radius.
-            if (_arrowPoly == null || Math.Abs (a - _arrowPolyAngle) > 0.01) {
+            // The polygon is rebuilt only when the angle moves more than 0.01 rad or the frame
+            // changes, and not before the first layout gives a radius.
+            if (_arrowPoly == null || Math.Abs (a - _arrowPolyAngle) > 0.01 || _arrowPolyFrame != Frame) {
                 if (_radius > 0) {
                     _arrowPolyAngle = a;
+                    _arrowPolyFrame = Frame;
                     _arrowPoly = new Polygon ();
                     _arrowPoly.AddPoint (GetPointAtScreenAngle (_midEndRadius, a));
                     _arrowPoly.AddPoint (GetPointAtScreenAngle (_radius, a - HalfArrowAngle));
@@ -544,6 +545,7 @@ namespace Circuit
         }
         
         double _arrowPolyAngle;
+        RectangleF _arrowPolyFrame;
         Polygon _arrowPoly;
     }
 }

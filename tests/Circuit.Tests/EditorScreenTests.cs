@@ -187,6 +187,24 @@ namespace Circuit.Tests
         }
 
         [Fact]
+        public void ResizedDialDrawsItsArrowAtItsNewCentre()
+        {
+            static string Arrow(Dial d)
+            {
+                var w = new StringWriter();
+                var g = new CrossGraphics.SvgGraphics(w, d.Frame);
+                g.BeginDrawing();
+                d.Draw(g);
+                g.EndDrawing();
+                return System.Text.RegularExpressions.Regex.Match(w.ToString(), "<polygon points=\"[^\"]*\"").Value;
+            }
+            var dial = new Dial { Frame = new RectangleF(0, 0, 160, 160) };
+            Arrow(dial);
+            dial.Frame = new RectangleF(0, 0, 320, 240);
+            Assert.Equal(Arrow(new Dial { Frame = dial.Frame }), Arrow(dial));
+        }
+
+        [Fact]
         public void MiniScopeOpensTheScopeScreenAndTheMeterAddsValuesToIt()
         {
             var sim = Open(File.ReadAllText(Path.Combine(Host.AssetsFolder, "Examples", "Switch.cir")));
