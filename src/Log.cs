@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
@@ -47,7 +48,7 @@ namespace Circuit
         {
         }
 
-        List<FileInfo> _files = new List<FileInfo>();
+        ConcurrentQueue<FileInfo> _files = new ConcurrentQueue<FileInfo>();
 
         public Stream LogFile(string name)
         {
@@ -57,9 +58,9 @@ namespace Circuit
                 Path = Path.GetTempFileName(),
             };
 
-            _files.Add(pd);
+            _files.Enqueue(pd);
 
-            return File.OpenWrite(pd.Path);
+            return new FileStream(pd.Path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read);
         }
 
 
@@ -114,13 +115,12 @@ namespace Circuit
         void Respond (HttpListenerContext c)
         {
             var path = c.Request.Url.LocalPath;
+            int id;
 
             if (path == "/") {
                 WriteIndex(c);
             }
-            else if (path.StartsWith("/files/")) {
-                var p = path.Substring(7);
-                var id = int.Parse(p.Substring(0, p.IndexOf("/")));
+            else if (path.StartsWith("/files/") && int.TryParse(path.Substring(7).Split('/')[0], out id) && _files.Any(x=>x.Id == id)) {
                 WriteFile(_files.First(x=>x.Id == id), c);
             }
             else {
@@ -137,8 +137,10 @@ namespace Circuit
             }
             c.Response.ContentLength64 = new System.IO.FileInfo(f.Path).Length;
             using (var r = c.Response.OutputStream) {
-                using (var fs = File.OpenRead(f.Path)) {
-                    fs.CopyTo(r);
+                using (var fs = new FileStream(f.Path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
+                    var b = new byte[c.Response.ContentLength64];
+                    fs.ReadExactly(b);
+                    r.Write(b, 0, b.Length);
                 }
             }
         }

@@ -150,6 +150,23 @@ namespace Circuit.Tests
         }
 
         [Fact]
+        public void LogServerServesAFileStillBeingWrittenAndAnswersABadIdWithNotFound()
+        {
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var server = new LogServer();
+            server.Start(port);
+            using var http = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { UseProxy = false }) { Timeout = TimeSpan.FromSeconds(10) };
+            using var log = server.LogFile("run.txt");
+            log.Write(new byte[] { 65, 66 });
+            log.Flush();
+            Assert.Equal("AB", http.GetStringAsync("http://localhost:" + port + "/files/0/run.txt").Result);
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, http.GetAsync("http://localhost:" + port + "/files/x/run.txt").Result.StatusCode);
+        }
+
+        [Fact]
         public void EveryPaletteChipAndFactoryPartDumpsAndReloadsTheSame()
         {
             var sim = new CirSim(new NoCircuitRepo());
