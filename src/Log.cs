@@ -539,7 +539,7 @@ namespace Circuit
 
         public IEnumerable<RevisionHistoryItem> GetUndoHistory(int maxItems)
         {
-            for (var i = 0; i < _revisions.Count; i++) {
+            for (var i = Math.Max (0, _revisions.Count - maxItems); i < _revisions.Count; i++) {
                 var r = _revisions[i];
                 r.IsActive = i <= _currentRevisionIndex;
                 yield return r;
