@@ -93,6 +93,23 @@ namespace Circuit.Tests
         }
 
         [Fact]
+        public void FormulaWithAnUnknownNameFails()
+        {
+            var inv = System.Globalization.CultureInfo.InvariantCulture;
+            Assert.Null(Expression.Parse("-foo", null, inv));
+            Assert.Null(Expression.Parse("max(foo,5)", null, inv));
+        }
+
+        [Fact]
+        public void FormulaWithTokensLeftOverFails()
+        {
+            var inv = System.Globalization.CultureInfo.InvariantCulture;
+            Assert.Null(Expression.Parse("2^3^2", null, inv));
+            Assert.Null(Expression.Parse("5-", null, inv));
+            Assert.Equal(64, Expression.Parse("(2^3)^2", null, inv).Eval(0));
+        }
+
+        [Fact]
         public void SwitchOpensAndClosesItsBranch()
         {
             var sim = Run("$ 1 32 0.01 0 5 50 White 1024 1024 false\n\n" +
@@ -130,6 +147,23 @@ namespace Circuit.Tests
                 "w 64 0 64 64 0\nw 64 0 64 64 0\nw 64 64 0 64 0\ng 0 64 0 128 0\ng 64 64 64 128 0\n");
             // An LED straight across a source is badly scaled, not singular.
             Run("$ 1 32 0.00390625 0 5 50 White 1024 1024 false\n\nv 256 352 256 256 0 0 40 5 0 0 0.5\n162 256 256 256 352 0 2.1\ng 256 352 256 416 0\n", 20);
+        }
+
+        [Fact]
+        public void LogServerServesAFileStillBeingWrittenAndAnswersABadIdWithNotFound()
+        {
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var server = new LogServer();
+            server.Start(port);
+            using var http = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { UseProxy = false }) { Timeout = TimeSpan.FromSeconds(10) };
+            using var log = server.LogFile("run.txt");
+            log.Write(new byte[] { 65, 66 });
+            log.Flush();
+            Assert.Equal("AB", http.GetStringAsync("http://localhost:" + port + "/files/0/run.txt").Result);
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, http.GetAsync("http://localhost:" + port + "/files/x/run.txt").Result.StatusCode);
         }
 
         [Fact]
