@@ -74,6 +74,13 @@ namespace Circuit.Elements
 			// step asks for 200000.
 			var reqFrequency = (int)((1.0 / Circuit.SimTimeStep) + 0.5);
 
+			// A recorder for another rate is dropped, so it is made again below for the new step.
+			if (_recorder != null && _recorder.SimFrequency != reqFrequency)
+			{
+				_recorder.Stop();
+				_recorder = null;
+			}
+
 			// Once creation throws, _recorderFailed stays set, so this element never tries again
 			// and outputs zero.
 			if (_recorder == null && _recorderFailed == false && Circuit.NewAudioRecorder != null)
@@ -86,23 +93,6 @@ namespace Circuit.Elements
 				{
 					Log.Error(e);
 					_recorderFailed = true;
-				}
-			}
-			else if (_recorder != null && _recorder.SimFrequency != reqFrequency)
-			{
-				_recorder.Stop();
-				_recorder = null;
-				if (Circuit.NewAudioRecorder != null)
-				{
-					try
-					{
-						_recorder = Circuit.NewAudioRecorder(reqFrequency);
-					}
-					catch (Exception e)
-					{
-						Log.Error(e);
-						_recorderFailed = true;
-					}
 				}
 			}
 
