@@ -119,13 +119,7 @@ namespace Circuit.Tests
         [Fact]
         public void LoadedChipShowsItsChipNameAsItsLabel()
         {
-            var sim = Run(H + "274 0 0 0 64 0 7474\n");
-            var w = new System.IO.StringWriter();
-            var g = new CrossGraphics.SvgGraphics(w, new System.Drawing.RectangleF(-64, -64, 256, 320));
-            g.BeginDrawing();
-            Elm<IC7400Elm>(sim).Draw(g, 0, true, true, false);
-            g.EndDrawing();
-            Assert.Contains(">7474<", w.ToString());
+            Assert.Contains(">7474<", SemiconductorTests.Svg(Run(H + "274 0 0 0 64 0 7474\n")));
         }
 
         [Fact]

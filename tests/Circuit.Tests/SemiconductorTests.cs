@@ -52,7 +52,7 @@ namespace Circuit.Tests
             Assert.DoesNotContain(lit, Svg(Series("162", 2)));
         }
 
-        static string Svg(CirSim sim)
+        internal static string Svg(CirSim sim)
         {
             var w = new StringWriter();
             var g = new SvgGraphics(w, new RectangleF(-100, -100, 300, 300));
