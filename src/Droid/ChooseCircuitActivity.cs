@@ -46,16 +46,16 @@ namespace Circuit.Droid
 			var relPath = Intent.GetStringExtra ("RelativePath") ?? "Circuits";
 			// Only the root instance gets the navigation drawer and the automatic restore of the
 			// examples. Subfolder screens lock the drawer closed.
-			var isExamples = relPath == "Circuits";
+			var isRoot = relPath == "Circuits";
 
 			// The examples are copied only while their folder is missing, so edits to them survive
 			// a launch; the drawer's "Restore Examples" copies them again.
-			if (isExamples && !ExamplesFolderExists()) {
+			if (isRoot && !ExamplesFolderExists()) {
 				RestoreExamples ();
 			}
 
 			drawer = FindViewById<DrawerLayout>(Resource.Id.drawer_layout);
-			if (isExamples) {
+			if (isRoot) {
 				drawerList = FindViewById<ListView>(Resource.Id.left_drawer);
 				try {
 					HomeActivity.BindAdapter(this, drawerList, () => {
@@ -152,8 +152,8 @@ namespace Circuit.Droid
 		protected override void OnActivityResult (int requestCode, Result resultCode, Intent data)
 		{
 			if (resultCode == Result.Ok && requestCode == FolderRequestCode) {
-				var relPath = data.GetStringExtra ("AbsolutePath");
-				OpenCircuit (FileManager.GetCachedFileReference (relPath));
+				var absPath = data.GetStringExtra ("AbsolutePath");
+				OpenCircuit (FileManager.GetCachedFileReference (absPath));
 			}
 		}
 
