@@ -858,37 +858,37 @@ namespace Circuit.Droid
             {
                 View view = convertView;
 
-                var note = GetEditInfoFromPosition(position);
+                var info = GetEditInfoFromPosition(position);
 
-                if (note.checkbox != null)
+                if (info.checkbox != null)
                 {
                     if (view == null || !(view is CheckboxInfoView))
                     {
                         view = new CheckboxInfoView(_activity);
                     }
                 }
-                else if (note.Choice != null)
+                else if (info.Choice != null)
                 {
                     if (view == null || !(view is ChoiceInfoView))
                     {
                         view = new ChoiceInfoView(_activity);
                     }
                 }
-                else if (note.FilePicker != null)
+                else if (info.FilePicker != null)
                 {
                     if (view == null || !(view is FilePickerInfoView))
                     {
                         view = new FilePickerInfoView(_activity);
                     }
                 }
-                else if (note.textf != null)
+                else if (info.textf != null)
                 {
                     if (view == null || !(view is TextInfoView))
                     {
                         view = new TextInfoView(_activity);
                     }
                 }
-                else if (!string.IsNullOrEmpty (note.Link))
+                else if (!string.IsNullOrEmpty (info.Link))
                 {
                     if (view == null || !(view is LinkInfoView))
                     {
@@ -902,7 +902,7 @@ namespace Circuit.Droid
                         view = new ValueInfoView(_activity);
                     }
                 }
-                ((InfoView)view).Info = note;
+                ((InfoView)view).Info = info;
 
                 return view;
             }
