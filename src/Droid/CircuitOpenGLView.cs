@@ -59,8 +59,7 @@ namespace Circuit.Droid
 
 			// 0.04 of the dpi gives the touch movement threshold; at 150 dpi that is 6 pixels.
 			float moveResolution = 0.04f;
-			float res = moveResolution * dpi;
-			return res;
+			return moveResolution * dpi;
 		}
 
 		public void Initialize(OpenGLShapeStore store)

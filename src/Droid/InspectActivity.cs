@@ -803,10 +803,9 @@ namespace Circuit.Droid
 
             EditInfo GetEditInfoFromPosition(int position)
             {
-                var p = position;
-                if (p < _infos.Count)
+                if (position < _infos.Count)
                 {
-                    return _infos[p];
+                    return _infos[position];
                 }
                 // Position beyond the list is a programming error; the list should never ask for
                 // it.
