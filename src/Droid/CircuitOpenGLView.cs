@@ -305,9 +305,9 @@ namespace Circuit.Droid
 			}
 			else
 			{
-				var sz2 = _circuit.CanvasSizeInPixels;
+				var canvasSize = _circuit.CanvasSizeInPixels;
 				// With no elements, a view-sized area is centred on the canvas at 1:1.
-				_viewableArea = new RectangleF((sz2.Width - sz.Width) / 2, (sz2.Height - sz.Height) / 2, sz.Width, sz.Height);
+				_viewableArea = new RectangleF((canvasSize.Width - sz.Width) / 2, (canvasSize.Height - sz.Height) / 2, sz.Width, sz.Height);
 			}
 			KeepCircuitVisible();
 		}

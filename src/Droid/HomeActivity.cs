@@ -80,15 +80,15 @@ namespace Circuit.Droid
 				{
 					// The version name and code go into the subject and body, along with the OS
 					// and device details, so the support e-mail identifies the build.
-					var c2 = c.PackageManager.GetPackageInfo(c.PackageName, 0);
+					var packageInfo = c.PackageManager.GetPackageInfo(c.PackageName, 0);
 					var i = new Intent (Intent.ActionSend);
 					i.SetType ("plain/text");
 					i.PutExtra(Intent.ExtraEmail, new[] { "tickets@support.example" });
-					i.PutExtra(Intent.ExtraSubject, string.Format ("iCircuit Android {0} Support", c2.VersionName));
+					i.PutExtra(Intent.ExtraSubject, string.Format ("iCircuit Android {0} Support", packageInfo.VersionName));
 					var w = new StringWriter();
 					w.WriteLine();
 					w.WriteLine();
-					w.WriteLine("iCircuit: {0} ({1})", c2.VersionName, c2.VersionCode);
+					w.WriteLine("iCircuit: {0} ({1})", packageInfo.VersionName, packageInfo.VersionCode);
 					w.WriteLine("Android: {0} ({1})", Build.VERSION.Release, Build.VERSION.Sdk);
 					w.WriteLine("Device: {0} {1}", Build.Manufacturer, Build.Model);
 					i.PutExtra(Intent.ExtraText, w.ToString());
