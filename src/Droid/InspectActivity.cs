@@ -182,9 +182,9 @@ namespace Circuit.Droid
         {
             if (Meter != null && MeterCanvas != null)
             {
-                // -1 is MatchParent for the width; the height is the meter's height scaled by the
+                // The width matches the parent; the height is the meter's height scaled by the
                 // canvas zoom, truncated to whole pixels.
-                MeterCanvas.LayoutParameters = new LinearLayout.LayoutParams(-1, (int)(Meter.DesiredHeight * MeterCanvas.Zoom));
+                MeterCanvas.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)(Meter.DesiredHeight * MeterCanvas.Zoom));
             }
         }
 
