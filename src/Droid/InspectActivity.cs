@@ -314,13 +314,13 @@ namespace Circuit.Droid
                     ctrl.SetTextSize(ComplexUnitType.Dip, GetLabelSize());
                     ctrl.SetTextColor(GetLabelColor());
                     ctrl.Gravity = GravityFlags.CenterVertical | GravityFlags.Left;
-                    AddView(ctrl, new LayoutParams(LayoutParams.MatchParent, Helpers.ViewHelper.DipToPixels(this, 40), 0.5f) { Gravity = GravityFlags.CenterVertical | GravityFlags.Left, LeftMargin = Helpers.ViewHelper.DipToPixels(this, NameTextSizeDips), RightMargin = Helpers.ViewHelper.DipToPixels(this, NameTextSizeDips) });
+                    AddView(ctrl, new LayoutParams(LayoutParams.MatchParent, Helpers.ViewHelper.DipToPixels(this, 40), 0.5f) { Gravity = GravityFlags.CenterVertical | GravityFlags.Left, LeftMargin = Helpers.ViewHelper.DipToPixels(this, Margin), RightMargin = Helpers.ViewHelper.DipToPixels(this, Margin) });
                 }
             }
 
             protected void AddEditControl(View control)
             {
-                AddView(control, new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent) { Gravity = GravityFlags.CenterVertical | GravityFlags.Right, LeftMargin = Helpers.ViewHelper.DipToPixels(this, NameTextSizeDips), RightMargin = Helpers.ViewHelper.DipToPixels(this, NameTextSizeDips) });
+                AddView(control, new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent) { Gravity = GravityFlags.CenterVertical | GravityFlags.Right, LeftMargin = Helpers.ViewHelper.DipToPixels(this, Margin), RightMargin = Helpers.ViewHelper.DipToPixels(this, Margin) });
             }
 
             /// <summary>
