@@ -53,13 +53,13 @@ namespace CrossGraphics.Android
             if (end <= 0)
                 return 0;
             
-            var width = (float)0;
+            var width = 0f;
             for (int i = startIndex; i < end; i++) {
                 if (s [i] < NumWidths) {
-                        width += _widths [(int)s [i]];
+                        width += _widths [s [i]];
                 }
                 else {
-                        width += _widths [(int)' '];
+                        width += _widths [' '];
                 }
             }
 
