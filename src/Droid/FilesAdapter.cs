@@ -20,16 +20,16 @@ namespace Circuit.Droid
 	{
 		private List<object> _items;
 		private LayoutInflater _inflater;
-		private ChooseCircuitActivity _list;
+		private ChooseCircuitActivity _activity;
 
 		const int ThumbnailSize = 128;
 		static ThumbnailService _thumbs;
 		Bitmap _placeholderThumbnail;
 
-		public FilesAdapter(ChooseCircuitActivity list)
+		public FilesAdapter(ChooseCircuitActivity activity)
 		{
-			_inflater = list.LayoutInflater;
-			_list = list;
+			_inflater = activity.LayoutInflater;
+			_activity = activity;
 			_items = new List<object>();
 
 			// start up the thumbnail service
@@ -37,10 +37,10 @@ namespace Circuit.Droid
 				// Runs only for the first adapter in the process; later adapters share this static
 				// service, with the first activity's cache path and density.
 				DisplayMetrics m = new DisplayMetrics();
-				list.WindowManager.DefaultDisplay.GetMetrics(m);
+				activity.WindowManager.DefaultDisplay.GetMetrics(m);
 				// App-specific cache folder on external storage, e.g.
 				// <external>/Android/data/<package>/cache.
-				var tempPath = System.IO.Path.Combine (Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "Android", "data", list.PackageName, "cache");
+				var tempPath = System.IO.Path.Combine (Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "Android", "data", activity.PackageName, "cache");
 				_thumbs = new ThumbnailService(tempPath, ThumbnailSize, (int)m.DensityDpi);
 				_thumbs.Start();
 			}
@@ -142,7 +142,7 @@ namespace Circuit.Droid
 						_thumbs.GetThumbnailAsync (fileref).ContinueWith (task => {
 							if (task.Status == System.Threading.Tasks.TaskStatus.RanToCompletion) {
 								fileref.Thumbnail = task.Result;
-								_list.RunOnUiThread (() => {
+								_activity.RunOnUiThread (() => {
 									// Apply only if no newer bind has retagged the view meanwhile.
 									object t = iv.GetTag (Resource.Id.thumb_image_view);
 									if (tag.Equals (t as TagObject))

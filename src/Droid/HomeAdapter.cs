@@ -32,12 +32,12 @@ namespace Circuit.Droid
         private LayoutInflater _inflater;
         private PackageInfo pinfo;
 
-        public HomeAdapter(Activity list, IEnumerable<HomeItem> items)
+        public HomeAdapter(Activity activity, IEnumerable<HomeItem> items)
         {
-            _inflater = list.LayoutInflater;
+            _inflater = activity.LayoutInflater;
             _items = items.ToList();
             // Read once here; the header shows its VersionName.
-            pinfo = list.PackageManager.GetPackageInfo(list.PackageName, 0);
+            pinfo = activity.PackageManager.GetPackageInfo(activity.PackageName, 0);
         }
 
         public void SetItems(IEnumerable<HomeItem> items)
