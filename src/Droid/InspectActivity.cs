@@ -182,9 +182,9 @@ namespace Circuit.Droid
         {
             if (Meter != null && MeterCanvas != null)
             {
-                // -1 is MatchParent for the width; the height is the meter's height scaled by the
+                // The width matches the parent; the height is the meter's height scaled by the
                 // canvas zoom, truncated to whole pixels.
-                MeterCanvas.LayoutParameters = new LinearLayout.LayoutParams(-1, (int)(Meter.DesiredHeight * MeterCanvas.Zoom));
+                MeterCanvas.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)(Meter.DesiredHeight * MeterCanvas.Zoom));
             }
         }
 
@@ -314,13 +314,13 @@ namespace Circuit.Droid
                     ctrl.SetTextSize(ComplexUnitType.Dip, GetLabelSize());
                     ctrl.SetTextColor(GetLabelColor());
                     ctrl.Gravity = GravityFlags.CenterVertical | GravityFlags.Left;
-                    AddView(ctrl, new LayoutParams(LayoutParams.MatchParent, Helpers.ViewHelper.DipToPixels(this, 40), 0.5f) { Gravity = GravityFlags.CenterVertical | GravityFlags.Left, LeftMargin = Helpers.ViewHelper.DipToPixels(this, NameTextSizeDips), RightMargin = Helpers.ViewHelper.DipToPixels(this, NameTextSizeDips) });
+                    AddView(ctrl, new LayoutParams(LayoutParams.MatchParent, Helpers.ViewHelper.DipToPixels(this, 40), 0.5f) { Gravity = GravityFlags.CenterVertical | GravityFlags.Left, LeftMargin = Helpers.ViewHelper.DipToPixels(this, Margin), RightMargin = Helpers.ViewHelper.DipToPixels(this, Margin) });
                 }
             }
 
             protected void AddEditControl(View control)
             {
-                AddView(control, new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent) { Gravity = GravityFlags.CenterVertical | GravityFlags.Right, LeftMargin = Helpers.ViewHelper.DipToPixels(this, NameTextSizeDips), RightMargin = Helpers.ViewHelper.DipToPixels(this, NameTextSizeDips) });
+                AddView(control, new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent) { Gravity = GravityFlags.CenterVertical | GravityFlags.Right, LeftMargin = Helpers.ViewHelper.DipToPixels(this, Margin), RightMargin = Helpers.ViewHelper.DipToPixels(this, Margin) });
             }
 
             /// <summary>
@@ -803,10 +803,9 @@ namespace Circuit.Droid
 
             EditInfo GetEditInfoFromPosition(int position)
             {
-                var p = position;
-                if (p < _infos.Count)
+                if (position < _infos.Count)
                 {
-                    return _infos[p];
+                    return _infos[position];
                 }
                 // Position beyond the list is a programming error; the list should never ask for
                 // it.
@@ -858,37 +857,37 @@ namespace Circuit.Droid
             {
                 View view = convertView;
 
-                var note = GetEditInfoFromPosition(position);
+                var info = GetEditInfoFromPosition(position);
 
-                if (note.checkbox != null)
+                if (info.checkbox != null)
                 {
                     if (view == null || !(view is CheckboxInfoView))
                     {
                         view = new CheckboxInfoView(_activity);
                     }
                 }
-                else if (note.Choice != null)
+                else if (info.Choice != null)
                 {
                     if (view == null || !(view is ChoiceInfoView))
                     {
                         view = new ChoiceInfoView(_activity);
                     }
                 }
-                else if (note.FilePicker != null)
+                else if (info.FilePicker != null)
                 {
                     if (view == null || !(view is FilePickerInfoView))
                     {
                         view = new FilePickerInfoView(_activity);
                     }
                 }
-                else if (note.textf != null)
+                else if (info.textf != null)
                 {
                     if (view == null || !(view is TextInfoView))
                     {
                         view = new TextInfoView(_activity);
                     }
                 }
-                else if (!string.IsNullOrEmpty (note.Link))
+                else if (!string.IsNullOrEmpty (info.Link))
                 {
                     if (view == null || !(view is LinkInfoView))
                     {
@@ -902,7 +901,7 @@ namespace Circuit.Droid
                         view = new ValueInfoView(_activity);
                     }
                 }
-                ((InfoView)view).Info = note;
+                ((InfoView)view).Info = info;
 
                 return view;
             }
