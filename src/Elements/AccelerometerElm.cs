@@ -45,7 +45,7 @@ namespace Circuit.Elements
             sizeY = 3;
             pins = new Pin[3];
             for (var i = 0; i != 3; i++) {
-                pins[i] = new Pin(i, 3, _names[i]);
+                pins[i] = new Pin(i, SIDE_E, _names[i]);
                 pins[i].output = true;
             }
         }

@@ -105,12 +105,12 @@ namespace Circuit.Elements
                     pin.Element = this;
                     if (index < sizeY)
                     {
-                        pin.side = 2;
+                        pin.side = SIDE_W;
                         pin.pos = index;
                     }
                     else
                     {
-                        pin.side = 3;
+                        pin.side = SIDE_E;
                         pin.pos = pins.Length - 1 - index;
                     }
                     // Outputs and connected analog switch channels each need a voltage source.

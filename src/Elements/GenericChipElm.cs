@@ -68,7 +68,7 @@ namespace Circuit.Elements
 
                     for (var j = 0; j != c; j++)
                     {
-                        pins[j] = new ChipElm.Pin(1+j, 2, _def.Pins[j].Name);
+                        pins[j] = new ChipElm.Pin(1+j, SIDE_W, _def.Pins[j].Name);
                         pins[j].output = _def.Pins[j].IsOutput;
                     }
                 }

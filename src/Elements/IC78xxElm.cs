@@ -108,9 +108,9 @@ namespace Circuit.Elements
             sizeY = 2;
             // doStep relies on this order: 0 is OUT, the single voltage source; 1 is IN; 2 is GND.
             pins = new Pin[3];
-            pins[0] = new Pin(0, 3, "OUT") { Element = this, output = true };
-            pins[1] = new Pin(0, 2, "IN") { Element = this };
-            pins[2] = new Pin(1, 1, "GND") { Element = this };
+            pins[0] = new Pin(0, SIDE_E, "OUT") { Element = this, output = true };
+            pins[1] = new Pin(0, SIDE_W, "IN") { Element = this };
+            pins[2] = new Pin(1, SIDE_S, "GND") { Element = this };
         }
 
         #endregion CreatePins

@@ -27,12 +27,12 @@ namespace Circuit.Elements
             sizeX = 2;
             sizeY = 3;
             pins = new Pin[5];
-            pins[0] = new Pin(0, 2, "J");
-            pins[1] = new Pin(1, 2, "") { clock = true, bubble = true };
-            pins[2] = new Pin(2, 2, "K");
-            pins[3] = new Pin(0, 3, "Q") { output = true };
+            pins[0] = new Pin(0, SIDE_W, "J");
+            pins[1] = new Pin(1, SIDE_W, "") { clock = true, bubble = true };
+            pins[2] = new Pin(2, SIDE_W, "K");
+            pins[3] = new Pin(0, SIDE_E, "Q") { output = true };
             // Both Q pins drive outputs, which is why two voltage sources are needed.
-            pins[4] = new Pin(2, 3, "Q") { output = true, lineOver = true };
+            pins[4] = new Pin(2, SIDE_E, "Q") { output = true, lineOver = true };
         }
 
         #endregion CreatePins
