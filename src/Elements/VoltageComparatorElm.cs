@@ -11,7 +11,7 @@ namespace Circuit.Elements
             : base(sim, xa, ya, xb, yb, f, st)
         {
             minOut = 0;
-            SetFlag(1);
+            SetFlag(FlagSwap);
         }
 
         public override string DescriptionText { get { return "Compares two voltages and switches its output to indicate which is larger."; } }
