@@ -57,7 +57,7 @@ namespace Circuit.Elements
                 }
                 if (_c <= 0)
                 {
-                    _c = MinTemperature;
+                    _c = MinParam;
                 }
                 double r = ((_a - 1 / _t) / _c);
                 double s = (Math.Pow(_b / (3 * _c), 3d) + r * r / 4d);
