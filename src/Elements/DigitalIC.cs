@@ -57,8 +57,7 @@ namespace Circuit.Elements
         {
             // Pin a is the least significant bit and d the most significant. For example, a=1,
             // b=0, c=1, d=0 gives 5.
-            int val = (pins[d].value ? 1 : 0) << 3 | (pins[c].value ? 1 : 0) << 2 | (pins[b].value ? 1 : 0) << 1 | (pins[a].value ? 1 : 0);
-            return val;
+            return (pins[d].value ? 1 : 0) << 3 | (pins[c].value ? 1 : 0) << 2 | (pins[b].value ? 1 : 0) << 1 | (pins[a].value ? 1 : 0);
         }
 
         /// <summary>

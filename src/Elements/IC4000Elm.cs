@@ -23,17 +23,15 @@ namespace Circuit.Elements
             Type[] types = icType.Assembly.GetTypes();
             foreach (Type type in types)
             {
-                Type icTypeInner = type;
-                Type type1 = type;
                 // Every concrete subclass of IC in this assembly is registered, and the abstract
                 // base IC itself is skipped. Two types whose names differ only in their first two
                 // characters would make Add throw a duplicate-key error.
-                if (icType.IsAssignableFrom(icTypeInner) && icTypeInner != icType)
+                if (icType.IsAssignableFrom(type) && type != icType)
                 {
                     // Assumes every IC subclass name is at least two characters long; a shorter
                     // name would make Substring throw here.
-                    string k = icTypeInner.Name.Substring(2); // 4000 (remove IC prefix)
-                    _icTypes.Add(k, type1);
+                    string k = type.Name.Substring(2); // 4000 (remove IC prefix)
+                    _icTypes.Add(k, type);
                 }
             }
         }

@@ -26,20 +26,17 @@ namespace Circuit.Elements
             // other elements never show up in the table.
             foreach (var type in types)
             {
-                var localize = type;
-                var localize2 = type;
-
                 // The abstract IC base is skipped. Indirect descendants such as IC7406 (through
                 // IC7404) or IC7468 (through IC74393) still match and get their own entries.
-                if (icType.IsAssignableFrom(localize) && localize != icType)
+                if (icType.IsAssignableFrom(type) && type != icType)
                 {
                     // The key is the class name without its first two characters, so "IC7432" is
                     // stored as "7432". A new chip class must keep that prefix, or its key gets
                     // clipped.
-                    string icName = localize.Name.Substring(2);
+                    string icName = type.Name.Substring(2);
                     // Dictionary.Add throws on a duplicate key, so two classes whose names match
                     // after the prefix would make the type initializer fail.
-                    _icTypes.Add(icName, localize2);
+                    _icTypes.Add(icName, type);
                 }
             }
         }
