@@ -351,7 +351,7 @@ namespace Circuit.Elements
                 // Counts on a rising CP0 edge while CP1 is low, or on a falling CP1 edge while CP0
                 // is high. A high MR blocks counting in the same step. The last levels are still
                 // updated, so an edge that arrives during reset is not replayed afterwards.
-                if (!mr && ((cp0 && (cp1negedge == true)) || ((cp0posedge) && !cp1)))
+                if (!mr && ((cp0 && cp1negedge) || ((cp0posedge) && !cp1)))
                 {
                     count++;
                     // The counter wraps from 9 back to 0, so after ten clock edges it returns to

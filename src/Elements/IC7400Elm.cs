@@ -360,7 +360,7 @@ namespace Circuit.Elements
                 var x = pins[10].value;
                 var xn = pins[11].value;
 
-                if (x && xn != false)
+                if (x && xn)
                 {
                     pins[7].value = true;
                 }
@@ -424,7 +424,7 @@ namespace Circuit.Elements
                 var sPr = pins[pr].value;
                 var sClr = pins[clr].value;
 
-                if (!sPr && sClr != false)
+                if (!sPr && sClr)
                 {
                     pins[q].value = true;
                     pins[qn].value = false;
@@ -439,7 +439,7 @@ namespace Circuit.Elements
                     pins[q].value = true;
                     pins[qn].value = true;
                 }
-                else if (!lclk && clk != false) //Raising Edge.
+                else if (!lclk && clk) //Raising Edge.
                 {
                     pins[q].value = pins[d].value;
                     // Q-bar is taken from the Q just written, so the two outputs are always
@@ -767,13 +767,13 @@ namespace Circuit.Elements
                         pins[5].value = false;
                         pins[6].value = false;
                     }
-                    else if (!I_AB && I_ABB != false)
+                    else if (!I_AB && I_ABB)
                     {
                         pins[4].value = false;
                         pins[5].value = false;
                         pins[6].value = true;
                     }
-                    else if (I_AB && I_ABB != false)
+                    else if (I_AB && I_ABB)
                     {
                         pins[4].value = false;
                         pins[5].value = false;
@@ -813,7 +813,7 @@ namespace Circuit.Elements
                         {
                             //Do Nothing
                         }
-                        else if (!j && k != false)
+                        else if (!j && k)
                         {
                             Q = false;
                         }
@@ -1576,7 +1576,7 @@ namespace Circuit.Elements
                 {
                     pins[z].value = pins[i1].value;
                 }
-                else if (!sA && sB != false)
+                else if (!sA && sB)
                 {
                     pins[z].value = pins[i2].value;
                 }
@@ -1793,7 +1793,7 @@ namespace Circuit.Elements
 
                 var cp = pins[1].value;
 
-                if (!_lastCp && cp != false) //Execute Action During Raising Edge..
+                if (!_lastCp && cp) //Execute Action During Raising Edge..
                 {
                     var reset = pins[0].value;
 
@@ -1981,7 +1981,7 @@ namespace Circuit.Elements
 
                     // PE is active low. On a clock edge with PE low all eight P inputs load at
                     // once, and P7 is on pin 13.
-                    if (!pe && cp != false)
+                    if (!pe && cp)
                     {
                         _q[0] = pins[1].value;
                         _q[1] = pins[2].value;

@@ -83,7 +83,7 @@ namespace Circuit.Elements
 
 			// Once creation throws, _recorderFailed stays set, so this element never tries again
 			// and outputs zero.
-			if (_recorder == null && _recorderFailed == false && Circuit.NewAudioRecorder != null)
+			if (_recorder == null && !_recorderFailed && Circuit.NewAudioRecorder != null)
 			{
 				try
 				{
