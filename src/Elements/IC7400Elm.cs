@@ -546,7 +546,7 @@ namespace Circuit.Elements
             /// Example: with the output high, an input of 1.2 V leaves it high; above 1.7 V it goes
             /// low and then stays low until the input falls below 0.9 V.
             /// </summary>
-            static void ExecuteScmittInverter(int a, int y, Pin[] pins)
+            static void ExecuteSchmittInverter(int a, int y, Pin[] pins)
             {
                 var v = pins[a].Voltage;
                 var y0 = pins[y].value;
@@ -568,13 +568,13 @@ namespace Circuit.Elements
 
                 // Gates 4..6 have output and input pins swapped relative to gates 1..3, so their
                 // index pairs read (input, output) in the reverse physical order.
-                ExecuteScmittInverter(0, 1, pins); //1
-                ExecuteScmittInverter(2, 3, pins); //2
-                ExecuteScmittInverter(4, 5, pins); //3
+                ExecuteSchmittInverter(0, 1, pins); //1
+                ExecuteSchmittInverter(2, 3, pins); //2
+                ExecuteSchmittInverter(4, 5, pins); //3
 
-                ExecuteScmittInverter(8, 7, pins); //4
-                ExecuteScmittInverter(10, 9, pins); //5
-                ExecuteScmittInverter(12, 11, pins); //6
+                ExecuteSchmittInverter(8, 7, pins); //4
+                ExecuteSchmittInverter(10, 9, pins); //5
+                ExecuteSchmittInverter(12, 11, pins); //6
             }
         }
 
