@@ -750,36 +750,36 @@ namespace Circuit.Elements
                 else
                 {
                     // Pin 3 is the cascading A>B input, pin 2 is A=B and pin 1 is A<B.
-                    var I_AB = pins[3].value;
-                    var I_ABEQ = pins[2].value;
-                    var I_ABB = pins[1].value;
+                    var iAGreaterB = pins[3].value;
+                    var iAEqualB = pins[2].value;
+                    var iALessB = pins[1].value;
 
                     // A high cascade A=B input wins over the other two and reports equality.
-                    if (I_ABEQ)
+                    if (iAEqualB)
                     {
                         pins[4].value = false;
                         pins[5].value = true;
                         pins[6].value = false;
                     }
-                    else if (I_AB && !I_ABB)
+                    else if (iAGreaterB && !iALessB)
                     {
                         pins[4].value = true;
                         pins[5].value = false;
                         pins[6].value = false;
                     }
-                    else if (!I_AB && I_ABB)
+                    else if (!iAGreaterB && iALessB)
                     {
                         pins[4].value = false;
                         pins[5].value = false;
                         pins[6].value = true;
                     }
-                    else if (I_AB && I_ABB)
+                    else if (iAGreaterB && iALessB)
                     {
                         pins[4].value = false;
                         pins[5].value = false;
                         pins[6].value = false;
                     }
-                    else if (!I_AB && !I_ABB)
+                    else if (!iAGreaterB && !iALessB)
                     {
                         pins[4].value = true;
                         pins[5].value = false;
