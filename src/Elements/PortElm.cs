@@ -79,13 +79,13 @@ namespace Circuit.Elements
             interpPoint2(point1, point2, evenerEnd, evenerEnd2, 8 / dn, 10);
             interpPoint2(point1, point2, inputEnd1, inputEnd2, 1, 10);
             
-            var circleArray = new[] { point1, evenerEnd, inputEnd1, inputEnd2, evenerEnd2 };
-            _shape = createPolygon(circleArray);
+            var shapePoints = new[] { point1, evenerEnd, inputEnd1, inputEnd2, evenerEnd2 };
+            _shape = createPolygon(shapePoints);
             _pinPoint = CircuitElm.interpPoint(point1, point2, 0.5);
             _labelPoint = CircuitElm.interpPoint(point1, point2, 1);
 
             // Inflated by 8 so the label margin near point2 stays inside the box.
-            var rect = RectangleEx.GetBoundingBox(circleArray.Concat(new[] { point2 }));
+            var rect = RectangleEx.GetBoundingBox(shapePoints.Concat(new[] { point2 }));
             rect.Inflate(8, 8);
             boundingBox = rect;
         }
