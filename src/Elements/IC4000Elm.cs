@@ -43,7 +43,7 @@ namespace Circuit.Elements
         {
         }
 
-        #region Overrides of CircuitNode to define the information held in help for 4000 Series.
+        #region Overrides of CircuitElm to define the information held in help for 4000 Series.
 
         public override string DescriptionText
         {
