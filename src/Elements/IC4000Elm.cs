@@ -23,17 +23,15 @@ namespace Circuit.Elements
             Type[] types = icType.Assembly.GetTypes();
             foreach (Type type in types)
             {
-                Type icTypeInner = type;
-                Type type1 = type;
                 // Every concrete subclass of IC in this assembly is registered, and the abstract
                 // base IC itself is skipped. Two types whose names differ only in their first two
                 // characters would make Add throw a duplicate-key error.
-                if (icType.IsAssignableFrom(icTypeInner) && icTypeInner != icType)
+                if (icType.IsAssignableFrom(type) && type != icType)
                 {
                     // Assumes every IC subclass name is at least two characters long; a shorter
                     // name would make Substring throw here.
-                    string k = icTypeInner.Name.Substring(2); // 4000 (remove IC prefix)
-                    _icTypes.Add(k, type1);
+                    string k = type.Name.Substring(2); // 4000 (remove IC prefix)
+                    _icTypes.Add(k, type);
                 }
             }
         }
@@ -45,7 +43,7 @@ namespace Circuit.Elements
         {
         }
 
-        #region Overrides of CircuitNode to define the information held in help for 4000 Series.
+        #region Overrides of CircuitElm to define the information held in help for 4000 Series.
 
         public override string DescriptionText
         {
@@ -353,7 +351,7 @@ namespace Circuit.Elements
                 // Counts on a rising CP0 edge while CP1 is low, or on a falling CP1 edge while CP0
                 // is high. A high MR blocks counting in the same step. The last levels are still
                 // updated, so an edge that arrives during reset is not replayed afterwards.
-                if (!mr && ((cp0 && (cp1negedge == true)) || ((cp0posedge) && !cp1)))
+                if (!mr && ((cp0 && cp1negedge) || ((cp0posedge) && !cp1)))
                 {
                     count++;
                     // The counter wraps from 9 back to 0, so after ten clock edges it returns to

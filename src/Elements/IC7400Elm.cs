@@ -26,20 +26,17 @@ namespace Circuit.Elements
             // other elements never show up in the table.
             foreach (var type in types)
             {
-                var localize = type;
-                var localize2 = type;
-
                 // The abstract IC base is skipped. Indirect descendants such as IC7406 (through
                 // IC7404) or IC7468 (through IC74393) still match and get their own entries.
-                if (icType.IsAssignableFrom(localize) && localize != icType)
+                if (icType.IsAssignableFrom(type) && type != icType)
                 {
                     // The key is the class name without its first two characters, so "IC7432" is
                     // stored as "7432". A new chip class must keep that prefix, or its key gets
                     // clipped.
-                    string icName = localize.Name.Substring(2);
+                    string icName = type.Name.Substring(2);
                     // Dictionary.Add throws on a duplicate key, so two classes whose names match
                     // after the prefix would make the type initializer fail.
-                    _icTypes.Add(icName, localize2);
+                    _icTypes.Add(icName, type);
                 }
             }
         }
@@ -363,7 +360,7 @@ namespace Circuit.Elements
                 var x = pins[10].value;
                 var xn = pins[11].value;
 
-                if (x && xn != false)
+                if (x && xn)
                 {
                     pins[7].value = true;
                 }
@@ -427,7 +424,7 @@ namespace Circuit.Elements
                 var sPr = pins[pr].value;
                 var sClr = pins[clr].value;
 
-                if (!sPr && sClr != false)
+                if (!sPr && sClr)
                 {
                     pins[q].value = true;
                     pins[qn].value = false;
@@ -442,7 +439,7 @@ namespace Circuit.Elements
                     pins[q].value = true;
                     pins[qn].value = true;
                 }
-                else if (!lclk && clk != false) //Raising Edge.
+                else if (!lclk && clk) //Raising Edge.
                 {
                     pins[q].value = pins[d].value;
                     // Q-bar is taken from the Q just written, so the two outputs are always
@@ -549,7 +546,7 @@ namespace Circuit.Elements
             /// Example: with the output high, an input of 1.2 V leaves it high; above 1.7 V it goes
             /// low and then stays low until the input falls below 0.9 V.
             /// </summary>
-            static void ExecuteScmittInverter(int a, int y, Pin[] pins)
+            static void ExecuteSchmittInverter(int a, int y, Pin[] pins)
             {
                 var v = pins[a].Voltage;
                 var y0 = pins[y].value;
@@ -571,13 +568,13 @@ namespace Circuit.Elements
 
                 // Gates 4..6 have output and input pins swapped relative to gates 1..3, so their
                 // index pairs read (input, output) in the reverse physical order.
-                ExecuteScmittInverter(0, 1, pins); //1
-                ExecuteScmittInverter(2, 3, pins); //2
-                ExecuteScmittInverter(4, 5, pins); //3
+                ExecuteSchmittInverter(0, 1, pins); //1
+                ExecuteSchmittInverter(2, 3, pins); //2
+                ExecuteSchmittInverter(4, 5, pins); //3
 
-                ExecuteScmittInverter(8, 7, pins); //4
-                ExecuteScmittInverter(10, 9, pins); //5
-                ExecuteScmittInverter(12, 11, pins); //6
+                ExecuteSchmittInverter(8, 7, pins); //4
+                ExecuteSchmittInverter(10, 9, pins); //5
+                ExecuteSchmittInverter(12, 11, pins); //6
             }
         }
 
@@ -753,36 +750,36 @@ namespace Circuit.Elements
                 else
                 {
                     // Pin 3 is the cascading A>B input, pin 2 is A=B and pin 1 is A<B.
-                    var I_AB = pins[3].value;
-                    var I_ABEQ = pins[2].value;
-                    var I_ABB = pins[1].value;
+                    var iAGreaterB = pins[3].value;
+                    var iAEqualB = pins[2].value;
+                    var iALessB = pins[1].value;
 
                     // A high cascade A=B input wins over the other two and reports equality.
-                    if (I_ABEQ)
+                    if (iAEqualB)
                     {
                         pins[4].value = false;
                         pins[5].value = true;
                         pins[6].value = false;
                     }
-                    else if (I_AB && !I_ABB)
+                    else if (iAGreaterB && !iALessB)
                     {
                         pins[4].value = true;
                         pins[5].value = false;
                         pins[6].value = false;
                     }
-                    else if (!I_AB && I_ABB != false)
+                    else if (!iAGreaterB && iALessB)
                     {
                         pins[4].value = false;
                         pins[5].value = false;
                         pins[6].value = true;
                     }
-                    else if (I_AB && I_ABB != false)
+                    else if (iAGreaterB && iALessB)
                     {
                         pins[4].value = false;
                         pins[5].value = false;
                         pins[6].value = false;
                     }
-                    else if (!I_AB && !I_ABB)
+                    else if (!iAGreaterB && !iALessB)
                     {
                         pins[4].value = true;
                         pins[5].value = false;
@@ -816,7 +813,7 @@ namespace Circuit.Elements
                         {
                             //Do Nothing
                         }
-                        else if (!j && k != false)
+                        else if (!j && k)
                         {
                             Q = false;
                         }
@@ -1579,7 +1576,7 @@ namespace Circuit.Elements
                 {
                     pins[z].value = pins[i1].value;
                 }
-                else if (!sA && sB != false)
+                else if (!sA && sB)
                 {
                     pins[z].value = pins[i2].value;
                 }
@@ -1796,7 +1793,7 @@ namespace Circuit.Elements
 
                 var cp = pins[1].value;
 
-                if (!_lastCp && cp != false) //Execute Action During Raising Edge..
+                if (!_lastCp && cp) //Execute Action During Raising Edge..
                 {
                     var reset = pins[0].value;
 
@@ -1984,7 +1981,7 @@ namespace Circuit.Elements
 
                     // PE is active low. On a clock edge with PE low all eight P inputs load at
                     // once, and P7 is on pin 13.
-                    if (!pe && cp != false)
+                    if (!pe && cp)
                     {
                         _q[0] = pins[1].value;
                         _q[1] = pins[2].value;
