@@ -263,7 +263,7 @@ namespace Circuit
                 int x = 0;
                 int y = 0;
                 var gridPt = circuit.Snap(pt);
-                _lastDragPoint = new CircuitPoint((float)pt.X, (float)pt.Y);
+                _lastDragPoint = new CircuitPoint(pt.X, pt.Y);
                 View.RedrawInter();
 
                 if (IsMovingPoint)
@@ -279,7 +279,7 @@ namespace Circuit
                     // Whole moves snap post 0 and measure from its current position, so each frame
                     // moves by the full remaining grid difference.
                     var p = new PointF(pt.X - _selElmOffsetFromPost0.X, pt.Y - _selElmOffsetFromPost0.Y);
-                    var gridP = circuit.Snap((PointF)p);
+                    var gridP = circuit.Snap(p);
                     x = gridP.X - _selElm.getPost(0).X;
                     y = gridP.Y - _selElm.getPost(0).Y;
 

@@ -505,16 +505,16 @@ namespace Circuit
 			var r2 = this.ValueGraph.Frame;
 			r2.Inflate (-10, -10);
 			// If every bin has the same magnitude the divisor is zero and the scale is infinite.
-			var yscale = r2.Height / (float)(maxMag2 - minMag2);
+			var yscale = r2.Height / (maxMag2 - minMag2);
 			var xscale = r2.Width / ((float)nSamples / 2);
 			var left = r2.X;
-			var py = r2.Bottom - (float)((fftData.Reals[0] - minMag2) * yscale);
+			var py = r2.Bottom - (fftData.Reals[0] - minMag2) * yscale;
 
 			g.BeginLines (false);
 
 			for (int i = 0; i < nSamples / 2; i++) {
 				var right = left + xscale;
-				var y = r2.Bottom - (float)((fftData.Reals[i] - minMag2) * yscale);
+				var y = r2.Bottom - (fftData.Reals[i] - minMag2) * yscale;
 				g.DrawLine (left, py, right, y, thickness);
 				left = right;
 				py = y;
