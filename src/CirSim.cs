@@ -163,8 +163,7 @@ namespace Circuit
         public IEnumerable<CircuitElm> NamedElements {
             get {
                 lock (_lock) {
-                    var list = _nodeList != null ? _nodeList.Elements.ToList () : new List<CircuitElm> (_elements);
-                    return list;
+                    return _nodeList != null ? _nodeList.Elements.ToList () : new List<CircuitElm> (_elements);
                 }
             }
         }

@@ -282,9 +282,8 @@ namespace Circuit
                 var r = (Angle - DA*m) / DA;
                 if (m == 0)
                     m = 9;
-                var x = m + r;
                 
-                return Round (x, numDecimal);
+                return Round (m + r, numDecimal);
             }
             public static double GetAngleFromUnscaledValue (double unscaledValue)
             {

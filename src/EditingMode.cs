@@ -79,11 +79,10 @@ namespace Circuit
                 // while in auto keep connected mode
                 if (!(circuit.ShouldKeepConnected && hit.Element is Elements.WireElm && postCount == 1))
                 {
-                    var mode = new WiringMode(canvas)
+                    return new WiringMode(canvas)
                         {
                             ContinueAfterTouchEnded = false
                         };
-                    return mode;
                 }
 
             }

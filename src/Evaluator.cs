@@ -55,8 +55,7 @@ namespace Circuit
             }
             else
             {
-                var val = exp.Eval(0);
-                return new Result(val);
+                return new Result(exp.Eval(0));
             }
         }
 

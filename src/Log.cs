@@ -207,15 +207,13 @@ namespace Circuit
 
             try {
                 var c = new WebClient();
-                var r = System.Text.Encoding.UTF8.GetString(c.UploadValues(Server + "/Circuits/Add", f));
-                return r;
+                return System.Text.Encoding.UTF8.GetString(c.UploadValues(Server + "/Circuits/Add", f));
             }
             catch (WebException ex) {
                 var httpResponse = ex.Response as HttpWebResponse;
                 if (httpResponse != null) {
                     using (var reader = new StreamReader(httpResponse.GetResponseStream())) {
-                        var response = reader.ReadToEnd();
-                        return response;
+                        return reader.ReadToEnd();
                     }
                 }
                 throw;
@@ -321,11 +319,10 @@ namespace Circuit
 
             public string LogLine {
                 get {
-                    var line = string.Format("id={0}&title={1}&time={2}",
+                    return string.Format("id={0}&title={1}&time={2}",
                         Id,
 						Uri.EscapeDataString(Title),
                         Time.ToString("s", CultureInfo.InvariantCulture));
-                    return line;
                 }
             }
         }

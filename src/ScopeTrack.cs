@@ -481,9 +481,6 @@ namespace Circuit
 			//
 			var minMag2 = fftData.GetMagnitudeSquared (0);
 			var maxMag2 = minMag2;
-			{
-				var m2_0 = fftData.GetMagnitudeSquared (1);
-			}
 
 			//
 			// Distribute

@@ -84,8 +84,7 @@ namespace Circuit
 		public double nextDouble ()
 		{
 			var t = nextToken (); 
-			var d = double.Parse (t, _format);
-			return d;
+			return double.Parse (t, _format);
 		}
 
 		public double NextDouble (double def)
@@ -103,8 +102,7 @@ namespace Circuit
 		public int nextInt ()
 		{
 			var t = nextToken ();
-			var d = int.Parse (t, _format);
-			return d;
+			return int.Parse (t, _format);
 		}
 
 		public int NextInt (int def)
@@ -122,8 +120,7 @@ namespace Circuit
 		public long nextLong ()
 		{
 			var t = nextToken ();
-			var d = long.Parse (t, _format);
-			return d;
+			return long.Parse (t, _format);
 		}
 	}
 }

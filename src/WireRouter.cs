@@ -60,11 +60,10 @@ namespace Circuit
 		{
 			penalty = 0;
 
-			var result = new List<CircuitPoint> {
+			return new List<CircuitPoint> {
 				startValue,
 				goalValue,
 			};
-			return result;
 		}
 	}
 }
