@@ -77,7 +77,7 @@ namespace Circuit
         public static void Fft(ComplexData data, object setup, bool forward)
         {
             // The setup is what SetupFft returned for exactly data.Length points.
-            var window = ((FftSetup)setup).Elements;
+            var elements = ((FftSetup)setup).Elements;
             
             var n = data.Length;
             var nlog2 = GetNLog2(n);
@@ -88,18 +88,18 @@ namespace Circuit
             
             bool reverse = !forward;
             
-            var p = window [0];
-            var ipood = 0;
+            var p = elements [0];
+            var inputIndex = 0;
             // An inverse transform scales the input by 1/n so that a forward then inverse pass
             // returns the original data.
             double scale = reverse ? 1.0 / n : 1.0;
             while (p != null)
             {
-                p.R = scale * data.Reals [ipood];
-                p.I = scale * data.Imags [ipood];
+                p.R = scale * data.Reals [inputIndex];
+                p.I = scale * data.Imags [inputIndex];
                 
                 p = p.Next;
-                ipood++;
+                inputIndex++;
             }
             
             // Decimation in frequency: each pass halves the span, doubles the twiddle step, and
@@ -114,8 +114,8 @@ namespace Circuit
                 var sinrad = Math.Sin(angle);
 
                 for (var start = 0; start < n; start += k) {
-                    var a = window [start];
-                    var b = window [start + j];
+                    var a = elements [start];
+                    var b = elements [start + j];
                     
                     double wr = 1,  wi = 0;
                     
@@ -155,7 +155,7 @@ namespace Circuit
             
             // Writing each element to its bit-reversed index puts the output back in natural
             // frequency order.
-            p = window[0];
+            p = elements[0];
             for (; p != null; p = p.Next)
             {
                 int ind = p.BitReverseTarget;
