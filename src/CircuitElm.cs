@@ -33,7 +33,7 @@ namespace Circuit
         protected int[] nodes;
         protected double[] volts;
         protected int voltSource;
-        protected double vz;
+        protected double voltSourceCurrent;
         protected double current;
         protected double curcount;
 
@@ -435,7 +435,7 @@ namespace Circuit
         public virtual void setCurrent(int j, double c)
         {
             current = c;
-            vz = c;
+            voltSourceCurrent = c;
         }
 
         /// <summary>
@@ -468,7 +468,7 @@ namespace Circuit
                 volts[i] = 0;
             }
             current = 0;
-            vz = 0;
+            voltSourceCurrent = 0;
             curcount = 0;
         }
 

@@ -206,7 +206,7 @@ namespace Circuit.Elements
 
 		public override double getPower()
 		{
-			return getVoltageDiff() * vz;
+			return getVoltageDiff() * voltSourceCurrent;
 		}
 
 		public override double getVoltageDiff()

@@ -151,7 +151,7 @@ namespace Circuit.Elements
         public override void calculateCurrent()
         {
             if (position == 1)
-                vz = 0;
+                voltSourceCurrent = 0;
         }
         
         /// <summary>

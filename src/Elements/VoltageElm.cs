@@ -89,7 +89,7 @@ namespace Circuit.Elements
 
         public override double getPower()
         {
-            return -getVoltageDiff()*vz;
+            return -getVoltageDiff()*voltSourceCurrent;
         }
 
         public override double getVoltageDiff()
