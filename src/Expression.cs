@@ -176,12 +176,12 @@ namespace Circuit
 				// Check if this is an indexed element reference such as "E3.1"
 				string input = tok.PrimaryText;
 				// The match is case-sensitive, so "e3.1" is looked up as an element named "e3".
-				bool uppercase = input.StartsWith("E");
-				for (int i = 1; uppercase && i < input.Length; i++)
+				bool isIndexed = input.StartsWith("E");
+				for (int i = 1; isIndexed && i < input.Length; i++)
 				{
-					uppercase = Char.IsDigit(input[i]) || input[i] == '.';
+					isIndexed = Char.IsDigit(input[i]) || input[i] == '.';
 				}
-				if (uppercase)
+				if (isIndexed)
 					return ParseIndexedElementReference(env);
 				else
 					return ParseNamedElementReference(env);
@@ -475,7 +475,7 @@ namespace Circuit
                 // single-character token, such as ','. Only then does a separator need the extra
                 // digit checks below to decide whether it is part of a number or an operator.
                 Boolean hasDecimalSep = Array.IndexOf(SingleCharTokens, decimalSep) >= 0;
-				Boolean rangOver = false;
+				Boolean lastHadDecimalPoint = false;
 				List<Token> result = new List<Token>();
 				while (pos < input.Length)
 				{
@@ -487,17 +487,17 @@ namespace Circuit
                     if (Array.IndexOf(SingleCharTokens, ch) >= 0)
 					{
 						// A decimal separator that starts a number is not an operator token
-						if (hasDecimalSep && !rangOver && ch == decimalSep && pos + 1 < input.Length && Char.IsDigit(input[pos + 1]))
+						if (hasDecimalSep && !lastHadDecimalPoint && ch == decimalSep && pos + 1 < input.Length && Char.IsDigit(input[pos + 1]))
 						{
 							// Ex: "," in ",5"
 							// fall through to the code in the following if-block
 						}
 						else
 						{
-							// A token that already holds a decimal point sets rangOver. The next
+							// A token that already holds a decimal point sets lastHadDecimalPoint. The next
 							// separator is then read as an operator, so with ',' as the separator,
 							// "1,5,2" gives "1,5" ',' "2".
-							rangOver = false;
+							lastHadDecimalPoint = false;
 							result.Add(new Token(ch));
 							pos++;
 							added = true;
@@ -557,7 +557,7 @@ namespace Circuit
 						// Trimming removes whitespace absorbed before the next operator, so "5 k
 						// )" yields the token "5 k".
 						String text = sb.ToString().Trim();
-						rangOver = hasDecimalPoint;
+						lastHadDecimalPoint = hasDecimalPoint;
 
 						result.Add(new Token(text));
 						added = true;
