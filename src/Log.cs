@@ -423,16 +423,16 @@ namespace Circuit
             return repo;
         }
 
-        static void SaveMeta(string MetaFilePath, string Id, string Name, int _currentRevisionIndex)
+        static void SaveMeta(string metaFilePath, string appId, string name, int currentRevisionIndex)
         {
             var iso = IsolatedStorageFile.GetUserStoreForApplication ();
-            using (var file = iso.OpenFile (MetaFilePath, FileMode.Create, FileAccess.Write, FileShare.Read)) {
+            using (var file = iso.OpenFile (metaFilePath, FileMode.Create, FileAccess.Write, FileShare.Read)) {
                 using (var w = new StreamWriter (file, System.Text.Encoding.UTF8)) {
-                    w.Write (Id);
+                    w.Write (appId);
                     w.Write (w.NewLine);
-                    w.Write (Name);
+                    w.Write (name);
                     w.Write (w.NewLine);
-                    w.Write (_currentRevisionIndex);
+                    w.Write (currentRevisionIndex);
                     w.Write (w.NewLine);
                 }
             }
