@@ -168,12 +168,12 @@ namespace Circuit
 		public override void TouchesEnded (CanvasTouch[] touches)
 		{
 			base.TouchesEnded (touches);
-			var a = _inter.TouchesEnded (_view.Circuit, touches);
+			var keepMode = _inter.TouchesEnded (_view.Circuit, touches);
 			var ct = touches.First ();
 			LastCircuitPoint = _view.Circuit.Snap (ct.CanvasLocation);
 			// When wiring mode reports that the touch was not handled, the editor falls back to
 			// move mode.
-			if (!a && _inter is WiringMode) {
+			if (!keepMode && _inter is WiringMode) {
 				SetMoveMode ();
 			}
 		}
