@@ -19,7 +19,7 @@ namespace Circuit
 			w.WriteLine ("<!DOCTYPE html>");
 			w.WriteLine ("<html>");
 			w.WriteLine ("<head>");
-			w.WriteLine ("<title>{0}</title>", E(title));
+			w.WriteLine ("<title>{0}</title>", Escape(title));
 			w.WriteLine ("</head>");
 			w.WriteLine ("<body>");
 		}
@@ -41,7 +41,7 @@ namespace Circuit
 		/// Escapes text content only; quotes are not escaped, so the result must not be put inside
 		/// attribute values.
 		/// </summary>
-		static string E (string text)
+		static string Escape (string text)
 		{
 			return text.Replace ("&", "&amp;").Replace ("<", "&lt;").Replace (">", "&gt;");
 		}
@@ -74,17 +74,17 @@ namespace Circuit
 		
 		public void Text (string name, string text)
 		{
-			w.Write ("<{0}>{1}</{0}>", name, E(text));
+			w.Write ("<{0}>{1}</{0}>", name, Escape(text));
 		}
 		
 		public void Heading (int hlevel, string text)
 		{
-			w.WriteLine ("<h{0}>{1}</h{0}>", hlevel, E(text));
+			w.WriteLine ("<h{0}>{1}</h{0}>", hlevel, Escape(text));
 		}
 		
 		public void Image (string src, int maxSize = 96, string alt = "")
 		{
-			w.WriteLine ("<img style='max-height:{2}px;max-width:{2}px;' src='{0}' alt='{1}' />", src, E (alt), maxSize);
+			w.WriteLine ("<img style='max-height:{2}px;max-width:{2}px;' src='{0}' alt='{1}' />", src, Escape (alt), maxSize);
 		}
 		
 		public void Link (string text, string url)
@@ -94,7 +94,7 @@ namespace Circuit
 			// href attribute.
 			w.Write (url);
 			w.Write ("'>");
-			w.Write (E (text));
+			w.Write (Escape (text));
 			w.Write ("</a>");
 		}
 		
