@@ -203,63 +203,63 @@ namespace Circuit
 			// is too wide. For example, an inner width of 200 leaves 184 after margins, and text
 			// 230 wide scales the font by 0.8.
 			g.SetFont (GetBoldFont(initialFontSize));
-			CrossGraphics.IFontMetrics font = g.GetFontMetrics ();
-			int w = FontMetricsEx.StringWidth (font, text);
+			CrossGraphics.IFontMetrics fm = g.GetFontMetrics ();
+			int w = FontMetricsEx.StringWidth (fm, text);
 			if (w > r.Width - 2 * margin) {
 				var scale = (double)(r.Width - 2 * margin) / w;
 				g.SetFont(GetBoldFont((int)(initialFontSize * scale)));
-				font = g.GetFontMetrics ();
+				fm = g.GetFontMetrics ();
 			}
 			g.SetColor (Circuit.Theme.GaugeValueColor);
-			int valueFontDescender = r.Y + (r.Height - font.Height) / 2;
-			int valueFontBaseline = valueFontDescender + font.Height;
-			g.DrawString (text, r.X + margin, valueFontDescender, r.Width - margin * 2, font.Height + 4, LineBreakMode.Clip);
+			int valueFontDescender = r.Y + (r.Height - fm.Height) / 2;
+			int valueFontBaseline = valueFontDescender + fm.Height;
+			g.DrawString (text, r.X + margin, valueFontDescender, r.Width - margin * 2, fm.Height + 4, LineBreakMode.Clip);
 				
 
 			// Labels use 90% of the final value font height.
-			int labelFontSize = (int)(font.Height * 0.9);
+			int labelFontSize = (int)(fm.Height * 0.9);
 
 
 			// draw name
 			if (!String.IsNullOrEmpty (Name)) {
 				if (ShowLabel) {
 					g.SetFont (GetBoldFont (labelFontSize));
-					font = g.GetFontMetrics ();
+					fm = g.GetFontMetrics ();
 					string nameText = Name;
-					int nameWidth = FontMetricsEx.StringWidth (font, nameText);
+					int nameWidth = FontMetricsEx.StringWidth (fm, nameText);
 					if (nameWidth > r.Width - 2 * margin) {
 						var scale = (double)(r.Width - 2 * margin) / nameWidth;
 						g.SetFont (GetBoldFont ((int)(labelFontSize * scale)));
-						font = g.GetFontMetrics ();
+						fm = g.GetFontMetrics ();
 					}
 					g.SetColor (Circuit.Theme.GaugeLabelColor);
 					// The name sits 1.8 line heights above the value, but never closer than 4 px
 					// to the inner top.
-					float nameBase = valueFontDescender - (font.Height * 1.8f);
+					float nameBase = valueFontDescender - (fm.Height * 1.8f);
 					if (nameBase < r.Y + 4)
 						nameBase = r.Y + 4;
-					g.DrawString (nameText, r.X + margin, nameBase, r.Width - margin*2, font.Height + 4, LineBreakMode.Clip);
+					g.DrawString (nameText, r.X + margin, nameBase, r.Width - margin*2, fm.Height + 4, LineBreakMode.Clip);
 				}
 			}
 			if (measure == Measure.Expression) {
 				// draw custom expression
 				if (ShowLabel) {
 					g.SetFont (GetBoldFont(labelFontSize));
-					font = g.GetFontMetrics ();
+					fm = g.GetFontMetrics ();
 					string exprText = _customExpressionText;
-					int exprWidth = FontMetricsEx.StringWidth (font, exprText);
+					int exprWidth = FontMetricsEx.StringWidth (fm, exprText);
 					if (exprWidth > r.Width - 2 * margin) {
 						var scale = (double)(r.Width - 2 * margin) / exprWidth;
 						g.SetFont (GetBoldFont((int)(labelFontSize * scale)));
-						font = g.GetFontMetrics ();
+						fm = g.GetFontMetrics ();
 					}
 					g.SetColor (Circuit.Theme.GaugeLabelColor);
 					// The expression sits below the value, but never closer than 4 px to the inner
 					// bottom. Its height is subtracted because DrawString takes the top edge.
-					float exprBase = valueFontBaseline + (font.Height * 1.8f);
+					float exprBase = valueFontBaseline + (fm.Height * 1.8f);
 					if (exprBase > r.Bottom - 4)
 						exprBase = r.Bottom - 4;
-					g.DrawString (exprText, r.X + margin, exprBase - font.Height, (r.Width - margin*2), font.Height + 4, LineBreakMode.Clip);
+					g.DrawString (exprText, r.X + margin, exprBase - fm.Height, (r.Width - margin*2), fm.Height + 4, LineBreakMode.Clip);
 				}
 			}
 
