@@ -207,15 +207,13 @@ namespace Circuit
 
             try {
                 var c = new WebClient();
-                var r = System.Text.Encoding.UTF8.GetString(c.UploadValues(Server + "/Circuits/Add", f));
-                return r;
+                return System.Text.Encoding.UTF8.GetString(c.UploadValues(Server + "/Circuits/Add", f));
             }
             catch (WebException ex) {
                 var httpResponse = ex.Response as HttpWebResponse;
                 if (httpResponse != null) {
                     using (var reader = new StreamReader(httpResponse.GetResponseStream())) {
-                        var response = reader.ReadToEnd();
-                        return response;
+                        return reader.ReadToEnd();
                     }
                 }
                 throw;
@@ -321,11 +319,10 @@ namespace Circuit
 
             public string LogLine {
                 get {
-                    var line = string.Format("id={0}&title={1}&time={2}",
+                    return string.Format("id={0}&title={1}&time={2}",
                         Id,
 						Uri.EscapeDataString(Title),
                         Time.ToString("s", CultureInfo.InvariantCulture));
-                    return line;
                 }
             }
         }
@@ -426,16 +423,16 @@ namespace Circuit
             return repo;
         }
 
-        static void SaveMeta(string MetaFilePath, string Id, string Name, int _currentRevisionIndex)
+        static void SaveMeta(string metaFilePath, string appId, string name, int currentRevisionIndex)
         {
             var iso = IsolatedStorageFile.GetUserStoreForApplication ();
-            using (var file = iso.OpenFile (MetaFilePath, FileMode.Create, FileAccess.Write, FileShare.Read)) {
+            using (var file = iso.OpenFile (metaFilePath, FileMode.Create, FileAccess.Write, FileShare.Read)) {
                 using (var w = new StreamWriter (file, System.Text.Encoding.UTF8)) {
-                    w.Write (Id);
+                    w.Write (appId);
                     w.Write (w.NewLine);
-                    w.Write (Name);
+                    w.Write (name);
                     w.Write (w.NewLine);
-                    w.Write (_currentRevisionIndex);
+                    w.Write (currentRevisionIndex);
                     w.Write (w.NewLine);
                 }
             }
