@@ -243,7 +243,6 @@ namespace Circuit
             lock (_lock) {
                 ClearSelection ();
                 foreach (var e in added) {
-                    e.Circuit = this;
                     e.Move (dx, dy);
                     AddElement (e);
                     e.Selected = true;

@@ -910,10 +910,7 @@ namespace Circuit
                         var e = ElementFactory.Create (this, line);
                         last = e;
                         if (e != null) {
-                            e.Circuit = this;
-                            e.UpdatePoints ();
-                            e.allocNodes ();
-                            _elements.Add (e);
+                            AddElement (e);
                         } else {
                             ReportBadLine ("Unknown element type: " + line, quiet);
                         }
