@@ -207,9 +207,6 @@ namespace Circuit
 
 		public void AddTrack (CircuitElm e, int index, ScopeTrackRetentionPolicy policy, object x)
 		{
-			if (Circuit == null) {
-				Circuit = e.Circuit;
-			}
 			AddTrack (new ElementValueExpression (e, index), policy);
 		}
 
