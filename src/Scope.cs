@@ -19,7 +19,15 @@ namespace Circuit
 		/// Where the next Add goes.
 		/// </summary>
 		public int NowIndex {
-			set { _now = ((value % Capacity) + Capacity) % Capacity; }
+			set { _now = Wrap (value); }
+		}
+
+		/// <summary>
+		/// Any index, negative ones too, taken round the ring into 0 to Capacity - 1.
+		/// </summary>
+		public static int Wrap (int i)
+		{
+			return ((i % Capacity) + Capacity) % Capacity;
 		}
 
 		public void Add (double v)
@@ -32,11 +40,11 @@ namespace Circuit
 		/// </summary>
 		public double Hist (int ageIndex)
 		{
-			return _values[(((_now - ageIndex) % Capacity) + Capacity) % Capacity];
+			return _values[Wrap (_now - ageIndex)];
 		}
 
 		public double this[int i] {
-			get { return _values[((i % Capacity) + Capacity) % Capacity]; }
+			get { return _values[Wrap (i)]; }
 		}
 	}
 
@@ -85,7 +93,7 @@ namespace Circuit
 		/// </summary>
 		public int Index (int histIndex)
 		{
-			return (((_now - histIndex) % TrackValues.Capacity) + TrackValues.Capacity) % TrackValues.Capacity;
+			return TrackValues.Wrap (_now - histIndex);
 		}
 
 		public double Time (int histIndex)
