@@ -254,7 +254,7 @@ namespace Circuit
         protected void setBbox(CircuitPoint a, CircuitPoint b, double w)
         {
             setBbox(a.X, a.Y, b.X, b.Y);
-            double len = Math.Sqrt((double)(b.X - a.X) * (b.X - a.X) + (double)(b.Y - a.Y) * (b.Y - a.Y));
+            double len = a.DistanceTo(b);
             if (len == 0) {
                 boundingBox.Inflate((int)w, (int)w);
                 return;
@@ -846,11 +846,7 @@ namespace Circuit
         protected void DrawArrow(IGraphics g, CircuitPoint[] arrow)
         {
             drawThickLine(g, arrow[0], arrow[1], 2);
-            var p = new Polygon();
-            p.AddPoint(new PointF(arrow[1].X, arrow[1].Y));
-            p.AddPoint(new PointF(arrow[2].X, arrow[2].Y));
-            p.AddPoint(new PointF(arrow[3].X, arrow[3].Y));
-            g.FillPolygon(p);
+            g.FillPolygon(createPolygon(new[] { arrow[1], arrow[2], arrow[3] }));
         }
 
         public virtual bool isCenteredText()
