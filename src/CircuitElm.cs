@@ -329,6 +329,16 @@ namespace Circuit
             interpPoint(a, b, r2, f, -g);
         }
 
+        /// <summary>
+        /// The spacing of chip pins and gate inputs: the fewest whole grid cells spanning at least 16.
+        /// </summary>
+        protected int PinSpacing {
+            get {
+                int g = Circuit != null && Circuit.GridSize > 0 ? Circuit.GridSize : 32;
+                return g * ((16 + g - 1) / g);
+            }
+        }
+
         protected static CircuitPoint[] newPointArray(int n)
         {
             var a = new CircuitPoint[n];

@@ -150,15 +150,6 @@ namespace Circuit.Elements
 
         #region Geometry
 
-        int PinSpacing
-        {
-            get
-            {
-                int g = Circuit != null && Circuit.GridSize > 0 ? Circuit.GridSize : 32;
-                return g * ((16 + g - 1) / g);
-            }
-        }
-
         public override void UpdatePoints()
         {
             base.UpdatePoints();

@@ -53,8 +53,7 @@ namespace Circuit.Elements
             base.UpdatePoints();
             // Inputs sit a whole number of grid cells apart so wires meet them; an even count
             // leaves the middle free.
-            int g = Circuit != null && Circuit.GridSize > 0 ? Circuit.GridSize : 32;
-            int s = g * ((16 + g - 1) / g);
+            int s = PinSpacing;
             var offsets = new int[inputCount];
             for (int i = 0; i < inputCount; i++)
             {
