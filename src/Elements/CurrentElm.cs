@@ -103,11 +103,6 @@ namespace Circuit.Elements
             return volts[1] - volts[0];
         }
 
-        public override double getPower()
-        {
-            return getVoltageDiff() * current;
-        }
-
         public override void getInfo(string[] arr)
         {
             arr[0] = waveform == WF_DC ? "Current Source" : waveform == WF_DEPENDENT ? "Dependent Current Source" : "AC Current Source";
