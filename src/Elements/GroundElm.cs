@@ -97,10 +97,5 @@ namespace Circuit.Elements
         {
             return getCurrent();
         }
-
-        public override string getScopeUnits(int x)
-        {
-            return "A";
-        }
     }
 }
