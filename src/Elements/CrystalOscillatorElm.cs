@@ -93,7 +93,7 @@ namespace Circuit.Elements
             setVoltageColor(g, volts[1]);
             drawThickLine(g, _plate2[0], _plate2[1]);
             SetElementColor(g);
-            g.DrawPolygon(createPolygon(new[] { _body[0], _body[1], _body[2], _body[3] }), ThickLineWidth);
+            g.DrawPolygon(createPolygon(_body), ThickLineWidth);
             if (Circuit.ShowValues)
             {
                 drawValues(g, getShortUnitText(SeriesResonance, "Hz"), 14);
