@@ -797,7 +797,7 @@ namespace Circuit
             g.DrawOval(cx - r, cy - r, 2 * r, 2 * r, ThickLineWidth);
         }
 
-        static readonly Font ValueFont = Font.SystemFontOfSize(12);
+        protected static readonly Font ValueFont = Font.SystemFontOfSize(12);
 
         /// <summary>
         /// Text centred on (cx, cy), or starting at cx when centerX is false; withBackground

@@ -345,8 +345,6 @@ namespace Circuit.Elements
 
         #region Drawing
 
-        static readonly Font PinFont = Font.SystemFontOfSize(12);
-
         protected override void draw(IGraphics g)
         {
             int n = Math.Min(pins.Length, getPostCount());
@@ -387,7 +385,7 @@ namespace Circuit.Elements
             {
                 // The label goes in the middle when it fits between the pin names.
                 var b = _body.Points;
-                g.SetFont(PinFont);
+                g.SetFont(ValueFont);
                 if (g.GetFontMetrics().StringWidth(label) <= b[2].X - b[0].X - 48)
                 {
                     drawCenteredText(g, label, (int)((b[0].X + b[2].X) / 2), (int)((b[0].Y + b[2].Y) / 2), true, false);
@@ -402,7 +400,7 @@ namespace Circuit.Elements
             {
                 return;
             }
-            g.SetFont(PinFont);
+            g.SetFont(ValueFont);
             var fm = g.GetFontMetrics();
             int w = fm.StringWidth(p.text);
             int cx = p.stub.X + inset * p.inX, cy = p.stub.Y + inset * p.inY;
