@@ -77,8 +77,7 @@ namespace Circuit.Elements
 			// A recorder for another rate is dropped, so it is made again below for the new step.
 			if (_recorder != null && _recorder.SimFrequency != reqFrequency)
 			{
-				_recorder.Stop();
-				_recorder = null;
+				KillRecorder();
 			}
 
 			// Once creation throws, _recorderFailed stays set, so this element never tries again
