@@ -10,7 +10,6 @@ namespace Circuit.Elements
     /// </summary>
     public class SolarCellElm : CircuitElm
     {
-        const double ThermalVoltage = 0.025865;
         const double Gmin = 1e-12;
         double _isc, _is, _n;
         double _lastVd;
@@ -40,7 +39,7 @@ namespace Circuit.Elements
             }
         }
 
-        double NVt { get { return _n * ThermalVoltage; } }
+        double NVt { get { return _n * Diode.ThermalVoltage; } }
 
         public override int GetTypeId()
         {
