@@ -19,7 +19,9 @@ namespace Circuit.Elements
             return 169;
         }
 
-        protected override int[,] Windings { get { return new[,] { { 0, 1 }, { 2, 3 }, { 3, 4 } }; } }
+        protected override int[,] Windings { get { return TappedWindings; } }
+
+        static readonly int[,] TappedWindings = { { 0, 1 }, { 2, 3 }, { 3, 4 } };
 
         protected override double[] Turns { get { return new[] { 1, ratio / 2, ratio / 2 }; } }
 

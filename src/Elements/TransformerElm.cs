@@ -61,7 +61,9 @@ namespace Circuit.Elements
         /// <summary>
         /// The post pairs of each winding, current flowing from the first to the second.
         /// </summary>
-        protected virtual int[,] Windings { get { return new[,] { { 0, 1 }, { 2, 3 } }; } }
+        protected virtual int[,] Windings { get { return TwoWindings; } }
+
+        static readonly int[,] TwoWindings = { { 0, 1 }, { 2, 3 } };
 
         /// <summary>
         /// Turns of each winding, relative to the primary.
