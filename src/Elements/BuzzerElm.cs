@@ -3,7 +3,7 @@ using System;
 
 namespace Circuit.Elements
 {
-    public class BuzzerElm : ResistorElm
+    public class BuzzerElm : AudioResistorElm
     {
         private const double DefaultFrequency = 261.63;
         private double _frequency = DefaultFrequency;
@@ -12,7 +12,6 @@ namespace Circuit.Elements
         /// setEditValue do.
         /// </summary>
         private double _omega = 2 * Math.PI * DefaultFrequency;
-        private AudioPlayer _player = null;
 
         public BuzzerElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st)
             : base(sim, xa, ya, xb, yb, f, st)
@@ -40,62 +39,16 @@ namespace Circuit.Elements
 
         public override bool IsPolarityReversible => false;
 
-        public override double MinSimBandwidth => MinAudioSimBandwidth;
-
-        public override bool NeedsAudioSimBandwidth => true;
-
-        public override void startIteration()
+        protected override double Sample()
         {
-            // Sample rate is the reciprocal of the time step, rounded, e.g. a step of 1/44100 s
-            // gives 44100.
-            int simFreq = (int)((1 / Circuit.SimTimeStep) + 0.5);
-            // The player is recreated when the time step changes so its sample rate keeps matching
-            // the simulation.
-            if (_player == null || _player.SimFrequency != simFreq)
+            double volt = getVoltageDiff();
+            // Anything under 2 V, including any negative difference, is muted; above that the
+            // tone's amplitude equals the voltage.
+            if (volt < 2)
             {
-                // Without a player factory no player is created and no sound is produced.
-                if (Circuit.NewAudioPlayer != null)
-                {
-                    if (_player != null)
-                    {
-                        _player.Stop();
-                    }
-                    _player = Circuit.NewAudioPlayer(simFreq);
-                }
+                volt = 0;
             }
-            if (_player != null)
-            {
-                double volt = getVoltageDiff();
-                // Anything under 2 V, including any negative difference, is muted; above that the
-                // tone's amplitude equals the voltage.
-                if (volt < 2)
-                {
-                    volt = 0;
-                }
-                _player.EmitSample(Circuit, volt * Math.Sin(_omega * Circuit.SimTime));
-            }
-        }
-
-        public override void delete()
-        {
-            base.delete();
-            // Stopping the player here means the next startIteration creates a new one.
-            KillPlayer();
-        }
-
-        public override void reset()
-        {
-            base.reset();
-            KillPlayer();
-        }
-
-        void KillPlayer()
-        {
-            if (_player != null)
-            {
-                _player.Stop();
-                _player = null;
-            }
+            return volt * Math.Sin(_omega * Circuit.SimTime);
         }
 
         public override void UpdatePoints()

@@ -7,9 +7,8 @@ namespace Circuit.Elements
     /// A loudspeaker: its voice coil is a resistor, and the voltage across it plays as sound,
     /// the circuit's voltage range at full scale. Tokens: those of the resistor.
     /// </summary>
-    public class SpeakerElm : ResistorElm
+    public class SpeakerElm : AudioResistorElm
     {
-        AudioPlayer _player;
         CircuitPoint[] _magnet, _cone;
 
         public SpeakerElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st)
@@ -30,45 +29,13 @@ namespace Circuit.Elements
             return 285;
         }
 
-        public override double MinSimBandwidth => MinAudioSimBandwidth;
-
-        public override bool NeedsAudioSimBandwidth => true;
-
-        public override void startIteration()
+        /// <summary>
+        /// The voltage across the speaker, the circuit's voltage range at full scale.
+        /// </summary>
+        protected override double Sample()
         {
-            int simFreq = (int)((1 / Circuit.SimTimeStep) + 0.5);
-            // A new player when the step, and so the sample rate, changes.
-            if ((_player == null || _player.SimFrequency != simFreq) && Circuit.NewAudioPlayer != null)
-            {
-                KillPlayer();
-                _player = Circuit.NewAudioPlayer(simFreq);
-            }
-            if (_player != null)
-            {
-                double range = Circuit.VoltageRange > 0 ? Circuit.VoltageRange : 5;
-                _player.EmitSample(Circuit, getVoltageDiff() / range);
-            }
-        }
-
-        public override void delete()
-        {
-            base.delete();
-            KillPlayer();
-        }
-
-        public override void reset()
-        {
-            base.reset();
-            KillPlayer();
-        }
-
-        void KillPlayer()
-        {
-            if (_player != null)
-            {
-                _player.Stop();
-                _player = null;
-            }
+            double range = Circuit.VoltageRange > 0 ? Circuit.VoltageRange : 5;
+            return getVoltageDiff() / range;
         }
 
         public override void UpdatePoints()
