@@ -13,8 +13,6 @@ namespace Circuit.Tests
     /// </summary>
     public class ChipTests
     {
-        const string H = "$ 1 32 0.001 0 5 50 White 1024 1024 false\n\n";
-
         static string Rail(int x, int y, double v)
         {
             return "R " + x + " " + y + " " + (x - 32) + " " + y + " 0 0 40 " + CircuitElm.DV(v) + " 0 0 0.5 \n";
@@ -49,7 +47,7 @@ namespace Circuit.Tests
         public void GatesFollowTheirTruthTables(int type, string table)
         {
             for (int i = 0; i < 4; i++) {
-                var sim = Run(H + type + " 0 0 96 0 0 2\n" + Rail(0, -32, 5 * (i >> 1)) + Rail(0, 32, 5 * (i & 1)) + Probe(96, 0), 2);
+                var sim = Run(Header(0.001) + type + " 0 0 96 0 0 2\n" + Rail(0, -32, 5 * (i >> 1)) + Rail(0, 32, 5 * (i & 1)) + Probe(96, 0), 2);
                 Assert.Equal(table[i] == '1' ? 5 : 0, Out(sim, 0), 6);
             }
         }
@@ -57,7 +55,7 @@ namespace Circuit.Tests
         [Fact]
         public void JKFlipFlopTogglesOnFallingClockEdges()
         {
-            var sim = Run(H + "156 0 0 0 64 0\n" + Rail(0, 0, 5) + Rail(0, 32, 0) + Rail(0, 64, 5) + Probe(96, 0) + Probe(96, 64), 2);
+            var sim = Run(Header(0.001) + "156 0 0 0 64 0\n" + Rail(0, 0, 5) + Rail(0, 32, 0) + Rail(0, 64, 5) + Probe(96, 0) + Probe(96, 64), 2);
             Assert.Equal(0, Out(sim, 0), 6);
             Assert.Equal(5, Out(sim, 1), 6);
             Set(sim, 1, 5);
@@ -75,7 +73,7 @@ namespace Circuit.Tests
         {
             // Inputs D, C, B, A go down the west side; segments a to g down the east side.
             var probes = string.Concat(Enumerable.Range(0, 7).Select(k => Probe(96, 32 * k)));
-            var sim = Run(H + "202 0 0 0 64 0\n" + Rail(0, 32, 5) + Rail(0, 96, 5) + probes, 2);
+            var sim = Run(Header(0.001) + "202 0 0 0 64 0\n" + Rail(0, 32, 5) + Rail(0, 96, 5) + probes, 2);
             var lit = string.Concat(Enumerable.Range(0, 7).Select(k => Out(sim, k) > 2.5 ? "1" : "0"));
             Assert.Equal("1011011", lit);
         }
@@ -84,7 +82,7 @@ namespace Circuit.Tests
         public void Ttl7400NandsItsInputsOnlyWhenPowered()
         {
             foreach (var vcc in new[] { 5.0, 3.0 }) {
-                var sim = Run(H + "274 0 0 0 64 0 7400\n" + Rail(128, 0, vcc) + "g 0 192 0 224 0\n" +
+                var sim = Run(Header(0.001) + "274 0 0 0 64 0 7400\n" + Rail(128, 0, vcc) + "g 0 192 0 224 0\n" +
                     Rail(0, 0, 5) + Rail(0, 32, 5) + Rail(0, 96, 5) + Probe(0, 64) + Probe(0, 160), 3);
                 Assert.Equal(0, Out(sim, 0), 6);
                 Assert.Equal(vcc == 5 ? 5 : 0, Out(sim, 1), 6);
@@ -95,7 +93,7 @@ namespace Circuit.Tests
         public void Cmos4001ThresholdAndHighFollowTheSupply()
         {
             // VDD 10 V: true above 7 V, high outputs at 10 V.
-            var sim = Run(H + "275 0 0 0 64 0 4001\n" + Rail(128, 0, 10) + "g 0 192 0 224 0\n" +
+            var sim = Run(Header(0.001) + "275 0 0 0 64 0 4001\n" + Rail(128, 0, 10) + "g 0 192 0 224 0\n" +
                 Rail(0, 0, 6) + Probe(0, 64), 3);
             Assert.Equal(10, Out(sim, 0), 6);
             Set(sim, 1, 8);
@@ -106,7 +104,7 @@ namespace Circuit.Tests
         public void D7474PresetSetsAndClearResets()
         {
             // CLR1 (0,0), PR1 (0,96), Q1 (0,128), Q1-bar (0,160); GND (0,192), VCC (128,0).
-            var sim = Run(H + "274 0 0 0 64 0 7474\n" + Rail(128, 0, 5) + "g 0 192 0 224 0\n" +
+            var sim = Run(Header(0.001) + "274 0 0 0 64 0 7474\n" + Rail(128, 0, 5) + "g 0 192 0 224 0\n" +
                 Rail(0, 0, 5) + Rail(0, 96, 0) + Probe(0, 128) + Probe(0, 160), 3);
             Assert.Equal(5, Out(sim, 0), 6);
             Assert.Equal(0, Out(sim, 1), 6);
@@ -119,14 +117,14 @@ namespace Circuit.Tests
         [Fact]
         public void LoadedChipShowsItsChipNameAsItsLabel()
         {
-            Assert.Contains(">7474<", SemiconductorTests.Svg(Run(H + "274 0 0 0 64 0 7474\n")));
+            Assert.Contains(">7474<", SemiconductorTests.Svg(Run(Header(0.001) + "274 0 0 0 64 0 7474\n")));
         }
 
         [Fact]
         public void Shift74595OutputEnableDisablesAndRestoresTheOutputsAndQ7SShowsTheEighthBit()
         {
             // East side from the top: VCC, Q0, DS, OE, STCP, SHCP, MR, Q7S; GND at (0,224).
-            var sim = Run(H + "274 0 0 0 64 0 74595\n" + Rail(128, 0, 5) + "g 0 224 0 256 0\n" +
+            var sim = Run(Header(0.001) + "274 0 0 0 64 0 74595\n" + Rail(128, 0, 5) + "g 0 224 0 256 0\n" +
                 Rail(128, 64, 5) + Rail(128, 96, 0) + Rail(128, 128, 0) + Rail(128, 160, 0) + Rail(128, 192, 5) +
                 Probe(128, 32) + Probe(128, 224), 3);
             Set(sim, 4, 5);
@@ -155,7 +153,7 @@ namespace Circuit.Tests
         public void Shift74166ClockInhibitHoldsTheRegister()
         {
             // West from the top: DS, P0-P3, CP2, CP1, GND; east: VCC, PE, P7, Q7, P6, P5, P4, MR.
-            var sim = Run(H + "274 0 0 0 64 0 74166\n" + Rail(128, 0, 5) + "g 0 224 0 256 0\n" + Rail(128, 32, 5) +
+            var sim = Run(Header(0.001) + "274 0 0 0 64 0 74166\n" + Rail(128, 0, 5) + "g 0 224 0 256 0\n" + Rail(128, 32, 5) +
                 Rail(128, 224, 5) + Rail(0, 0, 0) + Rail(0, 160, 5) + Rail(0, 192, 0) + Probe(128, 96), 3);
             Set(sim, 3, 5); // DS high after the first step's edge of CP2 shifted in a 0
             for (int n = 1; n <= 16; n++) {
@@ -170,7 +168,7 @@ namespace Circuit.Tests
         public void Counter7493CountsUpOnFallingEdges()
         {
             // INB (0,0), VCC (0,128); GND (128,128), QD (128,96), QB (128,160), QC (128,192).
-            var sim = Run(H + "274 0 0 0 64 0 7493\n" + Rail(0, 128, 5) + "g 128 128 128 160 0\n" + Rail(0, 0, 0) +
+            var sim = Run(Header(0.001) + "274 0 0 0 64 0 7493\n" + Rail(0, 128, 5) + "g 128 128 128 160 0\n" + Rail(0, 0, 0) +
                 Probe(128, 160) + Probe(128, 192) + Probe(128, 96), 3);
             for (int n = 1; n <= 5; n++) {
                 Set(sim, 1, 5);
@@ -184,7 +182,7 @@ namespace Circuit.Tests
         public void Regulator7805HoldsFiveVoltsAboveItsDropout()
         {
             // IN (0,0), OUT (128,0), GND (64,64).
-            var sim = Run(H + "278 0 0 0 64 0\n" + Rail(0, 0, 12) + "g 64 64 64 96 0\n" + Probe(128, 0), 2);
+            var sim = Run(Header(0.001) + "278 0 0 0 64 0\n" + Rail(0, 0, 12) + "g 64 64 64 96 0\n" + Probe(128, 0), 2);
             Assert.Equal(5, Out(sim, 0), 6);
             Set(sim, 0, 7);
             Assert.Equal(0, Out(sim, 0), 6);
@@ -196,7 +194,7 @@ namespace Circuit.Tests
             // Accelerometer X at (96,0); the Arduino's 3V3 pin is the fifth west pin.
             var sim = new CirSim(new NoCircuitRepo());
             sim.GetCurrentAccel = a => a[0] = 0.5;
-            sim.ReadDump(H + "201 0 0 0 64 0 4\n" + Probe(96, 0) + "242 0 256 0 320 0 \n" + Probe(0, 384));
+            sim.ReadDump(Header(0.001) + "201 0 0 0 64 0 4\n" + Probe(96, 0) + "242 0 256 0 320 0 \n" + Probe(0, 384));
             sim.Update(true);
             Assert.False(sim.HasError, sim.ErrorMessage);
             Assert.Equal(2, Out(sim, 0), 6);
@@ -216,7 +214,7 @@ namespace Circuit.Tests
         public void FlipXMovesTheWestPinsEast()
         {
             var sim = new CirSim(new NoCircuitRepo());
-            sim.ReadDump(H + "156 0 0 0 64 0\n");
+            sim.ReadDump(Header(0.001) + "156 0 0 0 64 0\n");
             var jk = sim.GetAllElements().Single();
             var ei = jk.GetEditValues().First();
             ei.checkbox.Checked = true;

@@ -4,13 +4,12 @@ using Circuit;
 using Circuit.Elements;
 using CrossGraphics;
 using Xunit;
+using static Circuit.Tests.SimulatorTests;
 
 namespace Circuit.Tests
 {
     public class DigitalTests
     {
-        static string Header(double step) => "$ 1 32 " + CircuitElm.DV(step) + " 0 5 50 White 1024 1024 false\n\n";
-
         static CircuitPoint[] Posts(string line)
         {
             var sim = new CirSim(new NoCircuitRepo());

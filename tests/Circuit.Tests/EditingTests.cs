@@ -5,12 +5,12 @@ using Circuit;
 using Circuit.Elements;
 using CrossGraphics;
 using Xunit;
+using static Circuit.Tests.SimulatorTests;
 
 namespace Circuit.Tests
 {
     public class EditingTests
     {
-        const string Head = "$ 1 32 0.00390625 0 5 50 White 1024 1024 false\n\n";
         const string R = "r 128 128 224 128 0 1000\n";
 
         internal class View : ICircuitView
@@ -34,7 +34,7 @@ namespace Circuit.Tests
         [Fact]
         public void HitTestIsNeverNullAndNamesThePostOrTheBody()
         {
-            Editor(Head + R, out var sim);
+            Editor(Header(0.00390625) + R, out var sim);
             Assert.Null(sim.HitTest(new PointF(600, 600), 20).Element);
             var post = sim.HitTest(new PointF(220, 135), 20);
             Assert.Equal(1, post.Post);
@@ -48,7 +48,7 @@ namespace Circuit.Tests
         [Fact]
         public void AutoRouteGoesAroundElementsAndPreviewsAreReplaced()
         {
-            Editor(Head + R + "g 64 128 64 192 0\ng 288 128 288 192 0\n", out var sim);
+            Editor(Header(0.00390625) + R + "g 64 128 64 192 0\ng 288 128 288 192 0\n", out var sim);
             var path = new[] { new CircuitPoint(64, 128), new CircuitPoint(288, 128) }.ToList();
             sim.AutoRoutePath(path, false);
             sim.AutoRoutePath(path, true);
@@ -63,7 +63,7 @@ namespace Circuit.Tests
         [Fact]
         public void KeepConnectedRoutesWiresToMovedPosts()
         {
-            Editor(Head.Replace("false", "true") + R + "w 224 128 320 128 0\ng 320 128 320 192 0\n", out var sim);
+            Editor(Header(0.00390625).Replace("false", "true") + R + "w 224 128 320 128 0\ng 320 128 320 192 0\n", out var sim);
             var r = SimulatorTests.Elm<ResistorElm>(sim);
             r.Selected = true;
             sim.MoveSelected(0, 64);
@@ -78,7 +78,7 @@ namespace Circuit.Tests
         [Fact]
         public void ElementsAddedInsideOneEditUndoTogether()
         {
-            var ed = Editor(Head + R, out var sim);
+            var ed = Editor(Header(0.00390625) + R, out var sim);
             sim.BeginEdit("Add Wires");
             ed.AddElement(sim.ConstructWire(0, 0, 64, 0));
             ed.AddElement(sim.ConstructWire(0, 0, 0, 64));
@@ -90,7 +90,7 @@ namespace Circuit.Tests
         [Fact]
         public void CancelledWiringLeavesNoEditOpen()
         {
-            var ed = Editor(Head + R, out var sim);
+            var ed = Editor(Header(0.00390625) + R, out var sim);
             ed.SetWiringMode();
             var ts = new[] { new CanvasTouch { Handle = (IntPtr)1, CanvasLocation = new PointF(64, 320) } };
             ed.TouchesBegan(ts, CanvasKeys.None);
@@ -102,7 +102,7 @@ namespace Circuit.Tests
         [Fact]
         public void CancelledPointDragKeepsItsEditAndTheNextDragMovesTheElement()
         {
-            var ed = Editor(Head + R, out var sim);
+            var ed = Editor(Header(0.00390625) + R, out var sim);
             var r = SimulatorTests.Elm<ResistorElm>(sim);
             ed.TouchesBegan(T(1, 220, 135), CanvasKeys.None);
             ed.TouchesMoved(T(1, 284, 135));
@@ -117,7 +117,7 @@ namespace Circuit.Tests
         [Fact]
         public void EveryDragWithoutRealTimeMovingShowsItsPreview()
         {
-            Editor(Head + R, out var sim);
+            Editor(Header(0.00390625) + R, out var sim);
             var mode = new EditingMode(new View { Circuit = sim });
             var shown = 0;
             mode.ShowContainer += c => shown++;
@@ -134,7 +134,7 @@ namespace Circuit.Tests
         [Fact]
         public void TouchAfterAPinchLiftedAtOnceSelects()
         {
-            var ed = Editor(Head + R, out var sim);
+            var ed = Editor(Header(0.00390625) + R, out var sim);
             var a = T(1, 400, 400)[0];
             var b = T(2, 500, 500)[0];
             ed.TouchesBegan(new[] { a }, CanvasKeys.None);

@@ -233,7 +233,7 @@ namespace Circuit.Tests
         [Fact]
         public void SubcircuitPickerListsTheCircuitsWithPorts()
         {
-            var sim = Open(SimulatorTests.Template.Split('\n')[0] + "\n\n290 704 448 704 512 0 \n");
+            var sim = Open(SimulatorTests.Header(0.00390625) + "290 704 448 704 512 0 \n");
             File.WriteAllText(Path.Combine(Folder, "Plain.cir"), SimulatorTests.Template);
             Directory.CreateDirectory(Path.Combine(Folder, "Lib"));
             File.WriteAllText(Path.Combine(Folder, "Lib", "Port.cir"), SimulatorTests.Template + "281 448 224 384 224 0 1\n");
@@ -250,7 +250,7 @@ namespace Circuit.Tests
         [Fact]
         public void AccelerometerFollowsTiltAndLeavingTheEditorStopsTheCircuit()
         {
-            var sim = Open(SimulatorTests.Template.Split('\n')[0] + "\n\n201 704 448 768 448 0 5\n");
+            var sim = Open(SimulatorTests.Header(0.00390625) + "201 704 448 768 448 0 5\n");
             var a = SimulatorTests.Elm<AccelerometerElm>(sim);
             Until(() => a.Infos.Contains("Z = 5 V, 0 A"));
             Host.Tilt(4.903325f, 0, 0);
@@ -274,7 +274,7 @@ namespace Circuit.Tests
         [Fact]
         public void LeftEditorHearsTheAccelerometerNoMore()
         {
-            var a = SimulatorTests.Elm<AccelerometerElm>(Open(SimulatorTests.Template.Split('\n')[0] + "\n\n201 704 448 768 448 0 5\n"));
+            var a = SimulatorTests.Elm<AccelerometerElm>(Open(SimulatorTests.Header(0.00390625) + "201 704 448 768 448 0 5\n"));
             Until(() => a.Infos.Contains("Z = 5 V, 0 A"));
             var editor = Host.Current;
             Host.Up();
@@ -286,7 +286,7 @@ namespace Circuit.Tests
         [Fact]
         public void MicrophoneToneReachesTheSpeakerTrack()
         {
-            Open(SimulatorTests.Template.Split('\n')[0] + "\n\n269 704 448 704 512 0 2.192 1\n285 768 448 768 512 0 8\nw 704 448 768 448 0\nw 704 512 768 512 0\ng 704 512 704 576 0\n");
+            Open(SimulatorTests.Header(0.00390625) + "269 704 448 704 512 0 2.192 1\n285 768 448 768 512 0 8\nw 704 448 768 448 0\nw 704 512 768 512 0\ng 704 512 704 576 0\n");
             Until(() => Host.Screen().Contains("audio track 44100 Hz"));
             Host.Sound(440, 0.5f, 1000);
             // Half scale on the microphone's 2.192 V peak, over the 5 V range: 7182 of 32767.

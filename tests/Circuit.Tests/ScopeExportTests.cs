@@ -11,8 +11,8 @@ namespace Circuit.Tests
     public class ScopeExportTests
     {
         // 5 V, 50 Hz across a 1k resistor whose top node is the source's + side.
-        const string Ac =
-            "$ 1 32 0.0001 0 5 50 White 1024 1024 false\n\n" +
+        static readonly string Ac =
+            SimulatorTests.Header(0.0001) +
             "v 0 64 0 0 0 1 50 5 0 0 0.5\n" +
             "r 64 0 64 64 0 1000\n" +
             "w 0 0 64 0 0\n" +

@@ -5,13 +5,12 @@ using Circuit;
 using Circuit.Elements;
 using CrossGraphics;
 using Xunit;
+using static Circuit.Tests.SimulatorTests;
 
 namespace Circuit.Tests
 {
     public class SemiconductorTests
     {
-        const string Head = "$ 1 32 0.001 0 5 50 White 1024 1024 false\n\n";
-
         static string Rail(int x, int y, double v)
         {
             return "R " + x + " " + y + " " + x + " " + (y - 64) + " 0 0 1 " + CircuitElm.DV(v) + " 0 0 0.5\n";
@@ -22,7 +21,7 @@ namespace Circuit.Tests
         /// </summary>
         static CirSim Series(string elm, double v)
         {
-            return SimulatorTests.Run(Head + Rail(0, 0, v) + "r 0 0 0 64 0 1000\n" + elm + " 0 64 0 128 0\ng 0 128 0 192 0\n", 20);
+            return SimulatorTests.Run(Header(0.001) + Rail(0, 0, v) + "r 0 0 0 64 0 1000\n" + elm + " 0 64 0 128 0\ng 0 128 0 192 0\n", 20);
         }
 
         [Fact]
@@ -71,7 +70,7 @@ namespace Circuit.Tests
         {
             string drain = p ? "r 64 -32 64 -96 0 1000\ng 64 -96 64 -160 0\n" : Rail(64, -96, 10) + "r 64 -96 64 -32 0 1000\n";
             string source = p ? Rail(64, 96, 10) + "w 64 96 64 32 0\n" : "g 64 32 64 96 0\n";
-            var sim = SimulatorTests.Run(Head + drain + elm + "\n" + source + Rail(-64, 0, gate) + "r -64 0 0 0 0 10000\n", 20);
+            var sim = SimulatorTests.Run(Header(0.001) + drain + elm + "\n" + source + Rail(-64, 0, gate) + "r -64 0 0 0 0 10000\n", 20);
             return Math.Abs(SimulatorTests.Elm<ResistorElm>(sim).getCurrent());
         }
 
@@ -92,7 +91,7 @@ namespace Circuit.Tests
         public void ScrLatchesAfterItsGatePulse()
         {
             // Anode fed from 10 V through 100 ohms; the gate through 1k and an open switch from 5 V.
-            var sim = SimulatorTests.Run(Head + Rail(0, 0, 10) + "r 0 0 0 64 0 100\n177 0 64 0 128 0\ng 0 128 0 192 0\n" +
+            var sim = SimulatorTests.Run(Header(0.001) + Rail(0, 0, 10) + "r 0 0 0 64 0 100\n177 0 64 0 128 0\ng 0 128 0 192 0\n" +
                 Rail(96, 128, 5) + "s 96 128 64 128 0 1 false\nr 64 128 32 128 0 1000\n", 3);
             var load = SimulatorTests.Elm<ResistorElm>(sim);
             var gate = SimulatorTests.Elm<SwitchElm>(sim);
@@ -113,11 +112,11 @@ namespace Circuit.Tests
         public void InvertingAmplifierGainsMinusR2OverR1()
         {
             // in- at (0,-32), in+ at (0,32), out at (128,0); 1k in, 4.7k feedback.
-            var sim = SimulatorTests.Run(Head + "a 0 0 128 0 0\n" + Rail(-64, -32, 1) + "r -64 -32 0 -32 0 1000\n" +
+            var sim = SimulatorTests.Run(Header(0.001) + "a 0 0 128 0 0\n" + Rail(-64, -32, 1) + "r -64 -32 0 -32 0 1000\n" +
                 "r 0 -32 128 -32 0 4700\nw 128 -32 128 0 0\ng 0 32 0 96 0\n", 5);
             var amp = SimulatorTests.Elm<OpAmpElm>(sim);
             Assert.Equal(-4.7, amp.getScopeValue(3), 3);
-            sim = SimulatorTests.Run(Head + "a 0 0 128 0 0\n" + Rail(-64, -32, 5) + "r -64 -32 0 -32 0 1000\n" +
+            sim = SimulatorTests.Run(Header(0.001) + "a 0 0 128 0 0\n" + Rail(-64, -32, 5) + "r -64 -32 0 -32 0 1000\n" +
                 "r 0 -32 128 -32 0 4700\nw 128 -32 128 0 0\ng 0 32 0 96 0\n", 5);
             Assert.Equal(-15, SimulatorTests.Elm<OpAmpElm>(sim).getScopeValue(3), 6);
         }
@@ -126,7 +125,7 @@ namespace Circuit.Tests
         public void SchmittTriggerHoldsItsRailUntilThePassedThreshold()
         {
             // in+ = out / 2; in- switched between 0 and 10 V. The output starts at the top rail.
-            var sim = SimulatorTests.Run(Head + "a 0 0 128 0 0\nr 128 0 128 64 0 10000\nw 128 64 0 64 0\nw 0 64 0 32 0\n" +
+            var sim = SimulatorTests.Run(Header(0.001) + "a 0 0 128 0 0\nr 128 0 128 64 0 10000\nw 128 64 0 64 0\nw 0 64 0 32 0\n" +
                 "r 0 32 -64 32 0 10000\ng -64 32 -64 96 0\n" + Rail(-128, -32, 10) + "s -128 -32 0 -32 0 1 false\n" +
                 "r 0 -32 0 -96 0 10000\ng 0 -96 0 -160 0\n", 2);
             var amp = SimulatorTests.Elm<OpAmpElm>(sim);
@@ -144,7 +143,7 @@ namespace Circuit.Tests
         public void ComparatorSwitchesBetweenZeroAndItsTopRail()
         {
             // Flag 1 puts + at (0,-32) and - at (0,32); + follows a switch to 5 V, - sits at 2.5 V.
-            var sim = SimulatorTests.Run(Head + "228 0 0 128 0 1\n" + Rail(-128, -32, 5) + "s -128 -32 0 -32 0 0 false\n" +
+            var sim = SimulatorTests.Run(Header(0.001) + "228 0 0 128 0 1\n" + Rail(-128, -32, 5) + "s -128 -32 0 -32 0 0 false\n" +
                 "r 0 -32 0 -96 0 10000\ng 0 -96 0 -160 0\n" + Rail(-64, 32, 2.5) + "w -64 32 0 32 0\nr 128 0 128 64 0 1000\ng 128 64 128 128 0\n", 5);
             var cmp = SimulatorTests.Elm<VoltageComparatorElm>(sim);
             Assert.Equal(15, cmp.getScopeValue(3), 6);

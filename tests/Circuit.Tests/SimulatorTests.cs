@@ -21,6 +21,9 @@ namespace Circuit.Tests
             "w 448 224 448 256 0\n" +
             "g 448 352 448 416 0\n";
 
+        /// <summary>The settings line, at the given time step, and the empty scope line that start a dump.</summary>
+        public static string Header(double timeStep) => "$ 1 32 " + CircuitElm.DV(timeStep) + " 0 5 50 White 1024 1024 false\n\n";
+
         public static CirSim Run(string dump, int steps = 1)
         {
             var sim = new CirSim(new NoCircuitRepo());
@@ -49,7 +52,7 @@ namespace Circuit.Tests
         [Fact]
         public void DividerGivesItsMidVoltage()
         {
-            var sim = Run("$ 1 32 0.001 0 5 50 White 1024 1024 false\n\n" +
+            var sim = Run(Header(0.001) +
                 "R 0 0 0 -64 0 0 1 10 0 0 0.5 \n" +
                 "r 0 0 0 64 0 1000\n" +
                 "r 0 64 0 128 0 3000\n" +
@@ -61,7 +64,7 @@ namespace Circuit.Tests
         [Fact]
         public void AcSourceFollowsItsSine()
         {
-            var sim = Run("$ 1 32 0.001 0 5 50 White 1024 1024 false\n\n" +
+            var sim = Run(Header(0.001) +
                 "v 0 64 0 0 0 1 50 2 0 0 0.5 \n" +
                 "r 0 0 64 0 0 100\n" +
                 "w 64 0 64 64 0\n" +
@@ -74,7 +77,7 @@ namespace Circuit.Tests
         [Fact]
         public void DependentSourceFollowsItsFormula()
         {
-            var sim = Run("$ 1 32 0.01 0 5 50 White 1024 1024 false\n\n" +
+            var sim = Run(Header(0.01) +
                 "v 0 64 0 0 0 6 1 5 0 0 0.5 " + Uri.EscapeDataString("2*t+1") + "\n" +
                 "r 0 0 64 0 0 100\n" +
                 "w 64 0 64 64 0\n" +
@@ -112,7 +115,7 @@ namespace Circuit.Tests
         [Fact]
         public void SwitchOpensAndClosesItsBranch()
         {
-            var sim = Run("$ 1 32 0.01 0 5 50 White 1024 1024 false\n\n" +
+            var sim = Run(Header(0.01) +
                 "R 0 0 0 -64 0 0 1 10 0 0 0.5 \n" +
                 "s 0 0 0 64 0 0 false\n" +
                 "r 0 64 0 128 0 100\n" +
@@ -132,21 +135,21 @@ namespace Circuit.Tests
             string message = null;
             var sim = new CirSim(new NoCircuitRepo());
             sim.Error += (s, e) => message = e.Message;
-            sim.ReadDump("$ 1 32 0.01 0 5 50 White 1024 1024 false\n\nv 0 64 0 0 0 0 1 5 0 0 0.5 \nr 0 0 0 64 0 100\n");
+            sim.ReadDump(Header(0.01) + "v 0 64 0 0 0 0 1 5 0 0 0.5 \nr 0 0 0 64 0 100\n");
             sim.Update(true);
             Assert.True(sim.HasError);
             Assert.Equal("No ground!", message);
 
-            sim.ReadDump("$ 1 32 0.01 0 5 50 White 1024 1024 false\n\nv 0 64 0 0 0 0 1 5 0 0 0.5 \nw 0 0 0 64 0\ng 0 64 0 128 0\n");
+            sim.ReadDump(Header(0.01) + "v 0 64 0 0 0 0 1 5 0 0 0.5 \nw 0 0 0 64 0\ng 0 64 0 128 0\n");
             sim.Update(true);
             Assert.True(sim.HasError);
             Assert.IsType<VoltageElm>(sim.ErrorElement);
 
             // Parallel wires and a second ground on a grounded node are no loop.
-            Run("$ 1 32 0.01 0 5 50 White 1024 1024 false\n\nv 0 64 0 0 0 0 1 5 0 0 0.5 \nr 0 0 64 0 0 100\n" +
+            Run(Header(0.01) + "v 0 64 0 0 0 0 1 5 0 0 0.5 \nr 0 0 64 0 0 100\n" +
                 "w 64 0 64 64 0\nw 64 0 64 64 0\nw 64 64 0 64 0\ng 0 64 0 128 0\ng 64 64 64 128 0\n");
             // An LED straight across a source is badly scaled, not singular.
-            Run("$ 1 32 0.00390625 0 5 50 White 1024 1024 false\n\nv 256 352 256 256 0 0 40 5 0 0 0.5\n162 256 256 256 352 0 2.1\ng 256 352 256 416 0\n", 20);
+            Run(Header(0.00390625) + "v 256 352 256 256 0 0 40 5 0 0 0.5\n162 256 256 256 352 0 2.1\ng 256 352 256 416 0\n", 20);
         }
 
         [Fact]

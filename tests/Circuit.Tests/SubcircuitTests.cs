@@ -3,15 +3,14 @@ using System.IO;
 using Circuit;
 using Circuit.Elements;
 using Xunit;
+using static Circuit.Tests.SimulatorTests;
 
 namespace Circuit.Tests
 {
     public class SubcircuitTests
     {
-        const string Header = "$ 1 32 0.001 0 5 50 White 1024 1024 false\n\n";
-
         // Port 1 feeds 1k over 3k to the inner ground; port 2 is the mid point.
-        const string Divider = Header +
+        static readonly string Divider = Header(0.001) +
             "281 0 0 -64 0 0 1\n" +
             "r 0 0 0 64 0 1000\n" +
             "r 0 64 0 128 0 3000\n" +
@@ -39,7 +38,7 @@ namespace Circuit.Tests
             File.WriteAllText(Path.Combine(root, "Lib", "Div.cir"), Divider);
             SubcircuitRepo.RootFolder = root;
             try {
-                var sim = SimulatorTests.Run(Header + Place("Lib/Div.cir", 256, 10));
+                var sim = SimulatorTests.Run(Header(0.001) + Place("Lib/Div.cir", 256, 10));
                 Assert.Equal(7.5, Out(sim, 0), 9);
             } finally {
                 SubcircuitRepo.RootFolder = null;
@@ -53,7 +52,7 @@ namespace Circuit.Tests
         public void TwoInstancesOfOneSubcircuitKeepTheirOwnNodes()
         {
             new SubcircuitRepo().Save("TwoDiv", Divider);
-            var sim = SimulatorTests.Run(Header + Place("TwoDiv", 256, 10) + Place("TwoDiv", 512, 4));
+            var sim = SimulatorTests.Run(Header(0.001) + Place("TwoDiv", 256, 10) + Place("TwoDiv", 512, 4));
             Assert.Equal(7.5, Out(sim, 0), 9);
             Assert.Equal(3, Out(sim, 1), 9);
         }
@@ -62,8 +61,8 @@ namespace Circuit.Tests
         public void ChangedSavedSubcircuitReloadsWithItsNewPorts()
         {
             var repo = new SubcircuitRepo();
-            repo.Save("Grow", Header + "281 0 0 -64 0 0 1\nr 0 0 0 64 0 1000\ng 0 64 0 128 0\n");
-            var sim = SimulatorTests.Run(Header + Place("Grow", 256, 10));
+            repo.Save("Grow", Header(0.001) + "281 0 0 -64 0 0 1\nr 0 0 0 64 0 1000\ng 0 64 0 128 0\n");
+            var sim = SimulatorTests.Run(Header(0.001) + Place("Grow", 256, 10));
             var old = SimulatorTests.Elm<SubcircuitElm>(sim).GetPostPort(0);
             repo.Save("Grow", Divider);
             sim.SetNeedsAnalysis();
@@ -72,7 +71,7 @@ namespace Circuit.Tests
             Assert.Equal(7.5, Out(sim, 0), 9);
             Assert.True(old.IsDeleted);
             var port = SimulatorTests.Elm<SubcircuitElm>(sim).GetPostPort(1);
-            sim.ReadDump(Header);
+            sim.ReadDump(Header(0.001));
             Assert.True(port.IsDeleted);
         }
 
@@ -80,7 +79,7 @@ namespace Circuit.Tests
         public void SubcircuitHoldingItselfStopsNesting()
         {
             new SubcircuitRepo().Save("Self", Divider + "290 256 256 256 320 0 Self\n");
-            Assert.Equal(7.5, Out(SimulatorTests.Run(Header + Place("Self", 256, 10)), 0), 9);
+            Assert.Equal(7.5, Out(SimulatorTests.Run(Header(0.001) + Place("Self", 256, 10)), 0), 9);
         }
     }
 }
