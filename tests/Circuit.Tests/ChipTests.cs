@@ -33,10 +33,7 @@ namespace Circuit.Tests
             var ei = Elm<RailElm>(sim, rail).GetEditValues().First();
             ei.Value = v;
             sim.SetEditValue(ei);
-            for (int i = 0; i < steps; i++) {
-                sim.Update(true);
-            }
-            Assert.False(sim.HasError, sim.ErrorMessage);
+            Step(sim, steps);
         }
 
         [Theory]

@@ -28,13 +28,6 @@ namespace Circuit.Tests
 
         static double Volts(CirSim sim, int probe = 0) => SimulatorTests.Elm<ResistorElm>(sim, probe).getVoltageDiff();
 
-        static void Step(CirSim sim, int n)
-        {
-            for (int i = 0; i < n; i++)
-                sim.Update(true);
-            Assert.False(sim.HasError, sim.ErrorMessage);
-        }
-
         [Fact]
         public void InverterAndXorFollowTheirTruthTables()
         {

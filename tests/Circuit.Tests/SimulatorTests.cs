@@ -28,11 +28,17 @@ namespace Circuit.Tests
         {
             var sim = new CirSim(new NoCircuitRepo());
             sim.ReadDump(dump);
+            Step(sim, steps);
+            return sim;
+        }
+
+        /// <summary>Runs the given number of steps, which must leave no error.</summary>
+        public static void Step(CirSim sim, int steps)
+        {
             for (int i = 0; i < steps; i++) {
                 sim.Update(true);
             }
             Assert.False(sim.HasError, sim.ErrorMessage);
-            return sim;
         }
 
         public static T Elm<T>(CirSim sim, int i = 0) where T : CircuitElm
