@@ -192,12 +192,7 @@ namespace Circuit.Tests
         {
             static string Arrow(Dial d)
             {
-                var w = new StringWriter();
-                var g = new CrossGraphics.SvgGraphics(w, d.Frame);
-                g.BeginDrawing();
-                d.Draw(g);
-                g.EndDrawing();
-                return System.Text.RegularExpressions.Regex.Match(w.ToString(), "<polygon points=\"[^\"]*\"").Value;
+                return System.Text.RegularExpressions.Regex.Match(SemiconductorTests.Svg(d.Frame, d.Draw), "<polygon points=\"[^\"]*\"").Value;
             }
             var dial = new Dial { Frame = new RectangleF(0, 0, 160, 160) };
             Arrow(dial);

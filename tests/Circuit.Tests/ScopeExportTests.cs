@@ -94,12 +94,7 @@ namespace Circuit.Tests
             for (int i = 0; i < 300; i++) sim.Update(true);
             s.Frame = new System.Drawing.RectangleF(0, 0, 400, 200);
             s.DrawBackground = true;
-            var w = new StringWriter();
-            var g = new CrossGraphics.SvgGraphics(w, s.Frame);
-            g.BeginDrawing();
-            s.Draw(g);
-            g.EndDrawing();
-            var svg = w.ToString();
+            var svg = SemiconductorTests.Svg(s.Frame, s.Draw);
             Assert.Contains(">2.5V/div<", svg);   // +-5 V on 4 round divisions
             Assert.Contains(">3.2 ms/div<", svg); // 256 samples of 0.1 ms on 8 divisions
             XDocument.Parse(svg);

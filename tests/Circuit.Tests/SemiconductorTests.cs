@@ -53,10 +53,16 @@ namespace Circuit.Tests
 
         internal static string Svg(CirSim sim)
         {
+            return Svg(new RectangleF(-100, -100, 300, 300), sim.Draw);
+        }
+
+        /// <summary>What the drawing writes as an SVG picture of the given bounds.</summary>
+        internal static string Svg(RectangleF bounds, Action<IGraphics> draw)
+        {
             var w = new StringWriter();
-            var g = new SvgGraphics(w, new RectangleF(-100, -100, 300, 300));
+            var g = new SvgGraphics(w, bounds);
             g.BeginDrawing();
-            sim.Draw(g);
+            draw(g);
             g.EndDrawing();
             return w.ToString();
         }
