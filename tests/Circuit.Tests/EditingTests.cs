@@ -92,7 +92,7 @@ namespace Circuit.Tests
         {
             var ed = Editor(Header(0.00390625) + R, out var sim);
             ed.SetWiringMode();
-            var ts = new[] { new CanvasTouch { Handle = (IntPtr)1, CanvasLocation = new PointF(64, 320) } };
+            var ts = T(1, 64, 320);
             ed.TouchesBegan(ts, CanvasKeys.None);
             ed.TouchesCancelled(ts);
             ed.AddElement("Wire", "w 0 0 64 0 0");
