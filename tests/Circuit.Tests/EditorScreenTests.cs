@@ -243,7 +243,7 @@ namespace Circuit.Tests
         }
 
         [Fact]
-        public void AccelerometerFollowsTiltAndLeavingTheEditorStopsTheCircuit()
+        public void AccelerometerFollowsTiltAndALeftEditorNeitherRunsNorHearsIt()
         {
             var sim = Open(SimulatorTests.Header(0.00390625) + "201 704 448 768 448 0 5\n");
             var a = SimulatorTests.Elm<AccelerometerElm>(sim);
@@ -258,24 +258,16 @@ namespace Circuit.Tests
                 Host.Wait(100);
                 Assert.Equal(t, sim.SimTime);
             }
+            var editor = Host.Current;
             Host.Up();
             Left();
+            Host.Tilt(0, 0, 9.80665f);
+            var values = (double[])typeof(EditCircuitActivity).GetField("_accelValues", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(editor);
+            Assert.Equal(0, values[2], 3);
             Host.Item(Resource.Id.listView1, 1);
             sim = View.Circuit;
             Host.Back();
             Left();
-        }
-
-        [Fact]
-        public void LeftEditorHearsTheAccelerometerNoMore()
-        {
-            var a = SimulatorTests.Elm<AccelerometerElm>(Open(SimulatorTests.Header(0.00390625) + "201 704 448 768 448 0 5\n"));
-            Until(() => a.Infos.Contains("Z = 5 V, 0 A"));
-            var editor = Host.Current;
-            Host.Up();
-            Host.Tilt(4.903325f, 0, 0);
-            var values = (double[])typeof(EditCircuitActivity).GetField("_accelValues", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(editor);
-            Assert.Equal(1, values[2], 3);
         }
 
         [Fact]
