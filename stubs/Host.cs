@@ -252,13 +252,15 @@ namespace Android.App
 			if (v == null || v.Visibility != ViewStates.Visible) yield break;
 			yield return v;
 			if (v is ViewGroup g)
-				foreach (var c in g.children.ToList())
-					if (!(g is DrawerLayout d && c == d.Drawer && !d.IsOpen))
-						foreach (var x in Shown(c)) yield return x;
+				foreach (var c in Children(g).ToList())
+					foreach (var x in Shown(c)) yield return x;
 			if (v is AdapterView a)
 				foreach (var r in a.Rows)
 					foreach (var x in Shown(r)) yield return x;
 		}
+
+		/// <summary>A group's children but a closed drawer.</summary>
+		static IEnumerable<View> Children(ViewGroup g) => g.children.Where(c => !(g is DrawerLayout d && c == d.Drawer && !d.IsOpen));
 
 		static View Find(int id)
 		{
@@ -359,8 +361,10 @@ namespace Android.App
 
 		/// <summary>A finger's move; once the view the fingers went down on has left the screen, its gesture is cancelled instead (as Android does).</summary>
 		public static void Touch(int id, MotionEventActions action, float x, float y, int finger = 0) => Do(() => {
+			MotionEvent Event(MotionEventActions masked, int index, View target) =>
+				new MotionEvent(masked, index, fingers.Select(f => f.id).ToArray(), fingers.Select(f => f.x).ToArray(), fingers.Select(f => f.y).ToArray(), Time) { Target = target };
 			if (fingers.Count > 0 && !Shown(Root).Contains(touched)) {
-				touched.OnTouchEvent(new MotionEvent(MotionEventActions.Cancel, 0, fingers.Select(f => f.id).ToArray(), fingers.Select(f => f.x).ToArray(), fingers.Select(f => f.y).ToArray(), Time) { Target = touched });
+				touched.OnTouchEvent(Event(MotionEventActions.Cancel, 0, touched));
 				fingers.Clear();
 				if (action != MotionEventActions.Down) return;
 			}
@@ -378,7 +382,7 @@ namespace Android.App
 				fingers[i] = (finger, x, y);
 				masked = action == MotionEventActions.Move ? action : fingers.Count == 1 ? MotionEventActions.Up : MotionEventActions.PointerUp;
 			}
-			var e = new MotionEvent(masked, i, fingers.Select(f => f.id).ToArray(), fingers.Select(f => f.x).ToArray(), fingers.Select(f => f.y).ToArray(), Time) { Target = v };
+			var e = Event(masked, i, v);
 			if (action == MotionEventActions.Up) fingers.RemoveAt(i);
 			Current.DispatchTouchEvent(e);
 		});
@@ -463,9 +467,8 @@ namespace Android.App
 						.AppendLine(string.Join("  ", Shown(rows[i]).Where(x => !(x is ViewGroup) || x.drawn.Count > 0).Select(Describe)));
 			}
 			if (v is ViewGroup g)
-				foreach (var c in g.children)
-					if (!(g is DrawerLayout d && c == d.Drawer && !d.IsOpen))
-						Dump(sb, c, indent);
+				foreach (var c in Children(g))
+					Dump(sb, c, indent);
 		}
 
 		static string Describe(View v)
