@@ -4,13 +4,12 @@ using Circuit;
 using Circuit.Elements;
 using CrossGraphics;
 using Xunit;
+using static Circuit.Tests.SimulatorTests;
 
 namespace Circuit.Tests
 {
     public class DigitalTests
     {
-        static string Header(double step) => "$ 1 32 " + CircuitElm.DV(step) + " 0 5 50 White 1024 1024 false\n\n";
-
         static CircuitPoint[] Posts(string line)
         {
             var sim = new CirSim(new NoCircuitRepo());
@@ -28,13 +27,6 @@ namespace Circuit.Tests
             $"r {p.X} {p.Y} {p.X + 512} {p.Y + 512} 0 1000\ng {p.X + 512} {p.Y + 512} {p.X + 512} {p.Y + 544} 0\n";
 
         static double Volts(CirSim sim, int probe = 0) => SimulatorTests.Elm<ResistorElm>(sim, probe).getVoltageDiff();
-
-        static void Step(CirSim sim, int n)
-        {
-            for (int i = 0; i < n; i++)
-                sim.Update(true);
-            Assert.False(sim.HasError, sim.ErrorMessage);
-        }
 
         [Fact]
         public void InverterAndXorFollowTheirTruthTables()

@@ -192,12 +192,7 @@ namespace Circuit.Tests
         {
             static string Arrow(Dial d)
             {
-                var w = new StringWriter();
-                var g = new CrossGraphics.SvgGraphics(w, d.Frame);
-                g.BeginDrawing();
-                d.Draw(g);
-                g.EndDrawing();
-                return System.Text.RegularExpressions.Regex.Match(w.ToString(), "<polygon points=\"[^\"]*\"").Value;
+                return System.Text.RegularExpressions.Regex.Match(SemiconductorTests.Svg(d.Frame, d.Draw), "<polygon points=\"[^\"]*\"").Value;
             }
             var dial = new Dial { Frame = new RectangleF(0, 0, 160, 160) };
             Arrow(dial);
@@ -233,7 +228,7 @@ namespace Circuit.Tests
         [Fact]
         public void SubcircuitPickerListsTheCircuitsWithPorts()
         {
-            var sim = Open(SimulatorTests.Template.Split('\n')[0] + "\n\n290 704 448 704 512 0 \n");
+            var sim = Open(SimulatorTests.Header(0.00390625) + "290 704 448 704 512 0 \n");
             File.WriteAllText(Path.Combine(Folder, "Plain.cir"), SimulatorTests.Template);
             Directory.CreateDirectory(Path.Combine(Folder, "Lib"));
             File.WriteAllText(Path.Combine(Folder, "Lib", "Port.cir"), SimulatorTests.Template + "281 448 224 384 224 0 1\n");
@@ -248,9 +243,9 @@ namespace Circuit.Tests
         }
 
         [Fact]
-        public void AccelerometerFollowsTiltAndLeavingTheEditorStopsTheCircuit()
+        public void AccelerometerFollowsTiltAndALeftEditorNeitherRunsNorHearsIt()
         {
-            var sim = Open(SimulatorTests.Template.Split('\n')[0] + "\n\n201 704 448 768 448 0 5\n");
+            var sim = Open(SimulatorTests.Header(0.00390625) + "201 704 448 768 448 0 5\n");
             var a = SimulatorTests.Elm<AccelerometerElm>(sim);
             Until(() => a.Infos.Contains("Z = 5 V, 0 A"));
             Host.Tilt(4.903325f, 0, 0);
@@ -263,8 +258,12 @@ namespace Circuit.Tests
                 Host.Wait(100);
                 Assert.Equal(t, sim.SimTime);
             }
+            var editor = Host.Current;
             Host.Up();
             Left();
+            Host.Tilt(0, 0, 9.80665f);
+            var values = (double[])typeof(EditCircuitActivity).GetField("_accelValues", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(editor);
+            Assert.Equal(0, values[2], 3);
             Host.Item(Resource.Id.listView1, 1);
             sim = View.Circuit;
             Host.Back();
@@ -272,21 +271,9 @@ namespace Circuit.Tests
         }
 
         [Fact]
-        public void LeftEditorHearsTheAccelerometerNoMore()
-        {
-            var a = SimulatorTests.Elm<AccelerometerElm>(Open(SimulatorTests.Template.Split('\n')[0] + "\n\n201 704 448 768 448 0 5\n"));
-            Until(() => a.Infos.Contains("Z = 5 V, 0 A"));
-            var editor = Host.Current;
-            Host.Up();
-            Host.Tilt(4.903325f, 0, 0);
-            var values = (double[])typeof(EditCircuitActivity).GetField("_accelValues", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(editor);
-            Assert.Equal(1, values[2], 3);
-        }
-
-        [Fact]
         public void MicrophoneToneReachesTheSpeakerTrack()
         {
-            Open(SimulatorTests.Template.Split('\n')[0] + "\n\n269 704 448 704 512 0 2.192 1\n285 768 448 768 512 0 8\nw 704 448 768 448 0\nw 704 512 768 512 0\ng 704 512 704 576 0\n");
+            Open(SimulatorTests.Header(0.00390625) + "269 704 448 704 512 0 2.192 1\n285 768 448 768 512 0 8\nw 704 448 768 448 0\nw 704 512 768 512 0\ng 704 512 704 576 0\n");
             Until(() => Host.Screen().Contains("audio track 44100 Hz"));
             Host.Sound(440, 0.5f, 1000);
             // Half scale on the microphone's 2.192 V peak, over the 5 V range: 7182 of 32767.

@@ -11,8 +11,8 @@ namespace Circuit.Tests
     public class ScopeExportTests
     {
         // 5 V, 50 Hz across a 1k resistor whose top node is the source's + side.
-        const string Ac =
-            "$ 1 32 0.0001 0 5 50 White 1024 1024 false\n\n" +
+        static readonly string Ac =
+            SimulatorTests.Header(0.0001) +
             "v 0 64 0 0 0 1 50 5 0 0 0.5\n" +
             "r 64 0 64 64 0 1000\n" +
             "w 0 0 64 0 0\n" +
@@ -94,12 +94,7 @@ namespace Circuit.Tests
             for (int i = 0; i < 300; i++) sim.Update(true);
             s.Frame = new System.Drawing.RectangleF(0, 0, 400, 200);
             s.DrawBackground = true;
-            var w = new StringWriter();
-            var g = new CrossGraphics.SvgGraphics(w, s.Frame);
-            g.BeginDrawing();
-            s.Draw(g);
-            g.EndDrawing();
-            var svg = w.ToString();
+            var svg = SemiconductorTests.Svg(s.Frame, s.Draw);
             Assert.Contains(">2.5V/div<", svg);   // +-5 V on 4 round divisions
             Assert.Contains(">3.2 ms/div<", svg); // 256 samples of 0.1 ms on 8 divisions
             XDocument.Parse(svg);
