@@ -81,10 +81,7 @@ namespace Circuit.Elements
         {
             draw2Leads(g);
             setVoltageColor(g, (volts[0] + volts[1]) / 2);
-            var p = newPointArray(4);
-            interpPoint2(lead1, lead2, p[0], p[1], 0, 6);
-            interpPoint2(lead1, lead2, p[3], p[2], 1, 6);
-            g.DrawPolygon(createPolygon(p), ThickLineWidth);
+            DrawRectangle(g);
             setVoltageColor(g, volts[2]);
             drawThickLine(g, _post3, _corner);
             DrawArrow(g, _arrow);

@@ -48,17 +48,6 @@ namespace Circuit.Elements
             current = (volts[0] - volts[1]) / Resistance;
         }
 
-        /// <summary>
-        /// The body between the leads, outlined in the current colour.
-        /// </summary>
-        protected void DrawRectangle(IGraphics g)
-        {
-            var p = newPointArray(4);
-            interpPoint2(lead1, lead2, p[0], p[1], 0, 6);
-            interpPoint2(lead1, lead2, p[3], p[2], 1, 6);
-            g.DrawPolygon(createPolygon(p), ThickLineWidth);
-        }
-
         protected override void draw(IGraphics g)
         {
             draw2Leads(g);
