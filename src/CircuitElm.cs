@@ -330,6 +330,11 @@ namespace Circuit
         }
 
         /// <summary>
+        /// The circuit's grid size, or 32 while the element is in no circuit.
+        /// </summary>
+        protected int GridSize { get { return Circuit != null ? Circuit.GridSize : 32; } }
+
+        /// <summary>
         /// The spacing of chip pins and gate inputs: the fewest whole grid cells spanning at least 16.
         /// </summary>
         protected int PinSpacing {

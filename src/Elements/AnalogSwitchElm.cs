@@ -72,7 +72,7 @@ namespace Circuit.Elements
         /// </summary>
         protected void LayoutControl(int side)
         {
-            int gs = Circuit != null ? Circuit.GridSize : 32;
+            int gs = GridSize;
             var p = interpPoint(point1, point2, 0.5, side * gs);
             _control = new CircuitPoint((int)Math.Round((double)p.X / gs) * gs, (int)Math.Round((double)p.Y / gs) * gs);
             _controlTip = interpPoint(point1, point2, 0.5, side * (OpenHs / 2));

@@ -51,7 +51,7 @@ namespace Circuit.Elements
         {
             base.UpdatePoints();
             calcLeads(32);
-            int gs = Circuit != null ? Circuit.GridSize : 32;
+            int gs = GridSize;
             // The wiper post sits a grid cell beside the middle of the track, on the grid.
             var p = interpPoint(point1, point2, 0.5, gs);
             _post3 = new CircuitPoint((int)Math.Round((double)p.X / gs) * gs, (int)Math.Round((double)p.Y / gs) * gs);

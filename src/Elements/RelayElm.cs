@@ -85,7 +85,7 @@ namespace Circuit.Elements
         {
             base.UpdatePoints();
             calcLeads(32);
-            int gs = Circuit != null ? Circuit.GridSize : 32;
+            int gs = GridSize;
             _posts = new CircuitPoint[getPostCount()];
             _contacts = new CircuitPoint[2 * _poles];
             _levers = new CircuitPoint[_poles];

@@ -166,7 +166,7 @@ namespace Circuit.Elements
         public override void UpdatePoints()
         {
             base.UpdatePoints();
-            int gs = Circuit != null ? Circuit.GridSize : 32;
+            int gs = GridSize;
             int n = _ports.Count;
             int perSide = (n + 1) / 2;
             int h = Math.Max(2, perSide + 1) * gs;

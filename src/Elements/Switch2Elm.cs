@@ -40,7 +40,7 @@ namespace Circuit.Elements
         public override void UpdatePoints()
         {
             base.UpdatePoints();
-            int gs = Circuit != null ? Circuit.GridSize : 32;
+            int gs = GridSize;
             _throws = new[] { interpPoint(point1, point2, 1, gs), interpPoint(point1, point2, 1, -gs) };
             _contacts = new[] { interpPoint(lead1, lead2, 1, OpenHs), interpPoint(lead1, lead2, 1, -OpenHs) };
             setBbox(point1, point2, gs);
